@@ -1,0 +1,49 @@
+using System;
+using System.Data;
+using System.Data.SqlClient;
+
+using Allabex.DwhCore.Data;
+using Allabex.DwhCore.Exceptions;
+using Allabex.DwhCore.Logging;
+
+namespace Allabex.DwhCore.DomainObjects
+{
+    public class DictionaryHelper
+    {
+        public DictionaryEntries GetDictionaryEntries(CommandArguments arguments)
+        {
+            if (arguments == null)
+            {
+                throw new Exception("Ошибка при получении справочника, не заданы аргументы команды.");
+            }
+
+            string queryString = string.Format("exec SMART_DICTIONARY_UPDATE @cMode = 'getdict', @cObj = '{0}', @nAccess = 1"
+                                               , Convert.ToString(arguments.Arguments[0]).Replace("'", "''")
+            );
+            Loggers.Main.DebugFormat("Получение справочника [{0}]", queryString);
+
+            DataSet dataSet;
+
+            try
+            {
+                dataSet = QueryHelper.ExecuteDataSet(arguments.ConnectionString, arguments.CommandTimeout, queryString);
+            }
+            catch (SqlException ex)
+            {
+                Loggers.Main.ErrorFormat("Ошибка при получении списка документов{2}query: {0}{2}{1}", queryString, ex, Environment.NewLine);
+                throw;
+            }
+
+            if (dataSet.Tables.Count < 1)
+            {
+                throw new IncorrectSqlResultException("Датасет со списком документов не содержит таблиц");
+            }
+
+            DictionaryEntries result = new DictionaryEntries() {
+                Entries = dataSet.Tables[0]
+            };
+
+            return result;
+        }
+    }
+}

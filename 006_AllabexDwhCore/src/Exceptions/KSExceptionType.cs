@@ -1,0 +1,8 @@
+namespace Allabex.DwhCore.Exceptions
+{
+  public enum KSExceptionType
+  {
+    Error,
+    Warning
+  }
+}

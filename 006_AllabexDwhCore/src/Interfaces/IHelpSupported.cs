@@ -1,0 +1,7 @@
+namespace Allabex.DwhCore.Interfaces
+{
+  public interface IHelpSupported
+  {
+    string HelpIndex{ get; }
+  }
+}

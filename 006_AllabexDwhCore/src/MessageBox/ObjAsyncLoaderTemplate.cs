@@ -1,0 +1,64 @@
+/*
+ * Base class for loading data off the UI thread with a BackgroundWorker. A subclass implements
+ * LoadDataProc, which runs on the worker thread with the arguments given to the constructor; its
+ * result is stored for Data, and QueryComplete is then raised with null event arguments. If
+ * LoadDataProc throws, Data is not updated and QueryComplete still fires. Calling StartQuery again
+ * while the worker is busy makes RunWorkerAsync throw.
+ */
+namespace Allabex.DwhCore.MessageBox
+{
+    using System;
+    using System.ComponentModel;
+    using System.Runtime.CompilerServices;
+
+    public abstract class ObjAsyncLoaderTemplate : IObjAsyncLoader
+    {
+        private object[] args;
+        private object res;
+        private EventHandler h;
+
+        protected abstract object LoadDataProc(params object[] args);
+
+        private readonly BackgroundWorker bgw = new BackgroundWorker();
+
+        public ObjAsyncLoaderTemplate(object [] args)
+        {
+            bgw.DoWork += bgw_DoWork;
+            bgw.RunWorkerCompleted += bgw_RunWorkerCompleted;
+            this.args = args;
+        }
+
+        void bgw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            if (h != null)                
+                h(this,null);
+        }
+
+        void bgw_DoWork(object sender, DoWorkEventArgs e)
+        {
+            this.res=LoadDataProc(args);
+        }
+
+        public void StartQuery(params object [] args)
+        {
+            bgw.RunWorkerAsync();
+        }
+    
+        /// <summary>
+        /// Null until the first load completes; it is read without locking, so read it only after
+        /// QueryComplete.
+        /// </summary>
+        public object Data
+        {
+            get { return this.res; }
+        }
+
+        public event EventHandler QueryComplete
+        {
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            add { h += value; }
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            remove { h -= value; }
+        }
+    }
+}
