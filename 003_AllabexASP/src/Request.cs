@@ -5,7 +5,8 @@ namespace Allabex.ASP
     using Allabex.ASP.Extensions;
     using Allabex.ASP.Hosting;
     using Allabex.ASP.IO;
-    using Allabex.ASP.Serialization.Serializer;
+    using Allabex.ASP.Serialization;
+    using static Allabex.ASP.Serialization.Serializer;
     using System;
     using System.Collections.Generic;
     using System.Collections.Specialized;
@@ -430,11 +431,11 @@ namespace Allabex.ASP
                 case Zip.On:
                     if (requestParams.Method.Params.Count == 1)
                     {
-                        data = Json.Zip(requestParams.Method.Params.Values.ToArray()[0]);
+                        data = Serializer.Json.Zip(requestParams.Method.Params.Values.ToArray()[0]);
                     }
                     else
                     {
-                        data = Json.Zip(requestParams.Method.Params);
+                        data = Serializer.Json.Zip(requestParams.Method.Params);
                     }
                     break;
                 case Zip.Auto:
@@ -443,12 +444,12 @@ namespace Allabex.ASP
                     if (requestParams.Method.Params.Count == 1)
                     {
                         data1 = Json.Serialize(requestParams.Method.Params.Values.ToArray()[0]);
-                        data2 = Json.Zip(requestParams.Method.Params.Values.ToArray()[0]);
+                        data2 = Serializer.Json.Zip(requestParams.Method.Params.Values.ToArray()[0]);
                     }
                     else
                     {
                         data1 = Json.Serialize(requestParams.Method.Params);
-                        data2 = Json.Zip(requestParams.Method.Params);
+                        data2 = Serializer.Json.Zip(requestParams.Method.Params);
                     }
                     if (data2.Length < data1.Length)
                     {
@@ -510,11 +511,11 @@ namespace Allabex.ASP
             switch (requestParams.Method.ZipParams)
             {
                 case Zip.On:
-                    data = Json.ZipToByteArray(requestParams.Method);
+                    data = Serializer.Json.ZipToByteArray(requestParams.Method);
                     break;
                 case Zip.Auto:
-                    byte[] data1 = Json.SerializeToByteArray(requestParams.Method);
-                    byte[] data2 = Json.ZipToByteArray(data1);
+                    byte[] data1 = Serializer.Json.SerializeToByteArray(requestParams.Method);
+                    byte[] data2 = Serializer.Json.ZipToByteArray(data1);
                     if (data2.Length < data1.Length)
                     {
                         data = data2;
@@ -527,7 +528,7 @@ namespace Allabex.ASP
                     }
                     break;
                 case Zip.Off:
-                    data = Json.SerializeToByteArray(requestParams.Method);
+                    data = Serializer.Json.SerializeToByteArray(requestParams.Method);
                     break;
             }
             return data;
@@ -583,11 +584,11 @@ namespace Allabex.ASP
                 case Zip.On:
                     if (fileInfos.Count == 1)
                     {
-                        data = Json.Zip(fileInfos.Values.ToArray()[0]);
+                        data = Serializer.Json.Zip(fileInfos.Values.ToArray()[0]);
                     }
                     else
                     {
-                        data = Json.Zip(fileInfos);
+                        data = Serializer.Json.Zip(fileInfos);
                     }
                     break;
                 case Zip.Auto:
@@ -596,12 +597,12 @@ namespace Allabex.ASP
                     if (requestParams.Method.Params.Count == 1)
                     {
                         data1 = Json.Serialize(fileInfos.Values.ToArray()[0]);
-                        data2 = Json.Zip(fileInfos.Values.ToArray()[0]);
+                        data2 = Serializer.Json.Zip(fileInfos.Values.ToArray()[0]);
                     }
                     else
                     {
                         data1 = Json.Serialize(fileInfos);
-                        data2 = Json.Zip(fileInfos);
+                        data2 = Serializer.Json.Zip(fileInfos);
                     }
                     if (data2.Length < data1.Length)
                     {

@@ -520,7 +520,7 @@ namespace Allabex.ASP
 
         /// <summary>
         /// Parameter naming depends on format. With Binary, an object[] is spread as Param0, Param1
-        /// and so on: for example, {a, b} gives Param0=a and Param1=b. Any other value, or Text
+        /// and so on: for example, {a, b} gives Param0=a and Param1=b. Any other value, or Json
         /// format, is sent as a single "Param". For other formats, or null methodParams, no
         /// parameters are added.
         /// </summary>
@@ -550,7 +550,7 @@ namespace Allabex.ASP
                         p.Method.AddParam("Param", methodParams);
                     }
                 }
-                else if (format == DataFormat.Text)
+                else if (format == DataFormat.Json)
                 {
                     p.Method.AddParam("Param", methodParams);
                 }

@@ -9,7 +9,7 @@ using System.Web.Hosting;
 
 namespace ASP
 {
-  public class global_asax : System.Web.HttpApplication
+  public class Global : System.Web.HttpApplication
   {
     protected DefaultProfile Profile
     {

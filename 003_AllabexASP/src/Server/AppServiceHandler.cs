@@ -16,15 +16,12 @@ using System.Web.SessionState;
 using Allabex.ASP.Core;
 using Allabex.ASP.Core.Compression;
 using Allabex.ASP.Core.Extensions;
-using Allabex.ASP.Core.Linq;
 using Allabex.ASP.Core.Runtime;
-using Allabex.ASP.Core.Security.Cryptography;
 using Allabex.ASP.Hosting;
 using Allabex.ASP.IO;
 using Allabex.ASP.Logging;
 using Allabex.ASP.Mime;
 using Allabex.ASP.Serialization;
-using Allabex.ASP.Serialization.Formatters.Binary;
 using Allabex.ASP.Server.Internal;
 
 namespace Allabex.ASP.Server
@@ -986,7 +983,7 @@ namespace Allabex.ASP.Server
 				// ссылаясь длину запрошенных данных равной 46 байт, что приводит к закрытию сокета:) 
 				if (jdata.Length >= MinZipDataLength)
 				{
-					byte[] compressedData = Zip.Pack(jdata);
+					byte[] compressedData = Core.Compression.Zip.Pack(jdata);
 					if (HttpResponse.IsClientConnected)
 					{
 						// при длине ответа меньше MinZipDataLength генерируется исключение

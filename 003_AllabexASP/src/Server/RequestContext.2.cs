@@ -9,7 +9,7 @@ namespace Allabex.ASP.Server
     /// <summary>
     /// Контекст запроса API
     /// </summary>
-    public class RequestContext
+    public partial class RequestContext
     {
         private ExecutionContext context;
 

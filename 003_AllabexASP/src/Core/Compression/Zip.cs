@@ -123,7 +123,7 @@ namespace Allabex.ASP.Core.Compression
         {
             try
             {
-                using (var zipFile = new ZipFile(inputStream))
+                using (var zipFile = new ICSharpCode.SharpZipLib.Zip.ZipFile(inputStream))
                 {
                     foreach (ZipEntry entry in zipFile)
                     {

@@ -14,7 +14,7 @@ namespace Allabex.ASP.Core.Extensions
         /// </summary>
         /// <param name="configuration"></param>
         /// <returns></returns>
-        public static Boolean IsWebConfiguration( this Configuration configuration )
+        public static Boolean IsWebConfiguration( this System.Configuration.Configuration configuration )
         {
             return Path.GetFileName( configuration.FilePath ).Equals( "Web.config", StringComparison.CurrentCultureIgnoreCase );
         }
