@@ -120,13 +120,13 @@ namespace Allabex.ASP.Hosting
     {
       if (string.IsNullOrEmpty(appVersion))
         return string.Format(
-          "/{0}/{1}/",
-          HostingEnvironment.ApplicationVirtualPath.Trim('/'),
+          "{0}/{1}/",
+          HostingEnvironment.ApplicationVirtualPath.TrimEnd('/'),
           appName);
       else
         return string.Format(
-          "/{0}/{1}/",
-          HostingEnvironment.ApplicationVirtualPath.Trim('/'),
+          "{0}/{1}/",
+          HostingEnvironment.ApplicationVirtualPath.TrimEnd('/'),
           appName + AppHostingConstants.APPNAMEVERSION_DELIMITER + appVersion);
     }
 

@@ -309,7 +309,7 @@ namespace Allabex.ASP.Hosting
         result = Path.Combine(
           this.GetAppPathTranslated(),
           virtualPath.Substring(this.GetAppPath().Length)
-          .Replace('/', '\\'));
+          .TrimStart('/').Replace('/', Path.DirectorySeparatorChar));
       else
         result = this.GetAppPathTranslated();
 
