@@ -492,6 +492,8 @@ namespace Allabex.ASP
                     queryParams.Add(RequestParamsNames.SESSION, requestParams.SessionID);
                 }
 
+                queryParams.Add(RequestParamsNames.FORMAT, DataFormat.Json.ToString().ToLower());
+
                 if (requestParams.Method.ZipParams == Zip.On)
                 {
                     queryParams.Add(RequestParamsNames.ZIP, "on");
@@ -594,7 +596,7 @@ namespace Allabex.ASP
                 case Zip.Auto:
                     string data1;
                     string data2;
-                    if (requestParams.Method.Params.Count == 1)
+                    if (fileInfos.Count == 1)
                     {
                         data1 = Json.Serialize(fileInfos.Values.ToArray()[0]);
                         data2 = Serializer.Json.Zip(fileInfos.Values.ToArray()[0]);
@@ -660,7 +662,7 @@ namespace Allabex.ASP
                     methodName += string.Format("({0})", data);
                 }
 
-                queryParams.Add(RequestParamsNames.METHOD, requestParams.Method.Name);
+                queryParams.Add(RequestParamsNames.METHOD, methodName);
 
                 if ((requestParams.Method.Params.Count > 0) && (requestParams.Method.ZipParams == Zip.On))
                 {
@@ -787,7 +789,7 @@ namespace Allabex.ASP
                     var data = BinaryDataSendStream(queryParams, requestParams);
                     methodName += string.Format("({0})", data);
                 }
-                queryParams.Add(RequestParamsNames.METHOD, requestParams.Method.Name);
+                queryParams.Add(RequestParamsNames.METHOD, methodName);
                 if ((requestParams.Method.Params.Count > 0) && (requestParams.Method.ZipParams == Zip.On))
                 {
                     queryParams.Add(RequestParamsNames.ZIP, requestParams.Method.ZipParams.ToString().ToLower());
@@ -879,6 +881,7 @@ namespace Allabex.ASP
             IsBusy = true;
             try
             {
+                Request<TResult>.CheckRequestParams(RequestParams);
                 Request<TResult>.IncRequestsCount();
                 Json json = null;
                 switch (RequestParams.Format)
@@ -891,8 +894,6 @@ namespace Allabex.ASP
                         break;
                 }
                 IsBusy = false;
-                RequestCompletedEventArgs<TResult> e = new RequestCompletedEventArgs<TResult>();
-                OnCompleted(e);
                 if (ResultType.Equals(typeof(VoidResult)))
                 {
                     return (TResult)(object)new VoidResult();
@@ -1051,6 +1052,7 @@ namespace Allabex.ASP
                         break;
                 }
             }
+            if ((int)response.StatusCode >= 300) throw new WebException(response.StatusDescription, null, WebExceptionStatus.ProtocolError, response);
             fHttpResponse = response;
             OnSended(EventArgs.Empty);
             return ResultJsonRequest(response);
@@ -1135,11 +1137,11 @@ namespace Allabex.ASP
 
             string boundary = string.Format("---------------------{0}", DateTime.Now.Ticks.ToString("x"));
             byte[] footer = FileFooter(boundary);
-            long contentLength = 0L;
+            long contentLength = footer.Length;
             foreach (UploadingFile file in UploadingFiles)
             {
                 byte[] header = FileHeader(file, boundary);
-                contentLength += file.Length + header.Length + footer.Length;
+                contentLength += file.Length + header.Length;
             }
             request.ContentType = string.Format("{0}; {1}={2}", "multipart/form-data", "boundary", boundary);
             request.ContentLength = contentLength;
@@ -1246,6 +1248,7 @@ namespace Allabex.ASP
                         break;
                 }
             }
+            if ((int)response.StatusCode >= 300) throw new WebException(response.StatusDescription, null, WebExceptionStatus.ProtocolError, response);
             fHttpResponse = response;
             OnSended(EventArgs.Empty);
             return ResultBinaryRequest(response);
@@ -1321,11 +1324,11 @@ namespace Allabex.ASP
             request.Method = "POST";
             string boundary = string.Format("---------------------{0}", DateTime.Now.Ticks.ToString("x"));
             byte[] footer = FileFooter(boundary);
-            long contentLength = 0L;
+            long contentLength = footer.Length;
             foreach (UploadingFile file in UploadingFiles)
             {
                 byte[] header = FileHeader(file, boundary);
-                contentLength += file.Length + header.Length + footer.Length;
+                contentLength += file.Length + header.Length;
             }
             request.ContentType = string.Format("{0}; {1}={2}", "multipart/form-data", "boundary", boundary);
             request.ContentLength = contentLength;
@@ -1378,6 +1381,7 @@ namespace Allabex.ASP
                 request.Timeout = connParams.Timeout * 1000;
                 request.CookieContainer = Cookies;
                 request.UserAgent = UserAgent.DotNET.Name;
+                request.AllowAutoRedirect = false; // Mono treats the handler's 306 as a bad redirect and drops its ServiceError
                 if (requestParams.ZipResponse)
                 {
                     request.AutomaticDecompression = DecompressionMethods.GZip;
@@ -1442,16 +1446,17 @@ namespace Allabex.ASP
 
         private byte[] FileHeader(UploadingFile file, string boundary)
         {
-            string header = string.Format("--{0}", boundary) + Environment.NewLine +
-                string.Format("{0}: {1}; name=\"{2}\"; filename=\"{3}\"", "Content-Disposition", "form-data", file.Name, file.FileName) + Environment.NewLine +
-                string.Format("{0}: {1}", "Content-Type", file.ContentType) + Environment.NewLine +
-                string.Format("{0}: {1}", "Content-Transfer-Encoding", "binary") + Environment.NewLine + Environment.NewLine;
+            // multipart lines end in CRLF on every platform; each part after the first needs one before its boundary
+            string header = "\r\n" + string.Format("--{0}", boundary) + "\r\n" +
+                string.Format("{0}: {1}; name=\"{2}\"; filename=\"{3}\"", "Content-Disposition", "form-data", file.Name, file.FileName) + "\r\n" +
+                string.Format("{0}: {1}", "Content-Type", file.ContentType) + "\r\n" +
+                string.Format("{0}: {1}", "Content-Transfer-Encoding", "binary") + "\r\n" + "\r\n";
             return Encoding.UTF8.GetBytes(header);
         }
 
         private byte[] FileFooter(string boundary)
         {
-            string footer = Environment.NewLine + string.Format("--{0}--", boundary) + Environment.NewLine;
+            string footer = "\r\n" + string.Format("--{0}--", boundary) + "\r\n";
             return Encoding.ASCII.GetBytes(footer);
         }
 

@@ -563,26 +563,23 @@ namespace Allabex.ASP
         /// </summary>
         public static ServiceClient Create(ConnectionParams connParams)
         {
-            return Create(connParams, connParams.ToString());
+            return Create(connParams, connParams?.ToString());
         }
 
         public static ServiceClient Create(ConnectionParams connParams, string alias)
         {
             if (connParams == null) throw new ArgumentNullException("connParams", "Не заданы параметры подключения к серверу приложений.");
             if (String.IsNullOrEmpty(alias)) throw new ArgumentException("Недопустимое значение.", "alias");
-            // This constructor registers a client under the connection string and may dispose one
-            // already registered there, even when the requested alias already exists.
-            new ServiceClient(connParams);
+            // The first client ever made becomes Service and is registered under the connection string.
+            if (Service == null) new ServiceClient(connParams);
             // The lookup goes through the static Service instance only because the indexer is an
             // instance member. Any client would read the same table.
             ServiceClient srv = Service[alias];
             if (srv == null)
             {
+                // The constructor registers the new client under the alias.
                 srv = new ServiceClient(connParams, alias);
                 srv.Alias = alias;
-                // The private indexer setter is reachable here because this code is inside the
-                // class.
-                Service[alias] = srv;
             }
             return srv;
         }

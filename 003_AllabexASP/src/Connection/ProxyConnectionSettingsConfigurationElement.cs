@@ -16,6 +16,7 @@ namespace Allabex.ASP.Connection
         public ProxyConnectionSettingsConfigurationElement()
             : base()
         {
+            Init(); // Mono reads the element's properties before it calls Init, and never calls it for an element made in code
         }
 
 
