@@ -199,7 +199,9 @@ namespace Allabex.ASP.Server
               }
               else
               {
-                responseRange.StartRangeBytes[i] = (responseRange.Length - 1) - responseRange.EndRangeBytes[i];
+                // A suffix such as bytes=-500 on a 1000-byte resource is its last 500 bytes, 500 to 999.
+                responseRange.StartRangeBytes[i] = responseRange.Length - (range.End ?? responseRange.Length);
+                responseRange.EndRangeBytes[i] = responseRange.Length - 1;
               }
             }
 
