@@ -13,6 +13,11 @@ namespace Allabex.DwhCore.DomainObjects
         DISABLED,
         TOOLBAR,
         NAVIGATOR,
-        MENU
+        MENU,
+        // Bits of the main menu items, which MainMenuHelper combines with '|'; above the values
+        // before them, so no combination equals one of those.
+        SHOW = 8,
+        RUN = 16,
+        SHOW_RO = 32
     }
 }

@@ -6,6 +6,7 @@ using System.Xml.Xsl;
 using Allabex.DwhCore.Logging;
 using Allabex.DwhCore.ResourcesHelper;
 using Allabex.DwhCore.Utils;
+using ResourceHelper = Allabex.DwhCore.ResourcesHelper.ResourceHelper;
 using System.IO;
 
 namespace Allabex.DwhCore.DomainObjects {

@@ -13,6 +13,7 @@ namespace Allabex.DwhCore.DomainObjects
         LABEL,
         BUTTONTOOL,
         POPUP,
-        SPLITTER
+        SPLITTER,
+        BUTTON
     }
 }

@@ -23,11 +23,11 @@ namespace Allabex.DwhCore.DomainObjectsManagers
             // The raw query result is cast straight to the enum, so the server must return a value
             // convertible to UserTypeEnum.
             var userType = (UserTypeEnum) queryResult.Result;
-            // An unknown user is not refused: the role falls back to Basic and the error is shown,
+            // An unknown user is not refused: the role falls back to USER and the error is shown,
             // so login goes on with minimal rights.
-            if (userType == UserTypeEnum.Unknown)
+            if (userType == UserTypeEnum.NONE)
             {
-                userType = UserTypeEnum.Basic;
+                userType = UserTypeEnum.USER;
                 ErrorHelper.ShowAndLogError("Тип пользователя не определен.",
                     new Exception(
                         "Пользователь не зарегистрирован в комплексе.\r\nБудет произведен вход с минимальными правами."

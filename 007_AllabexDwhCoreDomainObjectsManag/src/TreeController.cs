@@ -131,7 +131,7 @@ namespace Allabex.DwhCore.DomainObjectsManagers
             // from here.
             foreach (var i in buffer)
             {
-                MessageBox.Show(
+                System.Windows.Forms.MessageBox.Show(
                     string.Format("Вставка узла [{0}] в подкаталог [{1}]", i.Text, leaf.Text),
                     "Сообщение", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
             }

@@ -221,6 +221,11 @@ namespace Allabex.DwhCore.Data
     [Serializable]
     public class QueryResult
     {
+        public QueryResult(int result)
+            : this(result, string.Empty)
+        {
+        }
+
         public QueryResult(int result, string message)
         {
             m_result = result;

@@ -45,7 +45,7 @@ namespace Allabex.DwhCore.DomainObjectsManagers.ELMPresenter
 		Object CleanEvents();
 
 		/// <summary>
-		/// Чтобы не давать слишком широких полномочий - два одинаовых метода, без параметров - для очистки всех событий.
+		/// Очистка событий только за указанный период.
 		/// </summary>
 		/// <param name="pbegin">Дата и время начала периода</param>
 		/// <param name="pend">Дата и время конца периода</param>

@@ -16,7 +16,7 @@ namespace Allabex.DwhCore.DomainObjectsManagers.LocalCache
         /// All Cache&lt;T&gt; instances, whatever their T, read and write the same store. Keys must
         /// therefore be unique across types; the ObjectCacheCode formats exist for this.
         /// </summary>
-        private LocalCache<Object> LocalCacheObj
+        private Allabex.Core.Caching.Local.LocalCache<Object> LocalCacheObj
         {
             get{return LocalCacheInstance.Instance;}
         }

@@ -13,12 +13,12 @@ namespace Allabex.DwhCore.DomainObjectsManagers.LocalCache
         /// One cache shared by every Cache&lt;T&gt;, created on first use of this class. Its path
         /// comes from PathHelper.UserLocalCachePath, so entries are per user.
         /// </summary>
-        private static LocalCache<Object> localCache = new LocalCache<Object>(PathHelper.UserLocalCachePath);
+        private static Allabex.Core.Caching.Local.LocalCache<Object> localCache = new Allabex.Core.Caching.Local.LocalCache<Object>(PathHelper.UserLocalCachePath);
 
         /// <summary>
         /// Возвращает экземпляр локального кэша
         /// </summary>
-        public static LocalCache<Object> Instance
+        public static Allabex.Core.Caching.Local.LocalCache<Object> Instance
         {
             get { return localCache; }
         }

@@ -3,7 +3,6 @@ using System.Data;
 using System.Collections.Generic;
 using System.Text;
 using Allabex.DwhCore.DomainObjects;
-using Allabex.DwhCore.DomainObjects.StorageProviders;
 
 namespace Allabex.DwhCore.DomainObjectsManagers.ObjectMethodsManager
 {
