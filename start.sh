@@ -17,6 +17,10 @@ pids=()
 stop() {
   trap - INT TERM EXIT
   [ -f "$RUN/nginx.pid" ] && kill "$(cat "$RUN/nginx.pid")" 2>/dev/null || true
+  # the default port goes back into web.config; the changed file makes ASP.NET unload the site,
+  # which runs Application_End
+  sed -i "s/Data Source=127.0.0.1,[0-9]*;/Data Source=127.0.0.1,14330;/" 004_ASP/web.config
+  touch 004_ASP/web.config; sleep 2
   for p in "${pids[@]}"; do kill "$p" 2>/dev/null || true; done
   wait 2>/dev/null || true
   echo "Остановлено."
@@ -46,7 +50,6 @@ http {
       include /etc/nginx/fastcgi_params;
       fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
       fastcgi_param PATH_INFO \$fastcgi_path_info;
-      fastcgi_param HTTP_HOST \$host:\$server_port;
     }
   }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Web;
 using Allabex.ASP.Logging;
 using Allabex.ASP.Server;
@@ -38,6 +39,14 @@ namespace Allabex.ASP.Services
 		public static void Start(HttpApplication application)
 		{
 			Logger.Initialize();
+			// сообщения обработчика пишутся в журналы, настроенные приложением до запуска
+			var configuration = NLog.LogManager.Configuration;
+			if (configuration != null)
+			{
+				foreach (var target in configuration.AllTargets.ToList())
+					configuration.LoggingRules.Add(new NLog.Config.LoggingRule(typeof(NLogLogger).FullName, NLog.LogLevel.Info, target));
+				NLog.LogManager.Configuration = configuration;
+			}
 			Logger.LogInfo("Сервер приложений запущен.");
 		}
 

@@ -50,7 +50,6 @@ http {{ access_log off; client_body_temp_path {0}/body; client_max_body_size 100
       include /etc/nginx/fastcgi_params;
       fastcgi_param SCRIPT_FILENAME $document_root$fastcgi_script_name;
       fastcgi_param PATH_INFO $fastcgi_path_info;
-      fastcgi_param HTTP_HOST $host:$server_port;
     }} }} }}", RunDir, SitePort, SiteRoot, FastCgiPort));
 			Run("nginx", "-c \"" + Path.Combine(RunDir, "nginx.conf") + "\"");
 

@@ -48,6 +48,23 @@ namespace Allabex.Tests
 		static string Base64(params object[] args) => Uri.EscapeDataString(Serializer.Binary.SerializeToBase64String(args));
 
 		[Fact]
+		public void StartAndStopAreLogged()
+		{
+			// the site's Loggers.CreateDefaultLogger file: no entry assembly there, so the folder has the default names
+			string log = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+				"Allabex.DwhCore", "Allabex.DwhCore", "Logs", "log" + DateTime.Now.ToString("yyyyMMdd") + ".txt");
+			Func<string, int> count = text => File.ReadAllText(log).Split(new[] { text }, StringSplitOptions.None).Length - 1;
+			Call("?method=CacheInsert(\"up\")");
+			int started = count("Сервер приложений запущен."), stopped = count("Сервер приложений остановлен.");
+			Assert.True(started > 0);
+			// a changed web.config unloads the site: Application_End, then a new start on the next request
+			File.SetLastWriteTime(Path.Combine(site.SiteRoot, "web.config"), DateTime.Now);
+			Assert.True(System.Threading.SpinWait.SpinUntil(() => count("Сервер приложений остановлен.") > stopped, 20000));
+			Assert.Equal("\"again\"", Call("?method=CacheInsert(\"again\")").Text);
+			Assert.True(count("Сервер приложений запущен.") > started);
+		}
+
+		[Fact]
 		public void JsonCallByGet()
 		{
 			Assert.Equal("\"k1\"", Call("?method=CacheInsert(\"k1\")").Text);
