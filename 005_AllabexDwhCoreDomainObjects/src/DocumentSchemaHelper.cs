@@ -320,7 +320,7 @@ namespace Allabex.DwhCore.DomainObjects
                 if (attributesEnum.MoveNext())
                 {
                     string value = (string)attributesEnum.Current;
-                    value = value.Trim(' ', '"', 'p', 'x');
+                    value = Regex.Replace(value.Trim(' ', '"'), "px$", "");
                     attributesDictionary.Add(key, value);
                 }
             }
