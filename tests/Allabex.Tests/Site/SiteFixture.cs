@@ -58,12 +58,16 @@ http {{ access_log off; client_body_temp_path {0}/body; client_max_body_size 100
 				try
 				{
 					using (var client = new WebClient())
+					{
+						client.Headers[HttpRequestHeader.UserAgent] = "curl";
 						client.DownloadString(Url + "app.ashx?method=CacheInsert(\"ping\")");
+					}
 					break;
 				}
 				catch (WebException ex) when (DateTime.Now - started < TimeSpan.FromSeconds(120))
 				{
-					if (ex.Response != null) break;
+					// nginx answers 502 until fastcgi-mono-server4 listens
+					if (ex.Response is HttpWebResponse response && (int)response.StatusCode < 500) break;
 				}
 			}
 		}

@@ -58,7 +58,7 @@ namespace Allabex.Tests
 			int started = count("Сервер приложений запущен."), stopped = count("Сервер приложений остановлен.");
 			Assert.True(started > 0);
 			// a changed web.config unloads the site: Application_End, then a new start on the next request
-			File.SetLastWriteTime(Path.Combine(site.SiteRoot, "web.config"), DateTime.Now);
+			File.AppendAllText(Path.Combine(site.SiteRoot, "web.config"), "\n");
 			Assert.True(System.Threading.SpinWait.SpinUntil(() => count("Сервер приложений остановлен.") > stopped, 20000));
 			System.Threading.Thread.Sleep(3000); // the old AppDomain finishes unloading
 			Assert.Equal("\"again\"", Call("?method=CacheInsert(\"again\")").Text);
