@@ -213,7 +213,7 @@ namespace Allabex.DwhCore.DomainObjects {
 "</HEAD>  " +
 "<BODY>  " +
 "<HR><TABLE STYLE=\"WIDTH: 100%;FONT-SIZE: 10;\">" +
-"<TR><TD ALIGN=RIGHT>ПК \"Хранилище-КС\" вер. " + Allabex.DwhCore.Utils.PathHelper.Version.ToString() +
+"<TR><TD ALIGN=RIGHT>ПК \"Хранилище-КС\" вер. " + Allabex.DwhCore.Utils.PathHelper.Version +
 "</TD></TR></TABLE>  ", "<BR><BR><TABLE STYLE=\"WIDTH: 100%;FONT-SIZE: 10;\">" +
 "<TR>  " +
 "<TD>" +

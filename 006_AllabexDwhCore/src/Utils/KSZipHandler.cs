@@ -177,9 +177,9 @@ namespace Allabex.DwhCore.Utils
                             // Важно и то, что можно создать такую иерархию, которая не имеет корневого каталога в архиве с которого всё начинается,
                             // так можно сделать множественную иерархию.
                             string pathToDirectory =
-                                string.Format("{0}{1}{2}", dirPath.Trim(Path.DirectorySeparatorChar),
+                                string.Format("{0}{1}{2}", dirPath.TrimEnd(Path.DirectorySeparatorChar),
                                               Path.DirectorySeparatorChar, theEntry.Name.Trim(Path.DirectorySeparatorChar));
-                            EnsureInsideDirectory(dirPath.Trim(Path.DirectorySeparatorChar), pathToDirectory, theEntry.Name);
+                            EnsureInsideDirectory(dirPath.TrimEnd(Path.DirectorySeparatorChar), pathToDirectory, theEntry.Name);
                             if (!Directory.Exists(pathToDirectory))
                             {
                                 Directory.CreateDirectory(pathToDirectory);
@@ -188,9 +188,9 @@ namespace Allabex.DwhCore.Utils
                         }
                         // обычный файл внутри zip-архива.
                         string zippedFileFullName =
-                            string.Format("{0}{1}{2}", dirPath.Trim(Path.DirectorySeparatorChar),
+                            string.Format("{0}{1}{2}", dirPath.TrimEnd(Path.DirectorySeparatorChar),
                                           Path.DirectorySeparatorChar, theEntry.Name);
-                        EnsureInsideDirectory(dirPath.Trim(Path.DirectorySeparatorChar), zippedFileFullName, theEntry.Name);
+                        EnsureInsideDirectory(dirPath.TrimEnd(Path.DirectorySeparatorChar), zippedFileFullName, theEntry.Name);
                         // Проверим существует ли директория в которой создастся файл и создадим её если нет
                         string directoryName = Path.GetDirectoryName(zippedFileFullName);
                         if (!Directory.Exists(directoryName))

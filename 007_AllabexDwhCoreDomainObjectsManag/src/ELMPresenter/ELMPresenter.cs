@@ -176,8 +176,8 @@ namespace Allabex.DwhCore.DomainObjectsManagers.ELMPresenter
 		{
 			try
 			{
-				// An empty argument array asks the server to clear the whole log.
-				CommandArguments commandArguments = CommandArgumentsBuilder.Create(new object[]{ }, false);
+				// No period (both dates null) asks the server to clear the whole log.
+				CommandArguments commandArguments = CommandArgumentsBuilder.Create(new object[]{ null, null }, false);
 				return oproxy.ExecuteCommand(helper.Clear, commandArguments);
 			}
 			catch (Exception e)

@@ -283,8 +283,8 @@ namespace Allabex.DwhCore.DomainObjectsManagers.ObjectMethodsManager
             string sql_params = rows[0]["sql_params"].ToString();
 
 
-            // Without sql_params, arg carries no arguments set here; only the helper call is made.
-            CommandArguments arg = CommandArgumentsBuilder.Create(false);
+            // Without sql_params, arg carries the names and no parameters (null).
+            CommandArguments arg = CommandArgumentsBuilder.Create(new object[] { objName, methName, null }, false);
 
             // Если метод требует каких либо входных параметров, то
             //  подготавливаем параметры, для передачи в вызов параметров
@@ -298,7 +298,7 @@ namespace Allabex.DwhCore.DomainObjectsManagers.ObjectMethodsManager
                 {
                     throw new Exception(string.Format(
                         "Количество заданных параметров ({0}) не соответствует вызываемой операции ({1})",
-                        pdef.Length, pars.Length));
+                        pars.Length, pdef.Length));
                 }
                 
                 StringBuilder ar = new StringBuilder();

@@ -69,6 +69,11 @@ http {{ access_log off; client_body_temp_path {0}/body; client_max_body_size 100
 					// nginx answers 502 until fastcgi-mono-server4 listens
 					if (ex.Response is HttpWebResponse response && (int)response.StatusCode < 500) break;
 				}
+				catch (WebException)
+				{
+					Dispose(); // xunit disposes no fixture whose constructor failed
+					throw;
+				}
 			}
 		}
 
