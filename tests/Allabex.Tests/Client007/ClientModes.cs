@@ -31,19 +31,6 @@ namespace Allabex.Tests
 			return CommandArgumentsBuilder.Create(arguments, false);
 		}
 
-		/// <summary>Runs SQL against the site's stand-in with the values as @p0, @p1...</summary>
-		internal static void Exec(SiteFixture site, string sql, params object[] values)
-		{
-			using (var connection = new SqlConnection(site.ConnectionString))
-			using (var command = new SqlCommand(sql, connection))
-			{
-				for (int i = 0; i < values.Length; i++)
-					command.Parameters.AddWithValue("@p" + i, values[i]);
-				connection.Open();
-				command.ExecuteNonQuery();
-			}
-		}
-
 		internal static SchemaController Schema(string objectCode)
 		{
 			return new SchemaController(new DocumentSchemaHelper().GetDocumentSchema, Args(objectCode));

@@ -62,9 +62,6 @@ namespace Allabex.Tests
 		[Fact]
 		public void ObjectMethodsPermissionDescriptionParamsAndExec()
 		{
-			// the demo database registers no method without parameters: one that lists the event categories
-			Exec(site, "insert into OBJECT_METHODS (obj_code, obj_method, access, descr, sql_params, proc) values (@p0, @p1, 2, @p2, null, @p3)",
-				"ELM", "Categories", "Категории событий", "ELM_SELECTCATEGORIES");
 			foreach (bool direct in Both)
 			{
 				Use(site, direct);

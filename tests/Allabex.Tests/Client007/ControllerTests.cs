@@ -79,10 +79,6 @@ namespace Allabex.Tests
 		[Fact]
 		public void NavigatorMenusAndDictionary()
 		{
-			// the demo database describes no dictionary's schema: the clients' one
-			Exec(site, "exec set_val @p0, 'OBJECT_ALIASES', 0, @p1", "DICT_CLIENTS", "<cAlias><r order=\"1\"><ca>CLIENTS</ca><key>LINK</key><tname>CLIENTS</tname></r></cAlias>");
-			Exec(site, "exec set_val @p0, 'GRID_SETTINGS', 0, @p1", "DICT_CLIENTS", "<g><c n=\"NAME\" o=\"1\" w=\"200\"/></g>");
-			Exec(site, "insert into LIST_COLUMNS (OBJ, FIELD_DATA, TITLE) values (@p0, 'NAME', @p1)", "DICT_CLIENTS", "Наименование");
 			foreach (bool direct in Both)
 			{
 				Use(site, direct);

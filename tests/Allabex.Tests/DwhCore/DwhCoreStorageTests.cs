@@ -8,6 +8,7 @@ namespace Allabex.Tests
 	/// <summary>
 	/// What 006 and 007 keep on disk: user settings (user.config) and the local object cache.
 	/// </summary>
+	[Collection("Site")] // CoreSettings and the local cache are shared with the client tests there
 	public class DwhCoreStorageTests
 	{
 		[Fact]
