@@ -109,6 +109,8 @@ namespace Allabex.Tests
 			doc.Rows[1].Delete();
 			data.Tables.Add("LOG").Columns.Add("X");
 			data.Tables["LOG"].Rows.Add("skipped");
+			data.Tables.Add("alias").Columns.Add("X");
+			data.Tables["alias"].Rows.Add("skipped");
 
 			Assert.Equal(new[] {
 				"INSERT INTO #Table ([calias],[nosync]) values ('DOC','false')",
