@@ -29,6 +29,12 @@ namespace Allabex.Tests
 
 		public string Noise(Json json) => Noise(json.AsInteger);
 
+		public string LogRequest(Json json)
+		{
+			Allabex.ASP.Server.RequestLogger.LogRequest(json.AsString, HttpContext.Current);
+			return json.AsString;
+		}
+
 		public static string Noise(int length) => Convert.ToBase64String(Enumerable.Range(0, length).Select(i => (byte)(i * 7919 % 251 ^ i >> 3)).ToArray());
 	}
 }

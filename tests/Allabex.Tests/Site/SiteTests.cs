@@ -166,6 +166,16 @@ namespace Allabex.Tests
 		}
 
 		[Fact]
+		public void RequestLoggerAppendsTheRequestToItsFile()
+		{
+			Assert.Equal("\"logs/request.log\"", Call("?class=" + Module + "&method=LogRequest(\"logs/request.log\")").Text);
+			string log = File.ReadAllText(Path.Combine(site.SiteRoot, "logs", "request.log"));
+			Assert.Contains("GET /app.ashx?class=", log);
+			Assert.Contains("User-Agent: curl/7.88", log);
+			Assert.Equal(306, Call("?class=" + Module + "&method=LogRequest(\"\")").Status);
+		}
+
+		[Fact]
 		public void UnregisteredSessionReachesMethodWithoutSession()
 		{
 			Assert.Equal("\"s1\"", Call("?session=unknown&method=CacheInsert(\"s1\")").Text);
