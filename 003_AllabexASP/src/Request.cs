@@ -1446,7 +1446,7 @@ namespace Allabex.ASP
 
         private byte[] FileHeader(UploadingFile file, string boundary)
         {
-            // multipart lines end in CRLF on every platform; each part after the first needs one before its boundary
+            // multipart lines end in CRLF on every platform; each part starts with one (before the first it is the preamble)
             string header = "\r\n" + string.Format("--{0}", boundary) + "\r\n" +
                 string.Format("{0}: {1}; name=\"{2}\"; filename=\"{3}\"", "Content-Disposition", "form-data", file.Name, file.FileName) + "\r\n" +
                 string.Format("{0}: {1}", "Content-Type", file.ContentType) + "\r\n" +

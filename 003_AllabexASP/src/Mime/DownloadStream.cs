@@ -8,14 +8,6 @@ namespace Allabex.ASP.Mime
     /// </summary>
     public class DownloadStream : ProgressStream
     {
-        /// <summary>
-        /// Открывает файл для скачивания клиентом.
-        /// </summary>
-        public DownloadStream(string filePath)
-            : this(File.OpenRead(filePath), Path.GetFileName(filePath))
-        {
-        }
-
         /// <param name="stream">Поток данных; закрывается вместе с объектом.</param>
         /// <param name="name">Имя файла.</param>
         public DownloadStream(Stream stream, string name)

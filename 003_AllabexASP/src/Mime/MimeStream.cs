@@ -9,16 +9,6 @@ namespace Allabex.ASP.Mime
     /// </summary>
     public class MimeStream : ProgressStream
     {
-        /// <summary>
-        /// Открывает файл для отдачи клиенту.
-        /// </summary>
-        /// <param name="filePath">Путь к файлу.</param>
-        /// <param name="saveAsFile">Отдать как файл для сохранения.</param>
-        public MimeStream(string filePath, bool saveAsFile)
-            : this(File.OpenRead(filePath), Path.GetFileName(filePath), saveAsFile)
-        {
-        }
-
         /// <param name="stream">Поток данных; закрывается вместе с объектом.</param>
         /// <param name="name">Имя файла.</param>
         /// <param name="saveAsFile">Отдать как файл для сохранения.</param>

@@ -13,9 +13,6 @@ namespace Allabex.ASP.Mime
         /// </summary>
         public static string FindByFileExt(string fileExt)
         {
-            if (string.IsNullOrEmpty(fileExt))
-                return null;
-
             if (fileExt.IndexOf('.') < 0)
                 fileExt = "." + fileExt;
 
