@@ -1,5 +1,4 @@
 using System.IO;
-using System.Net;
 using System.Text;
 using Allabex.ASP;
 using Allabex.ASP.Serialization;
@@ -31,37 +30,18 @@ namespace Allabex.Tests
                 File.Copy(dll, Path.Combine(app, "bin", Path.GetFileName(dll)), true);
         }
 
-        byte[] Send(string path, byte[] body = null)
-        {
-            var request = (HttpWebRequest)WebRequest.Create(fixture.Url + path);
-            request.UserAgent = UserAgent.DotNET.Name;
-            request.AllowAutoRedirect = false; // Mono refuses the handler's error status 306 as a redirect
-            if (body != null)
-            {
-                request.Method = "POST";
-                using (var stream = request.GetRequestStream())
-                    stream.Write(body, 0, body.Length);
-            }
-            WebResponse response;
-            try { response = request.GetResponse(); }
-            catch (WebException ex) when (ex.Response != null) { response = ex.Response; }
-            using (response)
-            using (var ms = new MemoryStream())
-            {
-                response.GetResponseStream().CopyTo(ms);
-                return ms.ToArray();
-            }
-        }
+        // the request as curl sends it (SiteTests.Call), to app.ashx/<path>
+        byte[] Send(string path, byte[] body = null) => new SiteTests(fixture).Call(path, body).Body;
 
         [Fact]
         public void VersionedAppAnswersGetAndPost()
         {
             Deploy("Hosted_1");
-            Assert.Equal("\"k\"", Encoding.UTF8.GetString(Send("app.ashx/Hosted_1?method=CacheInsert(\"k\")")));
+            Assert.Equal("\"k\"", Encoding.UTF8.GetString(Send("/Hosted_1?method=CacheInsert(\"k\")")));
 
             var method = new ExecutionMethod { Name = "CacheInsert" };
             method.AddParam("Json", new Json("\"p\""));
-            var answer = Send("app.ashx/Hosted_1?format=binary&method=CacheInsert(\"k\")", Serializer.Binary.Serialize(method));
+            var answer = Send("/Hosted_1?format=binary&method=CacheInsert(\"k\")", Serializer.Binary.Serialize(method));
             Assert.Equal("p", Serializer.Binary.Deserialize<string>(answer));
         }
 
@@ -69,13 +49,13 @@ namespace Allabex.Tests
         public void AppWithoutVersionIsFound()
         {
             Deploy("Plain");
-            Assert.Equal("\"k\"", Encoding.UTF8.GetString(Send("app.ashx/Plain?method=CacheInsert(\"k\")")));
+            Assert.Equal("\"k\"", Encoding.UTF8.GetString(Send("/Plain?method=CacheInsert(\"k\")")));
         }
 
         [Fact]
         public void MissingAppAnswersError()
         {
-            var answer = Encoding.UTF8.GetString(Send("app.ashx/Missing_2?method=CacheInsert(\"k\")"));
+            var answer = Encoding.UTF8.GetString(Send("/Missing_2?method=CacheInsert(\"k\")"));
             Assert.Contains("Приложение \\\"Missing\\\" версии {2} не найдено.", answer);
         }
     }
