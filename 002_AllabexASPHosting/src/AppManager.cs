@@ -120,12 +120,12 @@ namespace Allabex.ASP.Hosting
     {
       if (string.IsNullOrEmpty(appVersion))
         return string.Format(
-          "{0}/{1}/",
+          "{0}/{1}",
           HostingEnvironment.ApplicationVirtualPath.TrimEnd('/'),
           appName);
       else
         return string.Format(
-          "{0}/{1}/",
+          "{0}/{1}",
           HostingEnvironment.ApplicationVirtualPath.TrimEnd('/'),
           appName + AppHostingConstants.APPNAMEVERSION_DELIMITER + appVersion);
     }

@@ -873,7 +873,7 @@ namespace Allabex.ASP.Server
 			catch (Exception ex)
 			{
 				string message = string.Format("Ошибка выполнения метода \"{0}\" класса \"{1}\".",
-					methodInfo, methodTypeInstance.GetType().AssemblyQualifiedName);
+					methodInfo, (methodTypeInstance?.GetType() ?? methodInfo.DeclaringType).AssemblyQualifiedName);
 
 				throw new Exception(message, ex);
 			}

@@ -102,7 +102,7 @@ namespace Allabex.ASP.Server {
         public static ServerSession RegisterSession(object sessionObject, string sessionID) {
             var httpSession = ExecutionContext.Current.HttpSession;
             var httpRequest = ExecutionContext.Current.HttpRequest;
-            ServerSession serverSession = new ServerSession(httpSession);
+            ServerSession serverSession = new ServerSession(httpSession, sessionID);
             serverSession.IsNew = true;
             serverSession.UserBrowser = httpRequest.Browser;
             serverSession.UserIdentity = httpRequest.LogonUserIdentity;

@@ -8,6 +8,7 @@ namespace Allabex.DwhCore.Exceptions
     /// <summary>
     /// Class IncorrectSqlResultException.
     /// </summary>
+    [Serializable]
     public class IncorrectSqlResultException : ApplicationException
     {
         #region Constructors

@@ -15,6 +15,7 @@ namespace Allabex.DwhCore.Exceptions
     /// <summary>
     /// Исключение Allabex.
     /// </summary>
+    [Serializable]
     public class KSException : System.Exception
     {
         /// <summary>

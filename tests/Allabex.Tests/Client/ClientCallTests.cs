@@ -32,6 +32,8 @@ namespace Allabex.Tests
 			Assert.Equal("kGET", aliased.Request<string>("CacheInsert", "kGET", DataFormat.Json));
 			Assert.Equal("bPOST", client.Request<string>("POST", null, "CacheInsert", new Json("\"bPOST\""), DataFormat.Binary));
 			Assert.Equal("kPOST", client.Request<string>("POST", typeof(ClientModule), "Key", "kPOST", DataFormat.Json));
+			var longText = ClientModule.Noise(3000); // 4000 characters: a GET longer than ASP.NET's default query string
+			Assert.Equal(longText, client.Request<string>(Params("GET", DataFormat.Json, "Key", longText)));
 			foreach (var http in new[] { "GET", "POST" })
 				Assert.Equal("x42", client.Request<string>(http, typeof(ClientModule), "Sum", new object[] { 41, "x" }, DataFormat.Binary));
 			Assert.Throws<ArgumentNullException>(() => ServiceClient.Create(null));

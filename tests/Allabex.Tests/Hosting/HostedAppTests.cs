@@ -1,5 +1,8 @@
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using Allabex.ASP;
 using Allabex.ASP.Serialization;
 using Xunit;
@@ -20,7 +23,8 @@ namespace Allabex.Tests
         }
 
         // deploys APPS/<folder> as a caller would: the site's own app.ashx, web.config and bin
-        void Deploy(string folder)
+        // (with sqlPort, the app's web.config names its own SQL server)
+        void Deploy(string folder, int sqlPort = 0)
         {
             var app = Path.Combine(fixture.SiteRoot, "APPS", folder);
             Directory.CreateDirectory(Path.Combine(app, "bin"));
@@ -28,6 +32,11 @@ namespace Allabex.Tests
                 File.Copy(Path.Combine(fixture.SiteRoot, name), Path.Combine(app, name), true);
             foreach (var dll in Directory.GetFiles(Path.Combine(fixture.SiteRoot, "bin")))
                 File.Copy(dll, Path.Combine(app, "bin", Path.GetFileName(dll)), true);
+            if (sqlPort != 0)
+            {
+                string config = Path.Combine(app, "web.config");
+                File.WriteAllText(config, Regex.Replace(File.ReadAllText(config), @"127\.0\.0\.1,\d+;", "127.0.0.1," + sqlPort + ";"));
+            }
         }
 
         // the request as curl sends it (SiteTests.Call), to app.ashx/<path>
@@ -36,8 +45,14 @@ namespace Allabex.Tests
         [Fact]
         public void VersionedAppAnswersGetAndPost()
         {
-            Deploy("Hosted_1");
+            // CacheInsert opens the DevMSSQL connection of the app's own web.config: it reaches this listener
+            var server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            Deploy("Hosted_1", ((IPEndPoint)server.LocalEndpoint).Port);
+            var connected = server.AcceptTcpClientAsync().ContinueWith(client => client.Result.Close());
             Assert.Equal("\"k\"", Encoding.UTF8.GetString(Send("/Hosted_1?method=CacheInsert(\"k\")")));
+            Assert.True(connected.Wait(10000));
+            server.Stop();
 
             var method = new ExecutionMethod { Name = "CacheInsert" };
             method.AddParam("Json", new Json("\"p\""));

@@ -56,6 +56,10 @@ namespace Allabex.Tests
 			var noAssembly = (ServiceResult)ObjectSerializer.Deserialize(service.Execute("", "x", "y", sql.ConnectionString, 30, "", false, null), typeof(ServiceResult));
 			Assert.True(noAssembly.error);
 			Assert.Contains("имя сборки", noAssembly.e.Message);
+			// the helper's own exception comes back in the result
+			var noSchema = Execute(service, sql.ConnectionString, typeof(DocumentSchemaHelper), "GetDocumentSchema", true, "NO_SUCH");
+			Assert.True(noSchema.error);
+			Assert.Equal("Датасет со схемой документа не содержит необходимого количества таблиц", noSchema.e.InnerException.Message);
 		}
 
 		[Fact]

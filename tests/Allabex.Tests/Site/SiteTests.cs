@@ -101,8 +101,10 @@ namespace Allabex.Tests
 			string alias = "mod" + Guid.NewGuid().ToString("N"), handler = Uri.EscapeDataString(typeof(Allabex.ASP.Server.AppServiceHandler).AssemblyQualifiedName);
 			Assert.Equal(200, Call("?format=binary&class=" + handler + "&method=RegisterModule(" + Base64(typeof(ClientModule).AssemblyQualifiedName, alias) + ")").Status);
 			Assert.Equal("a6", Serializer.Binary.Deserialize<string>(Call("?format=binary&class=" + alias + "&method=Sum(" + Base64(5, "a") + ")").Body));
-			// the same module twice is refused
-			Assert.Equal(306, Call("?format=binary&class=" + handler + "&method=RegisterModule(" + Base64(typeof(ClientModule).AssemblyQualifiedName, alias) + ")").Status);
+			// the same module twice is refused with the module's own message
+			var again = Call("?format=binary&debug&class=" + handler + "&method=RegisterModule(" + Base64(typeof(ClientModule).AssemblyQualifiedName, alias) + ")");
+			Assert.Equal(306, again.Status);
+			Assert.Contains("уже зарегистрирован", Serializer.Binary.Deserialize<ServiceError>(again.Body).FullMessage);
 		}
 
 		[Fact]
