@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Xml.Linq;
+using static SqlServerStandIn.Sql;
 
 namespace SqlServerStandIn
 {
@@ -171,8 +172,6 @@ namespace SqlServerStandIn
 			Db.Function("GetClassificatorGUID", (s, a) => Guid("CLASSIFICATORS", a[0]));
 			Db.Function("GetDataSourceGUID", (s, a) => Guid("DATA_SOURCES", a[0]));
 		}
-
-		static bool Eq(object a, object b) { return Sql.Cmp(a, b) == 0; }
 
 		static object Guid(string table, object link)
 		{

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using static SqlServerStandIn.Sql;
 
 namespace SqlServerStandIn
 {
@@ -37,7 +38,7 @@ namespace SqlServerStandIn
 			Db.Procedure("ELM_SELECTEVENTS", "@RECCOUNT,@PAGENO,@RECINPAGE,@PERIODSTART,@PERIODEND,@EVENTTYPE,@CATEGORY,@PCNAME,@USERNAME,@MESSAGE,@OBJECT,@ACTION,@SORT_COLUMN,@SORT_ORDER,@WITHNOLOCK", c =>
 			{
 				DataTable t = Db.Table("EVENTS");
-				List<DataRow> rows = Period(c).Where(r => (c.Int("@EVENTTYPE") ?? 0) <= 0 || Sql.Cmp(r["TYPE"], c["@EVENTTYPE"]) == 0).ToList();
+				List<DataRow> rows = Period(c).Where(r => (c.Int("@EVENTTYPE") ?? 0) <= 0 || Sql.Eq(r["TYPE"], c["@EVENTTYPE"])).ToList();
 				foreach (string f in new[] { "CATEGORY", "PCNAME", "USERNAME", "MESSAGE", "OBJECT", "ACTION" })
 				{
 					string v = c.Str("@" + f);
@@ -77,14 +78,14 @@ namespace SqlServerStandIn
 				if (c.Int("@nMode") != 5) throw new SqlError("Режим " + c["@nMode"] + " не поддерживается.");
 				string cond = c.Str("@nCondition");
 				DataTable t = Db.Table("SYS_ACTIONS"), r = t.Clone();
-				foreach (DataRow x in Db.Rows(t).Where(x => string.IsNullOrEmpty(cond) || Sql.Cmp(x["CONDITION"], cond) == 0)) r.ImportRow(x);
+				foreach (DataRow x in Db.Rows(t).Where(x => string.IsNullOrEmpty(cond) || Sql.Eq(x["CONDITION"], cond))) r.ImportRow(x);
 				c.Result(r);
 			});
 
 			// The type of the logged-in user (UserTypeEnum), 0 when it has none.
 			Db.Procedure("admin_get_user_type", "@nUserType", c =>
 			{
-				DataRow u = Db.Rows(Db.Table("USERS")).FirstOrDefault(r => Sql.Cmp(r["NAME"], c.S.User) == 0);
+				DataRow u = Db.Rows(Db.Table("USERS")).FirstOrDefault(r => Sql.Eq(r["NAME"], c.S.User));
 				c["@nUserType"] = u == null ? 0 : Sql.Val(u["USER_TYPE"]) ?? 0;
 			});
 
@@ -100,7 +101,7 @@ namespace SqlServerStandIn
 			// Runs the method's procedure with the parameters the client joined into @Parms (SQL literals).
 			Db.Procedure("OM_ExecuteObjectMethod", "@ObjectName,@MethodName,@Parms", c =>
 			{
-				DataRow m = Db.Rows(Db.Table("OBJECT_METHODS")).FirstOrDefault(r => Sql.Cmp(r["obj_code"], c["@ObjectName"]) == 0 && Sql.Cmp(r["obj_method"], c["@MethodName"]) == 0);
+				DataRow m = Db.Rows(Db.Table("OBJECT_METHODS")).FirstOrDefault(r => Sql.Eq(r["obj_code"], c["@ObjectName"]) && Sql.Eq(r["obj_method"], c["@MethodName"]));
 				if (m == null) throw new SqlError("Метод " + c["@ObjectName"] + "." + c["@MethodName"] + " не зарегистрирован.");
 				c.S.Run("exec " + m["proc"] + " " + c.Str("@Parms"), new Into { C = c });
 			});
@@ -126,8 +127,6 @@ namespace SqlServerStandIn
 				c.Row("NAME,VERSION,RET_CODE,LICENSE", Val("PROJECT", "TITLE"), Val("PROJECT", "VERSION"), -1, "Лицензия не найдена.");
 			});
 		}
-
-		static bool Eq(object a, object b) { return Sql.Cmp(a, b) == 0; }
 
 		static object Val(string obj, string prop) { return Db.Func(null, "get_val", new object[] { obj, prop, 0 }); }
 

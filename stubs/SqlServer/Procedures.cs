@@ -26,7 +26,7 @@ namespace SqlServerStandIn
 				if (ver == null || !Db.Rows(Db.Table("REPORT_VERSIONS")).Any(r => Convert.ToInt32(r["VERID"]) == ver))
 					throw new SqlError("Версия отчёта " + ver + " не найдена.", 50000);
 				DataTable t = Db.Table("BIN_REPORTS");
-				DataRow row = Db.Rows(t).FirstOrDefault(r => Convert.ToInt32(r["VERID"]) == ver && Sql.Cmp(r["REPORT_NAME"], name) == 0);
+				DataRow row = Db.Rows(t).FirstOrDefault(r => Convert.ToInt32(r["VERID"]) == ver && Sql.Eq(r["REPORT_NAME"], name));
 				if (row == null) { row = t.NewRow(); row["VERID"] = ver; row["REPORT_NAME"] = name; t.Rows.Add(row); }
 				row["DATA"] = c["@vData"] ?? DBNull.Value;
 				c.Count = 1;
@@ -42,8 +42,8 @@ namespace SqlServerStandIn
 
 		static DataRow Prop(object obj, object prop, object user)
 		{
-			var rows = Db.Rows(Db.Table("PROPS")).Where(r => Sql.Cmp(r["OBJ"], obj) == 0 && Sql.Cmp(r["PROP"], prop) == 0).ToList();
-			return rows.FirstOrDefault(r => Sql.Val(r["USERS"]) == null ? user == null : Sql.Cmp(r["USERS"], user) == 0);
+			var rows = Db.Rows(Db.Table("PROPS")).Where(r => Sql.Eq(r["OBJ"], obj) && Sql.Eq(r["PROP"], prop)).ToList();
+			return rows.FirstOrDefault(r => Sql.Val(r["USERS"]) == null ? user == null : Sql.Eq(r["USERS"], user));
 		}
 
 		static object GetVal(object obj, object prop, object user)

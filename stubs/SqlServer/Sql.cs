@@ -245,13 +245,12 @@ namespace SqlServerStandIn
 				else src = run ? Table(n) : null;
 				if (Eat("as") || Word) p++;
 			}
-			int wp = -1;
-			if (Eat("where")) { wp = p; Dry(); }
+			int wp = Where();
 			int end = p;
 			DataTable res = null;
 			if (run)
 			{
-				var m = (src == null ? new List<DataRow> { null } : Db.Rows(src)).Where(r => wp < 0 || Match(r, wp)).ToList();
+				var m = (src == null ? new List<DataRow> { null } : Db.Rows(src)).Where(r => Match(r, wp)).ToList();
 				var rows = new List<List<object>>();
 				if (agg) { grp = m; cur = m.FirstOrDefault(); p = lp; rows.Add(Items(null, null, src)); }
 				else foreach (DataRow r in m)
@@ -325,8 +324,18 @@ namespace SqlServerStandIn
 			return vals;
 		}
 
+		/// <summary>[where condition], parsed dry; gives the condition's position for Match, -1 when there is none.</summary>
+		int Where()
+		{
+			if (!Eat("where")) return -1;
+			int wp = p;
+			Dry();
+			return wp;
+		}
+
 		bool Match(DataRow r, int wp)
 		{
+			if (wp < 0) return true;
 			cur = r;
 			p = wp;
 			return Yes(Expr());
@@ -342,8 +351,8 @@ namespace SqlServerStandIn
 		void Insert()
 		{
 			Eat("into");
-			DataTable tb = run ? Table(Name()) : null;
-			if (!run) Name();
+			string tn = Name();
+			DataTable tb = run ? Table(tn) : null;
 			var cols = new List<string>();
 			if (Eat("(")) { do cols.Add(Name()); while (Eat(",")); Need(")"); }
 			var rows = new List<List<object>>();
@@ -379,19 +388,18 @@ namespace SqlServerStandIn
 
 		void Update()
 		{
-			DataTable tb = run ? Table(Name()) : null;
-			if (!run) Name();
+			string tn = Name();
+			DataTable tb = run ? Table(tn) : null;
 			Need("set");
 			int sp = p;
 			do { Name(); Need("="); Dry(); } while (Eat(","));
-			int wp = -1;
-			if (Eat("where")) { wp = p; Dry(); }
+			int wp = Where();
 			int end = p;
 			if (run)
 			{
 				DataRow sc = cur;
 				int n = 0;
-				foreach (DataRow r in Db.Rows(tb).Where(r => wp < 0 || Match(r, wp)).ToList())
+				foreach (DataRow r in Db.Rows(tb).Where(r => Match(r, wp)).ToList())
 				{
 					cur = r;
 					p = sp;
@@ -409,15 +417,14 @@ namespace SqlServerStandIn
 		void Delete()
 		{
 			Eat("from");
-			DataTable tb = run ? Table(Name()) : null;
-			if (!run) Name();
-			int wp = -1;
-			if (Eat("where")) { wp = p; Dry(); }
+			string tn = Name();
+			DataTable tb = run ? Table(tn) : null;
+			int wp = Where();
 			int end = p;
 			if (run)
 			{
 				DataRow sc = cur;
-				List<DataRow> m = Db.Rows(tb).Where(r => wp < 0 || Match(r, wp)).ToList();
+				List<DataRow> m = Db.Rows(tb).Where(r => Match(r, wp)).ToList();
 				foreach (DataRow r in m) r.Delete();
 				cur = sc;
 				o.Count(0xC4, m.Count);
@@ -665,6 +672,7 @@ namespace SqlServerStandIn
 		}
 
 		public static object Val(object v) { return v is DBNull ? null : v; }
+		public static bool Eq(object a, object b) { return Cmp(a, b) == 0; }
 		static bool Yes(object v) { return v is bool && (bool)v; }
 		static bool No(object v) { return v is bool && !(bool)v; }
 

@@ -130,7 +130,7 @@ namespace SqlServerStandIn
 			throw new SqlError("Parameter type 0x" + c.ToString("X2") + " is not supported here.", 50000);
 		}
 
-		static readonly DateTime D1900 = new DateTime(1900, 1, 1);
+		internal static readonly DateTime D1900 = new DateTime(1900, 1, 1);
 
 		static DateTime Date3(BinaryReader r)
 		{
@@ -190,7 +190,6 @@ namespace SqlServerStandIn
 	/// <summary>Builds a token stream.</summary>
 	class W : BinaryWriter
 	{
-		static readonly DateTime D1900 = new DateTime(1900, 1, 1);
 		public W() : base(new MemoryStream()) { }
 		public byte[] Bytes { get { return ((MemoryStream)BaseStream).ToArray(); } }
 		public void U(string s) { Write(Encoding.Unicode.GetBytes(s ?? "")); }
@@ -271,8 +270,8 @@ namespace SqlServerStandIn
 					break;
 				case 0x6F:
 					DateTime d = (DateTime)Sql.Conv(v, typeof(DateTime));
-					if (t.L == 4) { Write((ushort)(d.Date - D1900).Days); Write((ushort)d.TimeOfDay.TotalMinutes); break; }
-					int days = (d.Date - D1900).Days, ticks = (int)Math.Round(d.TimeOfDay.Ticks / 10000 * 0.3);
+					if (t.L == 4) { Write((ushort)(d.Date - Ty.D1900).Days); Write((ushort)d.TimeOfDay.TotalMinutes); break; }
+					int days = (d.Date - Ty.D1900).Days, ticks = (int)Math.Round(d.TimeOfDay.Ticks / 10000 * 0.3);
 					if (ticks >= 25920000) { days++; ticks = 0; }
 					Write(days);
 					Write(ticks);

@@ -2,7 +2,6 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Text.RegularExpressions;
 using Allabex.ASP;
 using Allabex.ASP.Serialization;
 using Xunit;
@@ -35,7 +34,7 @@ namespace Allabex.Tests
             if (sqlPort != 0)
             {
                 string config = Path.Combine(app, "web.config");
-                File.WriteAllText(config, Regex.Replace(File.ReadAllText(config), @"127\.0\.0\.1,\d+;", "127.0.0.1," + sqlPort + ";"));
+                File.WriteAllText(config, File.ReadAllText(config).Replace(fixture.ConnectionString, SqlFixture.ConnectionStringFor(sqlPort)));
             }
         }
 

@@ -50,7 +50,12 @@ namespace Allabex.DwhCore.Configuration.KSLocalSettingsProvider
     /// </summary>
     public static String UserLocalPath
     {
-      get { return Path.Combine(ApplicationFolder(Application.ProductName), BksUserName.Replace('\\', Path.DirectorySeparatorChar)); }
+      get { return ProfileFolder(Application.ProductName); }
+    }
+
+    private static String ProfileFolder(String product)
+    {
+      return Path.Combine(ApplicationFolder(product), BksUserName.Replace('\\', Path.DirectorySeparatorChar));
     }
 
     private static String ApplicationFolder(String product)
@@ -67,7 +72,7 @@ namespace Allabex.DwhCore.Configuration.KSLocalSettingsProvider
     {
       get
       {
-        String folder = IsUserProfileSettings ? Path.Combine(ApplicationFolder(productName), BksUserName.Replace('\\', Path.DirectorySeparatorChar)) : ApplicationFolder(productName);
+        String folder = IsUserProfileSettings ? ProfileFolder(productName) : ApplicationFolder(productName);
         return Path.Combine(folder, ConfigFileName);
       }
     }
