@@ -320,9 +320,11 @@ namespace Allabex.ASP
 
         public string RequestUrl(RequestParams requestParams)
         {
-            // The current SessionID is stamped onto the passed params object, which mutates the
-            // caller's instance.
+            // The current SessionID and hosted app are stamped onto the passed params object, as
+            // the client's requests do, which mutates the caller's instance.
             requestParams.SessionID = SessionID;
+            requestParams.AppName = AppName;
+            requestParams.AppVersion = AppVersion;
             return Allabex.ASP.Request<Stream>.CreateUrl(ConnectionParams, requestParams);
         }
 

@@ -136,9 +136,6 @@ namespace Allabex.ASP.Connection
         {
             if (settings == null) return false;
             if (!(settings is ProxyConnectionSettingsConfigurationElement)) return false;
-            // This calls the base settings comparison; if that matches, true is returned before
-            // the flags are compared, so two elements that differ only in the flags compare equal.
-            if (base.Equals(settings)) return true;
             var newSettings = settings as ProxyConnectionSettingsConfigurationElement;
 
             if (

@@ -70,12 +70,12 @@ namespace Allabex.ASP.IO
       Stream = stream;
 
       // For a seekable stream the window starts at the current position, not at 0, and Length is
-      // the full stream length. A stream already advanced to byte 100 of 1000 therefore gets
-      // Offset 100 and Length 1000.
+      // what is left from there. A stream already advanced to byte 100 of 1000 therefore gets
+      // Offset 100 and Length 900.
       if (stream.CanSeek)
       {
         fOffset = stream.Position;
-        fLength = stream.Length;
+        fLength = stream.Length - stream.Position;
       }
 
       if (string.IsNullOrEmpty(fileName))

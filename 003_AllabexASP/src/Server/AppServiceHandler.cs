@@ -1229,10 +1229,10 @@ namespace Allabex.ASP.Server
 
 				if (ResponseContext.Range.IsMultipart)
 				{
-					HttpResponse.Output.Write("--<q1w2e3r4t5y6u7i8o9p0>");
-					HttpResponse.Output.Write($"{"Content-Type"}: {contextType}");
-					HttpResponse.Output.Write($"{"Content-Range"}: bytes {ResponseContext.Range.StartRangeBytes[i]}-{ResponseContext.Range.EndRangeBytes[i]}/{ResponseContext.Range.Length}");
-					HttpResponse.Output.WriteLine();
+					HttpResponse.Output.Write("--<q1w2e3r4t5y6u7i8o9p0>\r\n");
+					HttpResponse.Output.Write($"{"Content-Type"}: {contextType}\r\n");
+					HttpResponse.Output.Write($"{"Content-Range"}: bytes {ResponseContext.Range.StartRangeBytes[i]}-{ResponseContext.Range.EndRangeBytes[i]}/{ResponseContext.Range.Length}\r\n");
+					HttpResponse.Output.Write("\r\n");
 				}
 
 				var buffer = new byte[ResponseBufferSize];
@@ -1244,7 +1244,13 @@ namespace Allabex.ASP.Server
 					HttpResponse.OutputStream.Write(buffer, 0, n);
 					HttpResponse.Flush();
 				}
+
+				if (ResponseContext.Range.IsMultipart)
+					HttpResponse.Output.Write("\r\n");
 			}
+
+			if (ResponseContext.Range.IsMultipart)
+				HttpResponse.Output.Write("--<q1w2e3r4t5y6u7i8o9p0>--\r\n");
 		}
 
 		protected virtual void OnProcessRequestError(Exception error)

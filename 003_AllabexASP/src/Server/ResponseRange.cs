@@ -153,9 +153,9 @@ namespace Allabex.ASP.Server
           context.ResponseContext.Range = responseRange;
         }
 
-        var methodName = context.HttpRequest.QueryString[RequestParamsNames.METHOD];
-        // The entity tag is the Base64 form of the ASCII bytes of the method name taken from the
-        // query string; for a method named Ping it is UGluZw==. UTF8Encoding.ASCII is the static
+        var methodName = context.ExecutionMethod.Name;
+        // The entity tag is the Base64 form of the ASCII bytes of the name of the called method;
+        // for a method named Ping it is UGluZw==. UTF8Encoding.ASCII is the static
         // Encoding.ASCII reached through a derived class. The tag is recomputed even for a reused
         // range object, overwriting any tag set earlier.
         responseRange.EntityTag = Convert.ToBase64String(System.Text.UTF8Encoding.ASCII.GetBytes(methodName));
@@ -500,10 +500,11 @@ namespace Allabex.ASP.Server
     public void ComputeContentLength()
     {
       // Sums the bytes of every range as end minus start plus one, so 0-99 counts as 100. For a
-      // multipart answer each range also adds the 53-character boundary string, the ContentType
-      // length, the digit counts of its start, its end and Length, and 49. The total then gains
-      // one more boundary string plus 8. With Length 100, ContentType text/plain and ranges 0-9
-      // and 20-29, this gives 127 + 129 + 61 = 317.
+      // multipart answer each range also adds the 22-character boundary, the ContentType
+      // length, the digit counts of its start, its end and Length, and 49 for the fixed text and
+      // line breaks of its headers and data. The total then gains the closing delimiter, one more
+      // boundary plus 6. With Length 100, ContentType text/plain and ranges 0-9 and 20-29, this
+      // gives 96 + 98 + 28 = 222.
       long contentLength = 0;
       for (int k = 0; k < StartRangeBytes.Length; k++)
       {
@@ -511,7 +512,7 @@ namespace Allabex.ASP.Server
 
         if (IsMultipart)
         {
-          contentLength += "multipart/byteranges; boundary=<q1w2e3r4t5y6u7i8o9p0>".Length
+          contentLength += "<q1w2e3r4t5y6u7i8o9p0>".Length
                           + (string.IsNullOrEmpty(ContentType) ? 0 : ContentType.Length)
                           + StartRangeBytes[k].ToString().Length
                           + EndRangeBytes[k].ToString().Length
@@ -522,7 +523,7 @@ namespace Allabex.ASP.Server
 
       if (IsMultipart)
       {
-        contentLength += "multipart/byteranges; boundary=<q1w2e3r4t5y6u7i8o9p0>".Length + 8;
+        contentLength += "<q1w2e3r4t5y6u7i8o9p0>".Length + 6;
       }
 
       ContentLength = contentLength;

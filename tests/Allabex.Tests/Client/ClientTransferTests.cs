@@ -35,6 +35,7 @@ namespace Allabex.Tests
 			Assert.Equal("a.txt:A", client.Request<string>(typeof(ClientModule), "Upload", new UploadingFile(a), DataFormat.Json));
 			Assert.Equal("a.txt:A", client.Request<string>(typeof(ClientModule), "Upload", new FileInfo(a), DataFormat.Binary));
 			Assert.EndsWith(":S", client.Request<string>(typeof(ClientModule), "Upload", new MemoryStream(Encoding.UTF8.GetBytes("S")), DataFormat.Json));
+			Assert.EndsWith(":IP", client.Request<string>(typeof(ClientModule), "Upload", new MemoryStream(Encoding.UTF8.GetBytes("SKIP")) { Position = 2 }, DataFormat.Json));
 			Assert.Equal("a.txt:A,b.txt:B", client.Request<string>(typeof(ClientModule), "Uploads", new UploadingDirectory(dir), DataFormat.Json));
 			var withNote = ClientCallTests.Params("POST", DataFormat.Json, "Upload", "n", new FileInfo(a));
 			withNote.Method.ZipParams = Zip.Auto;
@@ -71,6 +72,9 @@ namespace Allabex.Tests
 				try { client.Request(request); } catch (RequestException) { }
 				Assert.Equal(new Uri(url).AbsoluteUri, request.HttpRequest.RequestUri.AbsoluteUri);
 			}
+			client.AppName = "Hosted";
+			client.AppVersion = "1";
+			Assert.StartsWith(site.Url + "app.ashx/Hosted_1?", client.RequestUrl(typeof(ClientModule), "Sum", new object[] { 5, "u" }, DataFormat.Json));
 		}
 
 		[Fact]
@@ -84,6 +88,10 @@ namespace Allabex.Tests
 			var connection = ConnectionParams.CreateFromConfigSettings(settings);
 			Assert.Equal(7, connection.Timeout);
 			Assert.Equal("k8", ServiceClient.Create(connection, "proxied").Request<string>("CacheInsert", "k8", DataFormat.Json));
+			var proxy = (ProxyConnectionSettingsConfigurationElement)settings.Proxy.Copy();
+			Assert.True(settings.Proxy.Equals(proxy));
+			proxy.BypassProxyOnLocal = true;
+			Assert.False(settings.Proxy.Equals(proxy));
 			settings.Timeout = -1;
 			Assert.IsType<ArgumentException>(Assert.Throws<Exception>(() => ConnectionParams.CreateFromConfigSettings(settings)).InnerException);
 		}

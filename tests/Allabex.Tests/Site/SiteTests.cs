@@ -146,6 +146,16 @@ namespace Allabex.Tests
 				System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(r.Headers, new object[] { "Range", "bytes=-10" }));
 			Assert.Equal(206, tail.Status);
 			Assert.Equal(Enumerable.Range(90, 10).Select(i => (byte)i), tail.Body);
+			var two = Call(query, setup: r => { r.AddRange(0, 4); r.AddRange(10, 14); });
+			Assert.Equal(206, two.Status);
+			Assert.Equal("multipart/byteranges; boundary=<q1w2e3r4t5y6u7i8o9p0>", two.Headers["Content-Type"]);
+			Assert.Equal(two.Body.Length.ToString(), two.Headers["Content-Length"]);
+			string Part(int start) => "--<q1w2e3r4t5y6u7i8o9p0>\r\nContent-Type: application/octet-stream\r\nContent-Range: bytes " + start + "-" + (start + 4) + "/100\r\n\r\n"
+				+ new string(Enumerable.Range(start, 5).Select(i => (char)i).ToArray()) + "\r\n";
+			Assert.Equal(Part(0) + Part(10) + "--<q1w2e3r4t5y6u7i8o9p0>--\r\n", Encoding.GetEncoding(28591).GetString(two.Body));
+			var bare = Call("?class=" + Module + "&Download(100)", setup: r => r.AddRange(0, 9));
+			Assert.Equal(206, bare.Status);
+			Assert.Equal(head.Body, bare.Body);
 		}
 
 		[Fact]

@@ -154,15 +154,14 @@ namespace Allabex.ASP.Core.Extensions
         }
 
         /// <summary>
-        /// Largeint maps to Int32 here, not Int64, so a value above Int32.MaxValue will not fit the
-        /// type returned. Blob maps to String.
+        /// Largeint maps to Int64, as in the DbType and SqlDbType maps. Blob maps to String.
         /// </summary>
         public static System.Type ConvertToType(this Allabex.ASP.Core.Data.FieldType fieldType)
         {
             switch (fieldType)
             {
                 case Allabex.ASP.Core.Data.FieldType.Largeint:
-                    return typeof(System.Int32);
+                    return typeof(System.Int64);
                 case Allabex.ASP.Core.Data.FieldType.String:
                     return typeof(System.String);
                 case Allabex.ASP.Core.Data.FieldType.DateTime:
