@@ -78,6 +78,7 @@ namespace Allabex.DwhCore.DomainObjects
             result.SelectedImage = icon;
             result.ParentCode = parentCode;
             result.PluginName = execute;
+            result.HotKey = hotkey;
             result.NodeStyle = (style == "3") ?
                 UINodeStyle.BUTTONTOOL :	// Кнопка
                 UINodeStyle.BUTTON;			// Закладка

@@ -239,7 +239,7 @@ namespace Allabex.DwhCore.Utils
         throw new ArgumentException(Resources.DelimiterNotSpecified);
       }
 
-      var items = source.Where(n => !object.Equals(n, default(T))).Select(n => n.ToString()).ToArray();
+      var items = source.Where(n => n != null).Select(n => n.ToString()).ToArray();
 
       return string.Join(separator, items);
     }

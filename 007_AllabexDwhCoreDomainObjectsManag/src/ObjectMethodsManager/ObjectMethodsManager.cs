@@ -310,7 +310,7 @@ namespace Allabex.DwhCore.DomainObjectsManagers.ObjectMethodsManager
                     if (i > 0)
                         ar.Append(", ");
 
-                    desc = pdef[i].Split(' ');
+                    desc = pdef[i].Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                     if (desc.Length < 2)
                         throw new Exception(string.Format("Параметр операции <{0}> не распознан.", pdef[i]));
                      

@@ -72,6 +72,7 @@ namespace Allabex.Tests
 				object[] pars = Methods.GetMethodParams("DOC_ORDER", "List", new ParamProvider());
 				Assert.Equal(new object[] { "DOC_ORDER", 1 }, pars);
 				Assert.Equal(2, ((DataTable)Methods.ExecMethod("DOC_ORDER", "List", pars)).Rows.Count);
+				Assert.Equal(2, ((DataTable)Methods.ExecMethod("DOC_ORDER", "Orders", pars)).Rows.Count);
 				Assert.Null(Methods.GetMethodParams("ELM", "Categories", null));
 				Assert.NotEmpty(((DataTable)Methods.ExecMethod("ELM", "Categories")).Rows);
 				Assert.Equal("Количество заданных параметров (1) не соответствует вызываемой операции (2)",

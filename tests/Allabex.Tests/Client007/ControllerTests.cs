@@ -88,6 +88,7 @@ namespace Allabex.Tests
 				menu.BuildDataModel();
 				Assert.Equal(new[] { "MENU_FILE", "MENU_ABOUT" }, Codes(menu.MainMenu.Items));
 				Assert.Equal(new[] { "MENU_ELM", "MENU_EXIT" }, Codes(menu.MainMenu.Items[0].Items));
+				Assert.Equal("Ctrl+J", menu.MainMenu.Items[0].Items[0].HotKey);
 
 				var tree = new TreeController();
 				Assert.Equal("Невозможно выполнить неинициализированную команду.", Error(tree.BuildDataModel));

@@ -44,6 +44,7 @@ namespace Allabex.Tests
 			Assert.Equal("x%20y", query["b"]);
 			Assert.Equal(query, StringHelper.BuildQuery(query).ParseQuery());
 			Assert.Equal("a=1&b=2", StringHelper.BuildQuery(new NameValueCollection { { "a", "1" }, { "b", "2" } }));
+			Assert.Equal("1,0,2", new[] { 1, 0, 2 }.ToString(","));
 		}
 
 		[Fact]
