@@ -1206,7 +1206,7 @@ namespace Allabex.ASP.Server
 			if (ResponseContext.Range.IsMultipart)
 			{
 				HttpResponse.AppendHeader("ETag", $"\"{ResponseContext.Range.EntityTag}\"");
-				HttpResponse.ContentType = "multipart/byteranges; boundary=<q1w2e3r4t5y6u7i8o9p0>";
+				HttpResponse.ContentType = "multipart/byteranges; boundary=" + ResponseRange.Boundary;
 			}
 
 			else
@@ -1229,7 +1229,7 @@ namespace Allabex.ASP.Server
 
 				if (ResponseContext.Range.IsMultipart)
 				{
-					HttpResponse.Output.Write("--<q1w2e3r4t5y6u7i8o9p0>\r\n");
+					HttpResponse.Output.Write($"--{ResponseRange.Boundary}\r\n");
 					HttpResponse.Output.Write($"{"Content-Type"}: {contextType}\r\n");
 					HttpResponse.Output.Write($"{"Content-Range"}: bytes {ResponseContext.Range.StartRangeBytes[i]}-{ResponseContext.Range.EndRangeBytes[i]}/{ResponseContext.Range.Length}\r\n");
 					HttpResponse.Output.Write("\r\n");
@@ -1250,7 +1250,7 @@ namespace Allabex.ASP.Server
 			}
 
 			if (ResponseContext.Range.IsMultipart)
-				HttpResponse.Output.Write("--<q1w2e3r4t5y6u7i8o9p0>--\r\n");
+				HttpResponse.Output.Write($"--{ResponseRange.Boundary}--\r\n");
 		}
 
 		protected virtual void OnProcessRequestError(Exception error)

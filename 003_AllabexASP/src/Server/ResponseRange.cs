@@ -19,6 +19,11 @@ namespace Allabex.ASP.Server
   public class ResponseRange
   {
     /// <summary>
+    /// Разделитель частей ответа multipart/byteranges.
+    /// </summary>
+    public const string Boundary = "<q1w2e3r4t5y6u7i8o9p0>";
+
+    /// <summary>
     /// Возвращает новый экземпляр класса <see cref="ResponseRange"/>.
     /// </summary>
     /// <param name="requestRange">Заголовок запроса.</param>
@@ -512,7 +517,7 @@ namespace Allabex.ASP.Server
 
         if (IsMultipart)
         {
-          contentLength += "<q1w2e3r4t5y6u7i8o9p0>".Length
+          contentLength += Boundary.Length
                           + (string.IsNullOrEmpty(ContentType) ? 0 : ContentType.Length)
                           + StartRangeBytes[k].ToString().Length
                           + EndRangeBytes[k].ToString().Length
@@ -523,7 +528,7 @@ namespace Allabex.ASP.Server
 
       if (IsMultipart)
       {
-        contentLength += "<q1w2e3r4t5y6u7i8o9p0>".Length + 6;
+        contentLength += Boundary.Length + 6;
       }
 
       ContentLength = contentLength;
