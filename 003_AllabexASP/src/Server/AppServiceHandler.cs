@@ -1259,7 +1259,8 @@ namespace Allabex.ASP.Server
 			{
 				Logger.LogError(error);
 
-				if (Context.Test)
+				// подробности ошибки (test, debug) видны только там, где сайт не скрывает ошибки (customErrors)
+				if (Context.Test && !HttpContext.IsCustomErrorEnabled)
 				{
 					var message = "Ошибка!" + Environment.NewLine + Environment.NewLine;
 
@@ -1295,7 +1296,7 @@ namespace Allabex.ASP.Server
 					if (dataFormat.Equals(DataFormat.Binary.ToString(), StringComparison.CurrentCultureIgnoreCase))
 						dataFormatType = DataFormat.Binary;
 
-					if (Context.Debug == false)
+					if (Context.Debug == false || HttpContext.IsCustomErrorEnabled)
 					{
 						serviceError.FullMessage = serviceError.Message;
 						serviceError.StackTrace = "";

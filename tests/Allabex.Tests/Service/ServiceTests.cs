@@ -35,6 +35,8 @@ namespace Allabex.Tests
 			Assert.Equal(18456, error.Number);
 		}
 
+		public class NotACommand { public static int Built; public NotACommand() { Built++; } public void Run() { } }
+
 		[Fact]
 		public void ExecuteRunsTheHelper()
 		{
@@ -56,6 +58,9 @@ namespace Allabex.Tests
 			var noAssembly = (ServiceResult)ObjectSerializer.Deserialize(service.Execute("", "x", "y", sql.ConnectionString, 30, "", false, null), typeof(ServiceResult));
 			Assert.True(noAssembly.error);
 			Assert.Contains("имя сборки", noAssembly.e.Message);
+			// only command methods run: a type without one is not even constructed
+			Assert.True(Execute(service, sql.ConnectionString, typeof(NotACommand), "Run", false).error);
+			Assert.Equal(0, NotACommand.Built);
 			// the helper's own exception comes back in the result
 			var noSchema = Execute(service, sql.ConnectionString, typeof(DocumentSchemaHelper), "GetDocumentSchema", true, "NO_SUCH");
 			Assert.True(noSchema.error);

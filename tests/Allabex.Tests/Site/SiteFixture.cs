@@ -43,6 +43,7 @@ namespace Allabex.Tests
 worker_processes 1; daemon off; pid {0}/nginx.pid; error_log {0}/error.log;
 events {{ worker_connections 64; }}
 http {{ access_log off; client_body_temp_path {0}/body; client_max_body_size 100m;
+  map $http_x_client_address $client {{ """" $remote_addr; default $http_x_client_address; }}
   server {{ listen 127.0.0.1:{1}; root {2};
     location / {{
       fastcgi_split_path_info ^(.+?\.(?:ashx|asmx))(/.*)$;
@@ -50,6 +51,7 @@ http {{ access_log off; client_body_temp_path {0}/body; client_max_body_size 100
       include /etc/nginx/fastcgi_params;
       fastcgi_param SCRIPT_FILENAME $document_root$fastcgi_script_name;
       fastcgi_param PATH_INFO $fastcgi_path_info;
+      fastcgi_param REMOTE_ADDR $client;
     }} }} }}", RunDir, SitePort, SiteRoot, FastCgiPort));
 			Run("nginx", "-c \"" + Path.Combine(RunDir, "nginx.conf") + "\"");
 

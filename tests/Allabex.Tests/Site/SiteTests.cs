@@ -70,6 +70,12 @@ namespace Allabex.Tests
 		{
 			Assert.Equal("\"k1\"", Call("?method=CacheInsert(\"k1\")").Text);
 			Assert.Equal("\"k2\"", Call("?method=CacheInsert(\"k2\")").Text);
+			// CacheInsert closes its connection each time: the pool keeps one to the stand-in, not one a call
+			Func<int> open = () => System.Net.NetworkInformation.IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections()
+				.Count(c => c.State == System.Net.NetworkInformation.TcpState.Established && site.ConnectionString.Contains("," + c.RemoteEndPoint.Port + ";"));
+			int before = open();
+			for (int i = 0; i < 5; i++) Call("?method=CacheInsert(\"k" + i + "\")");
+			Assert.True(open() - before <= 1);
 		}
 
 		[Fact]
@@ -120,6 +126,9 @@ namespace Allabex.Tests
 			var report = Call("?method=Nope(\"x\")&test");
 			Assert.Contains("Сборка ядра  : \"Allabex.ASP", report.Text);
 			Assert.Contains("не найден", report.Text);
+			// a client on another machine (the fixture's X-Client-Address) gets neither the report nor the stack trace
+			Action<HttpWebRequest> remote = r => r.Headers["X-Client-Address"] = "203.0.113.10";
+			Assert.Equal("", Serializer.Json.Deserialize<ServiceError>(Call("?method=Nope(\"x\")&test&debug", setup: remote).Text).StackTrace);
 		}
 
 		[Fact]

@@ -10,8 +10,8 @@ namespace Fest.Asp {
 
                 try {
                     string connectionString = System.Web.Configuration.WebConfigurationManager.ConnectionStrings["DevMSSQL"].ConnectionString;
-                    System.Data.SqlClient.SqlConnection cn = new System.Data.SqlClient.SqlConnection(connectionString);
-                    cn.Open();
+                    using (System.Data.SqlClient.SqlConnection cn = new System.Data.SqlClient.SqlConnection(connectionString))
+                        cn.Open();
                 }
                 catch {}
                 

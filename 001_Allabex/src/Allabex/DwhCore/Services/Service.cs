@@ -86,6 +86,12 @@ namespace Allabex.DwhCore.Services {
 					throw;
 				}
 
+				// выполняются только методы команд: с единственным параметром CommandArguments
+				if (typeInstance == null || typeInstance.GetMethod(methodName, new [] {typeof(CommandArguments)}) == null) {
+					Loggers.Main.Error("Не найден метод команды " + typeName + "." + methodName);
+					throw new Exception("Не найден метод команды " + typeName + "." + methodName);
+				}
+
 				object inst = null; 
 				try {
 					inst = Activator.CreateInstance(typeInstance);
