@@ -134,11 +134,12 @@ namespace Allabex.DwhCore.DomainObjects
                                         lValue = "'" + lValue + "'";
                                     }
                                     if (ltype == typeof(DBNull)
-                                        || ltype == typeof(String))
+                                        || ltype == typeof(String)
+                                        || ltype == typeof(Boolean))
                                     {
                                         lValue = "'" + lValue + "'";
                                     }
-                                    if (ltype == typeof(Decimal))
+                                    if (ltype == typeof(Decimal) || ltype == typeof(Double) || ltype == typeof(Single))
                                     {
                                         lValue = lValue.Replace(',', '.');
                                         decimal dec;

@@ -38,7 +38,8 @@ namespace Allabex.DwhCore.DomainObjects
                 SqlDbType providerType = (SqlDbType)row["ProviderType"];
                 int columnSize = (int)row["ColumnSize"];
 
-                if (providerType == SqlDbType.VarChar || providerType == SqlDbType.VarBinary || providerType == SqlDbType.Char)
+                if (providerType == SqlDbType.VarChar || providerType == SqlDbType.VarBinary || providerType == SqlDbType.Char
+                    || providerType == SqlDbType.NVarChar || providerType == SqlDbType.NChar || providerType == SqlDbType.Binary)
                 {
                     // Sizes above 8000 can only be expressed as MAX. For example, a varchar of
                     // 2147483647 becomes VarChar(MAX), while a size of 50 becomes VarChar(50).

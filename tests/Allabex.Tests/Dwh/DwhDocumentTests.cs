@@ -1,8 +1,10 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.Linq;
 using System.Text;
+using Allabex.DwhCore.Data;
 using Allabex.DwhCore.Exceptions;
 using Allabex.DwhCore.DomainObjects;
 using Allabex.DwhCore.Utils;
@@ -117,6 +119,24 @@ namespace Allabex.Tests
 				"INSERT INTO #Table ([calias],[nosync]) values ('LOG','true')",
 				"INSERT INTO #DOC ([String],[Int32],[Decimal],[DateTime],[Byte[]],[Guid]) values ('O''Neil',null,5.00,CONVERT(DATETIME, '19000203', 104),0x01AB,'00000000-0000-0000-0000-000000000000')"
 			}, new Document { Data = data }.SQLScriptsInsert.Cast<string>());
+		}
+
+		[Fact]
+		public void SqlScriptsInsertRunsBooleanAndFractionalValuesUnderACommaCulture()
+		{
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("ru-RU");
+			try
+			{
+				var data = new DataSet();
+				DataTable t = data.Tables.Add("T");
+				t.Columns.Add("B", typeof(bool));
+				t.Columns.Add("F", typeof(double));
+				t.Rows.Add(true, 1.5);
+				string script = "CREATE TABLE #T ([b] Bit,[f] Float)\n" + new Document { Data = data }.SQLScriptsInsert[0] + "\nselect * from #T";
+				Assert.Equal(new object[] { true, 1.5 }, QueryHelper.ExecuteDataSet(sql.ConnectionString, 30, script).Tables[0].Rows[0].ItemArray);
+			}
+			finally { CultureInfo.CurrentCulture = culture; }
 		}
 
 		[Fact]

@@ -22,10 +22,11 @@ namespace Allabex.Tests
 			schema.Rows.Add("Text", (int)SqlDbType.VarChar, int.MaxValue, 0, 0);
 			schema.Rows.Add("Sum", (int)SqlDbType.Decimal, 17, 18, 2);
 			schema.Rows.Add("Id", (int)SqlDbType.Int, 4, 10, 0);
+			schema.Rows.Add("Title", (int)SqlDbType.NVarChar, 100, 0, 0);
 
 			var table = new TableSchema(schema);
 
-			Assert.Equal("CREATE TABLE #T ([name] VarChar(50),[text] VarChar(MAX),[sum] Decimal(18,2),[id] Int)", table.SqlScriptCreate);
+			Assert.Equal("CREATE TABLE #T ([name] VarChar(50),[text] VarChar(MAX),[sum] Decimal(18,2),[id] Int,[title] NVarChar(100))", table.SqlScriptCreate);
 			Assert.Equal("Decimal(18,2)", table["SUM"]);
 		}
 	}
