@@ -197,14 +197,20 @@ namespace Allabex.DwhCore.DomainObjects
             }
 
             dv.RowFilter = "PROP_CODE = 'OBJECT_ALIASES'";
-            StringReader sr = new StringReader(dv[0]["VALUE"].ToString());
-            XmlSerializer serializer = new XmlSerializer(typeof(DataDescriptor));
-            documentSchema.DataDescriptor = (DataDescriptor)serializer.Deserialize(sr);
+            if (dv.Count > 0)
+            {
+                StringReader sr = new StringReader(dv[0]["VALUE"].ToString());
+                XmlSerializer serializer = new XmlSerializer(typeof(DataDescriptor));
+                documentSchema.DataDescriptor = (DataDescriptor)serializer.Deserialize(sr);
+            }
 
             dv.RowFilter = "PROP_CODE = 'GRID_SETTINGS'";
-            sr = new StringReader(dv[0]["VALUE"].ToString());
-            serializer = new XmlSerializer(typeof(GridSettings));
-            documentSchema.ListGridSettings = (GridSettings)serializer.Deserialize(sr);
+            if (dv.Count > 0)
+            {
+                StringReader sr = new StringReader(dv[0]["VALUE"].ToString());
+                XmlSerializer serializer = new XmlSerializer(typeof(GridSettings));
+                documentSchema.ListGridSettings = (GridSettings)serializer.Deserialize(sr);
+            }
         }
 
         private static ControlType GetControlType(string asptype)
@@ -321,7 +327,7 @@ namespace Allabex.DwhCore.DomainObjects
                 {
                     string value = (string)attributesEnum.Current;
                     value = Regex.Replace(value.Trim(' ', '"'), "px$", "");
-                    attributesDictionary.Add(key, value);
+                    attributesDictionary[key] = value;
                 }
             }
         }
