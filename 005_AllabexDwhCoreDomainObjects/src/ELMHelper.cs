@@ -19,15 +19,16 @@ namespace Allabex.DwhCore.DomainObjects
                 throw new ArgumentNullException("arguments");
             }
             
-            // An empty argument array skips this check, but the Arguments[0] access below then
-            // throws. So in practice 14 values are required, in the order the parameters are
-            // appended.
+            // An empty argument array skips this check and selects without filters; otherwise 14
+            // values are required, in the order the parameters are appended.
             if (arguments.Arguments.Length > 0 && arguments.Arguments.Length < 14)
             {
                 throw new ArgumentNullException("Не передано достаточное число параметров");
             }
-            // Doubles quotes in string arguments in place, which changes the caller's array.
-            // Non-string values are formatted without escaping.
+            // The values are copied, so doubling quotes below leaves the caller's array as it was.
+            arguments = new CommandArguments { ConnectionString = arguments.ConnectionString, CommandTimeout = arguments.CommandTimeout,
+                Arguments = arguments.Arguments.Length == 0 ? new object[14] : (object[])arguments.Arguments.Clone() };
+            // Doubles quotes in string arguments. Non-string values are formatted without escaping.
             for (int i = 0; i < arguments.Arguments.Length; i++)
             {
                 if (arguments.Arguments[i] != null && arguments.Arguments[i] is string)

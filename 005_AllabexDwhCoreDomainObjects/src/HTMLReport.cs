@@ -48,12 +48,11 @@ namespace Allabex.DwhCore.DomainObjects {
 
             /// <summary>
             /// A result string that IsNumber rejects (empty, "null", "na", text) becomes 0. A
-            /// fractional string such as "2.5" passes IsNumber but then makes Convert.ToInt32
-            /// throw.
+            /// fractional string such as "2.00" is read as a number and rounded to an integer.
             /// </summary>
             public HTMLReportData(string HTMLCode, string Result) {
                 this.HTMLCode = HTMLCode;
-                this.Result = IsNumber(Result) ? Convert.ToInt32(Result) : 0;
+                this.Result = IsNumber(Result) ? Convert.ToInt32(Convert.ToDouble(Result)) : 0;
             }
         }
 
@@ -302,7 +301,7 @@ namespace Allabex.DwhCore.DomainObjects {
                 switch (row["code"].ToString()) {
                     case "cRepResult":
                         if (IsNumber(row["value"].ToString()))
-                            return Convert.ToInt32(row["value"].ToString());
+                            return Convert.ToInt32(Convert.ToDouble(row["value"].ToString()));
                         break;
                 }
             }
