@@ -60,11 +60,19 @@ namespace Allabex.DwhCore.Data
             SqlConnection sqlConnection = new SqlConnection(connectionString);
 
             sqlConnection.Open();
-            SqlCommand cmd = new SqlCommand(sqlStatement, sqlConnection);
+            try
+            {
+                SqlCommand cmd = new SqlCommand(sqlStatement, sqlConnection);
 
-            FireExecutingEvent("ExecuteDataReader", connectionString, sqlStatement);
+                FireExecutingEvent("ExecuteDataReader", connectionString, sqlStatement);
 
-            return cmd.ExecuteReader(CommandBehavior.CloseConnection);
+                return cmd.ExecuteReader(CommandBehavior.CloseConnection);
+            }
+            catch
+            {
+                sqlConnection.Close();
+                throw;
+            }
         }
 
         public static DataTable ExecuteDataTable(string connectionString, 

@@ -27,6 +27,18 @@ namespace Allabex.Tests
 		}
 
 		[Fact]
+		public void ReaderRefusedByTheEventHandlerGivesItsConnectionBack()
+		{
+			string single = sql.ConnectionString + ";Max Pool Size=1;Connect Timeout=5";
+			EventHandler<BaseQueryEventArgs> refuse = (s, e) => { if (e.CommandText == "select 2 as B") throw new InvalidOperationException("отказ"); };
+			QueryHelper.BeforeExecuting += refuse;
+			try { Assert.Throws<InvalidOperationException>(() => QueryHelper.ExecuteDataReader(single, "select 2 as B")); }
+			finally { QueryHelper.BeforeExecuting -= refuse; }
+			using (var reader = QueryHelper.ExecuteDataReader(single, "select 1 as A"))
+				Assert.True(reader.Read());
+		}
+
+		[Fact]
 		public void OpenConnectionKeepsTempTables()
 		{
 			using (var cn = new SqlConnection(sql.ConnectionString))
