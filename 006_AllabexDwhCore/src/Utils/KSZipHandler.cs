@@ -169,7 +169,7 @@ namespace Allabex.DwhCore.Utils
                     }
                     for (ZipEntry theEntry = s.GetNextEntry(); theEntry != null; theEntry = s.GetNextEntry())
                     {
-                        if (theEntry.Name.EndsWith(Path.DirectorySeparatorChar.ToString()))
+                        if (theEntry.IsDirectory)
                         {
                             // Каталог внутри zip-файла. Проверим, существует ли он на диске и создадим. 
                             // Вообще-то в zip-архиве можно создать пустой каталог и не положить туда файлов, 
