@@ -61,6 +61,8 @@ namespace Allabex.DwhCore.Utils
 
                 exception = exception.InnerException;
             }
+            if (exceptions.Length == 0)
+                exceptions.AppendLine(message);
             switch (exType)
             {
                 case KSExceptionType.Error:

@@ -47,6 +47,10 @@ namespace Allabex.Tests
 			Assert.Contains("Нет связи с сервером", seen);
 			Assert.DoesNotContain("Отправить сообщение", seen);
 			Assert.Contains("Ошибка " + mark, DwhUtilsTests.ReadDefaultLog());
+			// an ordinary exception: the caller's message is shown
+			Dialogs.Run(() => { ErrorHelper.ShowAndLogError("Файл не открыт", new FileNotFoundException("нет файла")); return 0; },
+				form => { seen = Texts(form); Dialogs.Click(form, "OK"); });
+			Assert.Contains("|Файл не открыт", seen);
 		}
 
 		[Fact]
