@@ -21,7 +21,7 @@ namespace Allabex.DwhCore.Plugins
     {
         /// <summary>
         /// Both delegates may be null for logging. argumentValueGetter is required only when the
-        /// plugin type has custom attributes, and pluginCallBack is handed to the plugin as it is.
+        /// plugin type has a PluginArgumentsAttribute, and pluginCallBack is handed to the plugin as it is.
         /// </summary>
         public static object Execute(string pluginName, ArgumentValueGetter argumentValueGetter, PluginCallBack pluginCallBack)
         {
@@ -45,9 +45,8 @@ namespace Allabex.DwhCore.Plugins
                 CoreSettings.App.IsOffline = false;
             }
             plugin.PluginCallBack = pluginCallBack;
-            // Inherited attributes are not included. The first attribute declared on the type must
-            // be the PluginArgumentsAttribute, because it is cast without a type check.
-            object[] attrs = plugin.GetType().GetCustomAttributes(false);
+            // Inherited attributes are not included; only the PluginArgumentsAttribute is read.
+            object[] attrs = plugin.GetType().GetCustomAttributes(typeof(PluginArgumentsAttribute), false);
             var al = new ArrayList();
             if (attrs.Length > 0)
             {
@@ -63,7 +62,7 @@ namespace Allabex.DwhCore.Plugins
             }
 
 
-            // A plugin with no attributes gets an empty list.
+            // A plugin without a PluginArgumentsAttribute gets an empty list.
             return plugin.Execute(al);
         }
 

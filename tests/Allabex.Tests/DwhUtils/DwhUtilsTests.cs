@@ -19,6 +19,7 @@ using Xunit;
 namespace Allabex.Tests
 {
 	/// <summary>A caller's plugin: PluginHandler loads it from the test assembly's file.</summary>
+	[Serializable, System.ComponentModel.Description("сумма")]
 	[PluginArguments("from, to")]
 	public class SumPlugin : IPlugin
 	{
