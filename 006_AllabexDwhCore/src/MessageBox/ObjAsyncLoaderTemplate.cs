@@ -1,8 +1,9 @@
 /*
  * Base class for loading data off the UI thread with a BackgroundWorker. A subclass implements
  * LoadDataProc, which runs on the worker thread with the arguments given to the constructor; its
- * result is stored for Data, and QueryComplete is then raised with null event arguments. If
- * LoadDataProc throws, Data is not updated and QueryComplete still fires. Calling StartQuery again
+ * result is stored for Data, and QueryComplete is then raised with the worker's completion
+ * arguments (RunWorkerCompletedEventArgs). If LoadDataProc throws, Data is not updated and
+ * QueryComplete still fires, with the exception in the arguments' Error. Calling StartQuery again
  * while the worker is busy makes RunWorkerAsync throw.
  */
 namespace Allabex.DwhCore.MessageBox
@@ -31,7 +32,7 @@ namespace Allabex.DwhCore.MessageBox
         void bgw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             if (h != null)                
-                h(this,null);
+                h(this,e);
         }
 
         void bgw_DoWork(object sender, DoWorkEventArgs e)

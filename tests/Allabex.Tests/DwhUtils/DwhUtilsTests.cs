@@ -248,6 +248,15 @@ class P { static void Main(string[] a) {
 				Assert.True(done.WaitOne(TimeSpan.FromSeconds(30)));
 				Assert.StartsWith("42@", (string)loader.Data);
 				Assert.NotEqual("42@" + Thread.CurrentThread.ManagedThreadId, loader.Data);
+				// a failed load passes its error on with the completion
+				var failing = new SumLoader(new object[] { 2, "x" });
+				Exception failure = null;
+				done.Reset();
+				failing.QueryComplete += (s, e) => { failure = (e as System.ComponentModel.AsyncCompletedEventArgs)?.Error; done.Set(); };
+				failing.Go.Set();
+				failing.StartQuery();
+				Assert.True(done.WaitOne(TimeSpan.FromSeconds(30)));
+				Assert.IsType<InvalidCastException>(failure);
 			}
 			finally { SynchronizationContext.SetSynchronizationContext(context); }
 		}
