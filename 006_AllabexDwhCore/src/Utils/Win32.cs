@@ -38,7 +38,7 @@ namespace Allabex.DwhCore.Utils
                    nYPos);
 
     [DllImport("shell32.dll", EntryPoint = "FindExecutable")]
-    private static extern long FindExecutableA(string lpFile, string lpDirectory,
+    private static extern IntPtr FindExecutableA(string lpFile, string lpDirectory,
                    StringBuilder lpResult);
 
     /// <summary>
@@ -74,20 +74,22 @@ namespace Allabex.DwhCore.Utils
     }
     public static bool DllRegister(string fileName)
     {
-      Process process = new Process();
-      process.StartInfo.FileName = "regsvr32.exe";
-      process.StartInfo.Arguments = String.Format(@"/s ""{0}""", Path.Combine(PathHelper.StartupPath, fileName));
+      using (Process process = new Process())
+      {
+        process.StartInfo.FileName = "regsvr32.exe";
+        process.StartInfo.Arguments = String.Format(@"/s ""{0}""", Path.Combine(PathHelper.StartupPath, fileName));
 
-      process.Start();
-      process.WaitForExit();
+        process.Start();
+        process.WaitForExit();
 
-      return process.ExitCode == 0;
+        return process.ExitCode == 0;
+      }
     }
     public static string FindExecutable(string fileName)
     {
       StringBuilder lpResult = new StringBuilder(1024);
 
-      long hInstance = FindExecutableA(fileName, String.Empty, lpResult);
+      long hInstance = FindExecutableA(fileName, String.Empty, lpResult).ToInt64();
 
       string result = hInstance >= 32 ? lpResult.ToString() : String.Empty;
 
