@@ -189,9 +189,8 @@ namespace Allabex.DwhCore.MessageBox {
             //Глобальные переносы строк
             if (message.Length > MaxStringWidth) {
                 var tstr = new StringBuilder();
-                // Each '\r' and '\n' splits separately, so a CRLF pair yields an empty piece,
-                // which becomes an extra blank line through AppendLine.
-                string[] strs = message.Split(new[] {'\n', '\r'});
+                // A CRLF pair splits as one line break, as do a lone '\r' and a lone '\n'.
+                string[] strs = message.Split(new[] {"\r\n", "\n", "\r"}, StringSplitOptions.None);
                 foreach (string strsst in strs) {
                     if (strsst.Length > MaxStringWidth) {
                         var count = 0;

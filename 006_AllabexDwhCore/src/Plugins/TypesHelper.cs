@@ -22,19 +22,19 @@ namespace Allabex.DwhCore.Plugins
         {
             if (string.IsNullOrEmpty(assemblyName))
             {
-                throw new ArgumentException("Не задано имя сборки.", assemblyName);
+                throw new ArgumentException("Не задано имя сборки.", "assemblyName");
             }
             if (string.IsNullOrEmpty(typeName))
             {
-                throw new ArgumentException("Не задано имя типа.", typeName);
+                throw new ArgumentException("Не задано имя типа.", "typeName");
             }
             if (string.IsNullOrEmpty(methodName))
             {
-                throw new ArgumentException("Не задано имя метода.", methodName);
+                throw new ArgumentException("Не задано имя метода.", "methodName");
             }
             if (string.IsNullOrEmpty(serviceURL))
             {
-                throw new ArgumentException("Не задан URL веб-сервиса", serviceURL);
+                throw new ArgumentException("Не задан URL веб-сервиса", "serviceURL");
             }
             Assembly assembly = Assembly.LoadFrom(assemblyName);
             if (assembly == null)
@@ -67,15 +67,15 @@ namespace Allabex.DwhCore.Plugins
         {
             if (string.IsNullOrEmpty(assemblyName))
             {
-                throw new ArgumentException("Не задано имя сборки.", assemblyName);
+                throw new ArgumentException("Не задано имя сборки.", "assemblyName");
             }
             if (string.IsNullOrEmpty(typeName))
             {
-                throw new ArgumentException("Не задано имя типа.", typeName);
+                throw new ArgumentException("Не задано имя типа.", "typeName");
             }
             if (string.IsNullOrEmpty(methodName))
             {
-                throw new ArgumentException("Не задано имя метода.", methodName);
+                throw new ArgumentException("Не задано имя метода.", "methodName");
             }
             Assembly assembly = Assembly.LoadFrom(assemblyName);
             if (assembly == null)

@@ -95,7 +95,7 @@ namespace Allabex.DwhCore.ResourcesHelper
         public static Icon LoadIcon(Type assemblyType, String iconName, Size iconSize)
         {
             Icon oIcon = LoadIcon(assemblyType, iconName);
-            return new Icon(oIcon, iconSize);
+            return oIcon != null ? new Icon(oIcon, iconSize) : null;
         }
 
         /// <summary>

@@ -29,7 +29,7 @@ namespace Allabex.DwhCore.Utils
                 Loggers.Main.Error("Ошибка при получении информации о методе " + methodName, e);
                 throw;
             }
-            return method.Invoke(instance, parameters);
+            return method == null ? null : method.Invoke(instance, parameters);
         }
 
         /// <summary>
