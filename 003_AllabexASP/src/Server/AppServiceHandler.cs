@@ -1398,6 +1398,15 @@ namespace Allabex.ASP.Server
 			ProcessRequestInternal(httpContext);
 			fCompletedSynchronously = false;
 
+			if (Context.Error != null)
+				OnProcessRequestError(Context.Error);
+
+			else if (((IAsyncResult)this).IsCompleted)
+			{
+				Context.CurrentStep = ProcessRequestStep.SendExecuteResult;
+				SendExecuteResult(Context.MethodResult);
+			}
+
 			callBack(this);
 
 			return this;

@@ -152,9 +152,9 @@ namespace Allabex.ASP.Server
                     for (int i = 0; i < nullParams.Length; i++)
                     {
                         string param = nullParams[i].TrimEnd('(', ')');
-                        // Any entry whose name, without trailing parentheses, is a prefix of the
-                        // rebuilt group is replaced by that group.
-                        if (masterParam.StartsWith(param))
+                        // Only the emptied group, its name followed by "()", is replaced by the
+                        // rebuilt group.
+                        if (nullParams[i] == param + "()")
                         {
                             nullParams[i] = masterParam;
                         }

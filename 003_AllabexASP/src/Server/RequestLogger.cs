@@ -51,6 +51,8 @@ namespace Allabex.ASP.Server {
 						throw new Exception("RequestLogger already initialized.");
 					}
 				}
+			} else {
+				throw new Exception("RequestLogger already initialized.");
 			}
 		}
 

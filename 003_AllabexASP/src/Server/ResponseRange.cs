@@ -405,8 +405,8 @@ namespace Allabex.ASP.Server
 
     /// <summary>
     /// Passes when the header is missing or is *. Otherwise any bytes= text is removed and the
-    /// value is split on commas. One of the pieces must equal EntityTag exactly, with no trimming
-    /// of spaces or quotes; if none does, the check throws.
+    /// value is split on commas. One of the pieces, without its spaces and quotes, must equal
+    /// EntityTag; if none does, the check throws.
     /// </summary>
     static bool CheckIfMatchHeader(ExecutionContext context)
     {
@@ -423,7 +423,7 @@ namespace Allabex.ASP.Server
       var items = value.Replace("bytes=", "").Split(',');
       foreach (var item in items)
       {
-        if (responseRange.EntityTag == item)
+        if (responseRange.EntityTag == item.Trim().Trim('"'))
         {
           return true;
         }
@@ -432,9 +432,9 @@ namespace Allabex.ASP.Server
     }
 
     /// <summary>
-    /// The value * throws, and a value with no matching piece passes. When a piece equals
-    /// EntityTag, that piece is echoed in an ETag header, the status is set to 304, and false is
-    /// returned so that Create drops the range.
+    /// The value * throws, and a value with no matching piece passes. When a piece, without its
+    /// spaces and quotes, equals EntityTag, that piece is echoed in an ETag header, the status is
+    /// set to 304, and false is returned so that Create drops the range.
     /// </summary>
     static bool CheckIfNoneMatchHeader(ExecutionContext context)
     {
@@ -456,9 +456,9 @@ namespace Allabex.ASP.Server
       var items = value.Replace("bytes=", "").Split(',');
       foreach (var item in items)
       {
-        if (responseRange.EntityTag == item)
+        if (responseRange.EntityTag == item.Trim().Trim('"'))
         {
-          context.HttpResponse.AppendHeader("ETag", item);
+          context.HttpResponse.AppendHeader("ETag", item.Trim());
           context.HttpResponse.StatusCode = 304;
           return false; //если тэги равны - нет смысла гонять данные!
         }

@@ -313,14 +313,17 @@ namespace Allabex.ASP.Server
 
                     // Disposes every disposable item and then empties the dictionary, so the
                     // session owns the items it holds.
-                    foreach (DictionaryEntry entry in items)
+                    lock (items.SyncRoot)
                     {
-                        if (entry.Value != null && entry.Value is IDisposable)
+                        foreach (DictionaryEntry entry in items)
                         {
-                            (entry.Value as IDisposable).Dispose();
+                            if (entry.Value != null && entry.Value is IDisposable)
+                            {
+                                (entry.Value as IDisposable).Dispose();
+                            }
                         }
+                        items.Clear();
                     }
-                    items.Clear();
                 }
 
                 disposed = true;

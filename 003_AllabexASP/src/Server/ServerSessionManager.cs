@@ -56,7 +56,7 @@ namespace Allabex.ASP.Server {
         public static SessionCollection RegisteredSessions {
             get {
                 if (m_Sessions == null) {
-                    m_Sessions = new SessionCollection();
+                    Interlocked.CompareExchange(ref m_Sessions, new SessionCollection(), null);
                 }
                 return m_Sessions;
             }

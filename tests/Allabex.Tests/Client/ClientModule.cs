@@ -14,6 +14,8 @@ namespace Allabex.Tests
 	{
 		public string Sum(int a, string b) => b + (a + 1);
 
+		public string ZipSum(int a, string b) => Sum(a, b);
+
 		// a GET sends one Json value, a POST the named parameters
 		public string Key(Json json) => json.RawString.StartsWith("{") ? json.As<Dictionary<string, string>>()["Param"] : json.AsString;
 
@@ -33,6 +35,27 @@ namespace Allabex.Tests
 		{
 			Allabex.ASP.Server.RequestLogger.LogRequest(json.AsString, HttpContext.Current);
 			return json.AsString;
+		}
+
+		// the handler's asynchronous entry point, run on a request of its own
+		public string Async(Json json)
+		{
+			var current = HttpContext.Current;
+			var output = new StringWriter();
+			HttpContext.Current = new HttpContext(new CurlRequest(json.AsString, output));
+			try
+			{
+				((Allabex.ASP.Server.IAsyncRequestHandler)new Fest.Asp.AppService()).ProcessRequestAsync(HttpContext.Current, r => { });
+				HttpContext.Current.Response.Flush();
+			}
+			finally { HttpContext.Current = current; }
+			return output.ToString();
+		}
+
+		class CurlRequest : System.Web.Hosting.SimpleWorkerRequest
+		{
+			public CurlRequest(string query, TextWriter output) : base("app.ashx", query, output) { }
+			public override string GetKnownRequestHeader(int index) => index == HeaderUserAgent ? "curl/7.88" : null;
 		}
 
 		public static string Noise(int length) => Convert.ToBase64String(Enumerable.Range(0, length).Select(i => (byte)(i * 7919 % 251 ^ i >> 3)).ToArray());

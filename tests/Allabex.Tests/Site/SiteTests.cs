@@ -102,6 +102,20 @@ namespace Allabex.Tests
 		}
 
 		[Fact]
+		public void FlagBeforeAMethodItPrefixes()
+		{
+			Assert.Equal("a6", Serializer.Binary.Deserialize<string>(Call("?format=binary&Zip&class=" + Module + "&ZipSum(" +
+				Uri.EscapeDataString(Serializer.Binary.ZipToBase64String(new object[] { 5, "a" })) + ")").Body));
+		}
+
+		[Fact]
+		public void AsyncEntryPointSendsTheResult()
+		{
+			var query = Uri.EscapeDataString("\"method=CacheInsert(\\\"a1\\\")\"");
+			Assert.Equal("\"\\\"a1\\\"\"", Call("?class=" + Module + "&method=Async(" + query + ")").Text);
+		}
+
+		[Fact]
 		public void RegisteredModuleIsCalledByAlias()
 		{
 			string alias = "mod" + Guid.NewGuid().ToString("N"), handler = Uri.EscapeDataString(typeof(Allabex.ASP.Server.AppServiceHandler).AssemblyQualifiedName);
@@ -165,6 +179,8 @@ namespace Allabex.Tests
 			var bare = Call("?class=" + Module + "&Download(100)", setup: r => r.AddRange(0, 9));
 			Assert.Equal(206, bare.Status);
 			Assert.Equal(head.Body, bare.Body);
+			string tag = "\"" + Convert.ToBase64String(Encoding.ASCII.GetBytes("Download")) + "\"";
+			Assert.Equal(304, Call(query, setup: r => { r.AddRange(0, 9); r.Headers["If-None-Match"] = "\"x\", " + tag; }).Status);
 		}
 
 		[Fact]
@@ -194,6 +210,9 @@ namespace Allabex.Tests
 			Assert.Contains("GET /app.ashx?class=", log);
 			Assert.Contains("User-Agent: curl/7.88", log);
 			Assert.Equal(306, Call("?class=" + Module + "&method=LogRequest(\"\")").Status);
+			// a caller's lock given after the logger was initialized is refused
+			Allabex.ASP.Server.RequestLogger.Initialize();
+			Assert.Throws<Exception>(() => Allabex.ASP.Server.RequestLogger.Initialize(new System.Threading.ReaderWriterLockSlim()));
 		}
 
 		[Fact]

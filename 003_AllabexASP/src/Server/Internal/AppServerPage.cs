@@ -17,11 +17,12 @@ namespace Allabex.ASP.Server.Internal
     {
       // GetManifestResourceStream returns null when the resource name is absent, and the
       // StreamReader constructor then throws ArgumentNullException.
-      StreamReader reader = new StreamReader(
+      using (StreamReader reader = new StreamReader(
         typeof(AppServerPage).Assembly.GetManifestResourceStream("Allabex.ASP.Server.Internal.appserver.html")
-        );
-
-      return reader.ReadToEnd();
+        ))
+      {
+        return reader.ReadToEnd();
+      }
     }
   }
 }
