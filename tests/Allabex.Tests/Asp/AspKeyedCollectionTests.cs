@@ -34,5 +34,13 @@ namespace Allabex.Tests
             Assert.False(items.Contains("k8"));
             Assert.Null(items["k8"]);
         }
+
+        [Fact]
+        public void ListAddReturnsTheNewIndex()
+        {
+            System.Collections.IList list = new ThreadSafeCollection<string>();
+            list.Add("a");
+            Assert.Equal(1, list.Add("a"));
+        }
     }
 }

@@ -52,5 +52,27 @@ namespace Allabex.Tests
                 Directory.Delete(dir, true);
             }
         }
+
+        [Fact]
+        public void UnpackReadOnlyEntries()
+        {
+            var ms = new MemoryStream();
+            using (var zip = new ZipOutputStream(ms))
+            {
+                zip.PutNextEntry(new ZipEntry("ro.txt") { ExternalFileAttributes = (int)FileAttributes.ReadOnly });
+                zip.PutNextEntry(new ZipEntry("ro/") { ExternalFileAttributes = (int)FileAttributes.ReadOnly });
+            }
+            var dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            try
+            {
+                Zip.UnpackArchive(ms.ToArray(), dir);
+                Assert.Equal(FileAttributes.ReadOnly, File.GetAttributes(Path.Combine(dir, "ro.txt")));
+                Assert.Equal(FileAttributes.ReadOnly | FileAttributes.Directory, File.GetAttributes(Path.Combine(dir, "ro")));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
     }
 }

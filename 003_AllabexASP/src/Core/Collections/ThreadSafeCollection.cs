@@ -32,7 +32,7 @@ namespace Allabex.ASP.Core.Collections {
         }
         public ThreadSafeCollection(IEnumerable<T> items, bool readOnly) : this() {
             if (readOnly) {
-                Items = new Collection<T>(items.ToList());
+                Items = new ReadOnlyCollection<T>(items.ToList());
             } else {
                 Items = new List<T>(items);
             }
@@ -63,7 +63,7 @@ namespace Allabex.ASP.Core.Collections {
 		/// </summary>
 		public virtual bool IsReadOnly {
             get {
-                return false;
+                return Items.IsReadOnly;
             }
 		}
 
@@ -212,8 +212,10 @@ namespace Allabex.ASP.Core.Collections {
 		/// <returns>Возвращает индекс <paramref name="item"/>.</returns>
 		public int Add(object item) {
 			var obj = (T)item;
-			Items.Add(obj);
-			return IndexOf(obj);
+			lock (SyncRoot) {
+				Items.Add(obj);
+				return Items.Count - 1;
+			}
 		}
 
 		/// <summary>

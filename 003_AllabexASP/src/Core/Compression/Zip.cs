@@ -136,6 +136,7 @@ namespace Allabex.ASP.Core.Compression
                                 if (directoryInfo.Exists == false)
                                 {
                                     directoryInfo.Create();
+                                    directoryInfo.Refresh();
                                 }
                                 if ((entry.ExternalFileAttributes & (int)FileAttributes.ReadOnly) == (int)FileAttributes.ReadOnly)
                                 {
@@ -171,6 +172,7 @@ namespace Allabex.ASP.Core.Compression
                                         offset += read;
                                     }
                                     File.WriteAllBytes(file, data);
+                                    fileNfo.Refresh();
                                     if ((entry.ExternalFileAttributes & (int)FileAttributes.ReadOnly) == (int)FileAttributes.ReadOnly)
                                     {
                                         fileNfo.Attributes = fileNfo.Attributes | FileAttributes.ReadOnly;

@@ -499,12 +499,11 @@ namespace Allabex.ASP.Core.Configuration
             if (base.Equals(settings)) return true;
             var newSettings = settings as BaseConnectionSettingsConfigurationElement;
 
-            // Compares ignoring case, including Password. A null field on the argument throws
-            // NullReferenceException.
+            // Compares ignoring case, including Password. A null field equals only null.
             if (
-                !newSettings.Address.Equals(Address, StringComparison.CurrentCultureIgnoreCase) ||
-                !newSettings.Login.Equals(Login, StringComparison.CurrentCultureIgnoreCase) ||
-                !newSettings.Password.Equals(Password, StringComparison.CurrentCultureIgnoreCase)
+                !string.Equals(newSettings.Address, Address, StringComparison.CurrentCultureIgnoreCase) ||
+                !string.Equals(newSettings.Login, Login, StringComparison.CurrentCultureIgnoreCase) ||
+                !string.Equals(newSettings.Password, Password, StringComparison.CurrentCultureIgnoreCase)
                 )
                 return false;
 

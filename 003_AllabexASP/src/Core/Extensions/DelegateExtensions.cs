@@ -36,10 +36,10 @@ namespace Allabex.ASP.Core.Extensions
                     if (syncObj.InvokeRequired)
                         syncObj.Invoke( eventHandler, new object[] { sender, e } );
                     else
-                        eventHandler.Method.Invoke( eventHandler.Target, new object[] { sender, e } );
+                        eventHandler.DynamicInvoke( sender, e );
                 }
                 else
-                    eventHandler.Method.Invoke( eventHandler.Target, new object[] { sender, e } );
+                    eventHandler.DynamicInvoke( sender, e );
             }
         }
 
@@ -70,7 +70,7 @@ namespace Allabex.ASP.Core.Extensions
         public static void InvokeDelegate( this Delegate action )
         {
             if (action != null)
-                action.Method.Invoke( action.Target, null );
+                action.DynamicInvoke();
         }
 
     }

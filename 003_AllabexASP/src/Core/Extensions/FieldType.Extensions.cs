@@ -14,7 +14,7 @@ namespace Allabex.ASP.Core.Extensions
     {
 
         /// <summary>
-        /// Date and DateTime both become DateTime, and WideString becomes VarChar like String. Any
+        /// Date and DateTime both become DateTime, and WideString becomes NVarChar. Any
         /// FieldType without a case, such as Time or Boolean, also falls back to VarChar.
         /// </summary>
         public static System.Data.SqlDbType ConvertToSqlDbType(this Allabex.ASP.Core.Data.FieldType fieldType)
@@ -45,7 +45,7 @@ namespace Allabex.ASP.Core.Extensions
                 case Allabex.ASP.Core.Data.FieldType.VarBytes:
                     return System.Data.SqlDbType.VarBinary;
                 case Allabex.ASP.Core.Data.FieldType.WideString:
-                    return System.Data.SqlDbType.VarChar;
+                    return System.Data.SqlDbType.NVarChar;
                 default:
                     return System.Data.SqlDbType.VarChar;
             }
@@ -154,7 +154,7 @@ namespace Allabex.ASP.Core.Extensions
         }
 
         /// <summary>
-        /// Largeint maps to Int64, as in the DbType and SqlDbType maps. Blob maps to String.
+        /// Largeint maps to Int64, as in the DbType and SqlDbType maps. Blob maps to byte[].
         /// </summary>
         public static System.Type ConvertToType(this Allabex.ASP.Core.Data.FieldType fieldType)
         {
@@ -171,7 +171,7 @@ namespace Allabex.ASP.Core.Extensions
                 case Allabex.ASP.Core.Data.FieldType.Currency:
                     return typeof(System.Decimal);
                 case Allabex.ASP.Core.Data.FieldType.Blob:
-                    return typeof(System.String);
+                    return typeof(System.Byte[]);
                 case Allabex.ASP.Core.Data.FieldType.Integer:
                     return typeof(System.Int32);
                 case Allabex.ASP.Core.Data.FieldType.Smallint:

@@ -63,12 +63,11 @@ namespace Allabex.ASP.Core.Extensions
         }
     
         /// <summary>
-        /// ASCII encoding turns non-ASCII characters into '?', so different texts can produce the
-        /// same hash.
+        /// UTF-8 keeps every character, and gives ASCII text the same bytes as ASCII encoding.
         /// </summary>
         public static string CalcMD5Hash(this string text)
         {
-            return CalcMD5Hash(text, Encoding.ASCII);
+            return CalcMD5Hash(text, Encoding.UTF8);
         }
 
         /// <summary>

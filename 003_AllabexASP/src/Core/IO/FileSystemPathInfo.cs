@@ -125,10 +125,12 @@ namespace Allabex.ASP.Core.IO
         /// </summary>
         public void Refresh()
         {
-            // Refresh only ever sets Exists, IsFile and IsDirectory to true. If the path is
-            // deleted, the old true values remain.
+            // Exists, IsFile, IsDirectory and Size start from false and 0, so a deleted or
+            // replaced path does not keep the values of the last call.
             FileInfo = new FileInfo(FullPath);
             DirectoryInfo = new DirectoryInfo(FullPath);
+            Exists = IsFile = IsDirectory = false;
+            Size = 0;
 
             if (FileInfo.Exists || DirectoryInfo.Exists)
             {
@@ -176,12 +178,11 @@ namespace Allabex.ASP.Core.IO
         }
 
         /// <summary>
-        /// The hash is case-sensitive, but Equals ignores case. Two paths that differ only by case
-        /// are equal yet may hash differently in a dictionary.
+        /// The hash ignores case as Equals does, so two paths that differ only by case hash alike.
         /// </summary>
         public override int GetHashCode()
         {
-            return FullPath.GetHashCode();
+            return StringComparer.CurrentCultureIgnoreCase.GetHashCode(FullPath);
         }
 
         public override bool Equals(object obj)
