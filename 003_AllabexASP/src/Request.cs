@@ -1170,7 +1170,7 @@ namespace Allabex.ASP
                     {
                         byte[] header = FileHeader(file, boundary);
                         progressStream.Write(header, 0, header.Length);
-                        StreamExtensions.CopyTo(file.Stream, progressStream);
+                        StreamExtensions.CopyTo(file.Stream, progressStream, file.Stream.CanSeek ? file.Length : long.MaxValue);
                     }
 
                     progressStream.Write(footer, 0, footer.Length);
@@ -1341,7 +1341,7 @@ namespace Allabex.ASP
                     {
                         byte[] header = FileHeader(file, boundary);
                         requestStream.Write(header, 0, header.Length);
-                        StreamExtensions.CopyTo(file.Stream, requestStream);
+                        StreamExtensions.CopyTo(file.Stream, requestStream, file.Stream.CanSeek ? file.Length : long.MaxValue);
                     }
                     requestStream.Write(footer, 0, footer.Length);
                 }

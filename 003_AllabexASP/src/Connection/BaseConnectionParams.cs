@@ -122,8 +122,8 @@ namespace Allabex.ASP.Connection
             Address.Host = info.GetString( "Host" );
             Address.Port = info.GetInt32( "Port" );
             Address.Path = info.GetString( "Path" );
-            Address.Query = info.GetString( "Query" );
-            Address.Fragment = info.GetString( "Fragment" );
+            Address.Query = info.GetString( "Query" ).TrimStart( '?' );
+            Address.Fragment = info.GetString( "Fragment" ).TrimStart( '#' );
             Address.UserName = info.GetString( "UserName" );
             Address.Password = info.GetString( "Password" );
         }
@@ -160,8 +160,8 @@ namespace Allabex.ASP.Connection
                 connParams.Address.Host = Address.Host;
                 connParams.Address.Port = Address.Port;
                 connParams.Address.Path = Address.Path;
-                connParams.Address.Query = Address.Query;
-                connParams.Address.Fragment = Address.Fragment;
+                connParams.Address.Query = Address.Query.TrimStart( '?' );
+                connParams.Address.Fragment = Address.Fragment.TrimStart( '#' );
                 connParams.Address.UserName = Address.UserName;
                 connParams.Address.Password = Address.Password;
             }

@@ -159,13 +159,11 @@ namespace Allabex.ASP.IO
     public long Length
     {
       get { return fLength; }
+      // Only the window changes; the request sends this many bytes of a seekable stream, and the
+      // stream itself is left as it is.
       set
       { 
         fLength = value;
-        if (Stream != null && Stream.CanSeek)
-        {
-          Stream.SetLength(fLength);
-        }
       }
     }
 

@@ -36,6 +36,8 @@ namespace Allabex.Tests
 			Assert.Equal("a.txt:A", client.Request<string>(typeof(ClientModule), "Upload", new FileInfo(a), DataFormat.Binary));
 			Assert.EndsWith(":S", client.Request<string>(typeof(ClientModule), "Upload", new MemoryStream(Encoding.UTF8.GetBytes("S")), DataFormat.Json));
 			Assert.EndsWith(":IP", client.Request<string>(typeof(ClientModule), "Upload", new MemoryStream(Encoding.UTF8.GetBytes("SKIP")) { Position = 2 }, DataFormat.Json));
+			File.WriteAllText(Path.Combine(site.RunDir, "c.txt"), "SKIP");
+			Assert.Equal("c.txt:SK", client.Request<string>(typeof(ClientModule), "Upload", new UploadingFile(Path.Combine(site.RunDir, "c.txt")) { Length = 2 }, DataFormat.Binary));
 			Assert.Equal("a.txt:A,b.txt:B", client.Request<string>(typeof(ClientModule), "Uploads", new UploadingDirectory(dir), DataFormat.Json));
 			var withNote = ClientCallTests.Params("POST", DataFormat.Json, "Upload", "n", new FileInfo(a));
 			withNote.Method.ZipParams = Zip.Auto;

@@ -35,14 +35,17 @@ namespace Allabex.ASP.Core.Extensions
         }
 
         /// <summary>
-        /// Скопировать данные из потока <paramref name="fromStream"/> в поток <paramref name="toStream"/>
+        /// Скопировать данные (не более <paramref name="length"/> байтов) из потока <paramref name="fromStream"/> в поток <paramref name="toStream"/>
         /// </summary>
-        public static void CopyTo( Stream fromStream, Stream toStream )
+        public static void CopyTo( Stream fromStream, Stream toStream, long length = long.MaxValue )
         {
             var buffer = new byte[81920];
             int count;
-            while ((count = fromStream.Read( buffer, 0, buffer.Length )) > 0)
+            while (length > 0 && (count = fromStream.Read( buffer, 0, (int)Math.Min( buffer.Length, length ) )) > 0)
+            {
                 toStream.Write( buffer, 0, count );
+                length -= count;
+            }
         }
 
         /// <summary>
