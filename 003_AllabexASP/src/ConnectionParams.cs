@@ -136,8 +136,8 @@ namespace Allabex.ASP
                 connParams.Address.Host = Address.Host;
                 connParams.Address.Port = Address.Port;
                 connParams.Address.Path = Address.Path;
-                connParams.Address.Query = Address.Query;
-                connParams.Address.Fragment = Address.Fragment;
+                connParams.Address.Query = Address.Query.TrimStart( '?' );
+                connParams.Address.Fragment = Address.Fragment.TrimStart( '#' );
                 connParams.Address.UserName = Address.UserName;
                 connParams.Address.Password = Address.Password;
 
