@@ -36,9 +36,9 @@ namespace Allabex.ASP.Serialization
     {
         public class Binary
         {
-            private static Encoding m_StringEncoding = DefaultStringEncoding;
+            private static Encoding m_StringEncoding = Encoding.GetEncoding(28591);
             /// <summary>
-            /// Кодировка бинарных данных преобразованных в строку. По умолчанию Unicode (UTF-8).
+            /// Кодировка бинарных данных преобразованных в строку. По умолчанию ISO-8859-1: каждый байт - один символ, строка читается обратно без потерь.
             /// </summary>
             public static Encoding StringEncoding
             {

@@ -118,7 +118,7 @@ namespace Allabex.ASP.Serialization
                             }
                             else
                             {
-                                dataRow[column] = value;
+                                dataRow[column] = row[column.ColumnName].ToObject(column.DataType);
                             }
                         }
 
@@ -335,15 +335,8 @@ namespace Allabex.ASP.Serialization
                 try
                 {
                     byte[] data;
-                    if (obj is byte[])
-                    {
-                        data = (byte[])obj;
-                    }
-                    else
-                    {
-                        var str = Serialize(obj);
-                        data = StringEncoding.GetBytes(str);
-                    }
+                    var str = Serialize(obj);
+                    data = StringEncoding.GetBytes(str);
                     var zipData = Core.Compression.Zip.Pack(data);
                     var bytearray = new ByteArray(zipData);
 

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Data;
 using System.IO;
 using Allabex.ASP;
 using Allabex.ASP.Core.Extensions;
@@ -54,6 +56,23 @@ namespace Allabex.Tests
             var values = new object[] { 1, "two" };
             var query = zip ? Serializer.Binary.ZipToBase64String(values) : Serializer.Binary.SerializeToBase64String(values);
             Assert.Equal(values, zip ? Serializer.Binary.UnzipBase64String<object[]>(query) : Serializer.Binary.DeserializeBase64String<object[]>(query));
+            var text = zip ? Serializer.Binary.ZipToEncodeString(values) : Serializer.Binary.SerializeToEncodeString(values);
+            Assert.Equal(values, zip ? Serializer.Binary.UnzipEncodeString<object[]>(text) : Serializer.Binary.DeserializeEncodeString<object[]>(text));
+        }
+
+        [Fact]
+        public void BytesAndTableThroughJson()
+        {
+            var bytes = new byte[] { 0, 200, 7 };
+            Assert.Equal(bytes, Serializer.Json.Unzip<byte[]>(Serializer.Json.Zip(bytes)));
+
+            var table = new DataTable("T");
+            table.Columns.Add("Data", typeof(byte[]));
+            table.Columns.Add("ID", typeof(Guid));
+            table.Rows.Add(bytes, Guid.NewGuid());
+            var row = Serializer.Json.Deserialize<DataTable>(Serializer.Json.Serialize(table)).Rows[0];
+            Assert.Equal(bytes, row["Data"]);
+            Assert.Equal(table.Rows[0]["ID"], row["ID"]);
         }
     }
 }
