@@ -94,6 +94,7 @@ namespace Allabex.ASP
             set
             {
                 RawString = Serialize(value);
+                ResetCache();
             }
         }
         /// <summary>
@@ -112,6 +113,7 @@ namespace Allabex.ASP
             set
             {
                 RawString = Serialize(value);
+                ResetCache();
             }
         }
         /// <summary>
@@ -130,6 +132,7 @@ namespace Allabex.ASP
             set
             {
                 RawString = Serialize(value);
+                ResetCache();
             }
         }
         /// <summary>
@@ -148,6 +151,7 @@ namespace Allabex.ASP
             set
             {
                 RawString = Serialize(value);
+                ResetCache();
             }
         }
         /// <summary>
@@ -166,6 +170,7 @@ namespace Allabex.ASP
             set
             {
                 RawString = Serialize(value);
+                ResetCache();
             }
         }
         /// <summary>
@@ -184,6 +189,7 @@ namespace Allabex.ASP
             set
             {
                 RawString = Serialize(value);
+                ResetCache();
             }
         }
         /// <summary>
@@ -202,6 +208,7 @@ namespace Allabex.ASP
             set
             {
                 RawString = Serialize(value);
+                ResetCache();
             }
         }
         /// <summary>
@@ -220,6 +227,7 @@ namespace Allabex.ASP
             set
             {
                 RawString = Serialize(value);
+                ResetCache();
             }
         }
         /// <summary>
@@ -238,6 +246,7 @@ namespace Allabex.ASP
             set
             {
                 RawString = Serialize(value);
+                ResetCache();
             }
         }
         /// <summary>
@@ -256,6 +265,7 @@ namespace Allabex.ASP
             set
             {
                 RawString = Serialize(value);
+                ResetCache();
             }
         }
         /// <summary>
@@ -274,6 +284,7 @@ namespace Allabex.ASP
             set
             {
                 RawString = Serialize(value);
+                ResetCache();
             }
         }
         public IDictionary<string, object> AsDictionary
@@ -289,6 +300,7 @@ namespace Allabex.ASP
             set
             {
                 RawString = Serialize(value);
+                ResetCache();
             }
         }
         /// <summary>
@@ -304,7 +316,7 @@ namespace Allabex.ASP
                 {
                     return AsDictionary[key];
                 }
-                catch
+                catch (Exception) when (!IsDictionary)
                 {
                     return AsObject;
                 }
@@ -362,7 +374,7 @@ namespace Allabex.ASP
                 {
                     return (T)(object)RawStream;
                 }
-                if (RawStream != null)
+                if (RawStream != null && RawString == null)
                     RawString = RawStream.ReadString(true);
                 return Serializer.Json.Deserialize<T>(RawString);
             }
@@ -385,6 +397,8 @@ namespace Allabex.ASP
                 {
                     return (T)(object)RawStream;
                 }
+                if (RawStream != null && RawString == null)
+                    RawString = RawStream.ReadString(true);
                 return Serializer.Json.Deserialize<T>(RawString, anonymous);
             }
             catch (Exception e)
@@ -410,6 +424,25 @@ namespace Allabex.ASP
                 obj = default(T);
                 return false;
             }
+        }
+
+        /// <summary>
+        /// Сбрасывает значения, прочитанные до присвоения нового значения объекту.
+        /// </summary>
+        private void ResetCache()
+        {
+            fAsString = null;
+            fAsObject = null;
+            fAsByte = null;
+            fAsInteger = null;
+            fAsLong = null;
+            fAsFloat = null;
+            fAsDouble = null;
+            fAsBoolean = null;
+            fAsDateTime = null;
+            fAsDataTable = null;
+            fAsByteArray = null;
+            fAsDictionary = null;
         }
 
         /// <summary>

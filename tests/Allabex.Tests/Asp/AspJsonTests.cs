@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using Allabex.ASP;
@@ -23,6 +24,20 @@ namespace Allabex.Tests
 
             Assert.Equal(42, new Json("42").AsInteger);
             Assert.False(new Json("not json").TryAs(out Point _));
+        }
+
+        [Fact]
+        public void StreamReadOnceNewValueAndMissingKey()
+        {
+            var body = new Json(new MemoryStream(Encoding.UTF8.GetBytes("{\"X\":7,\"Name\":\"b\"}")));
+            Assert.Equal(7, body.As(new { X = 0 }).X);
+            Assert.Equal("b", body.As<Point>().Name);
+
+            var json = new Json("1");
+            Assert.Equal(1, json.AsInteger);
+            json.AsInteger = 2;
+            Assert.Equal(2, json.AsInteger);
+            Assert.Throws<KeyNotFoundException>(() => body["Missing"]);
         }
     }
 }
