@@ -913,7 +913,8 @@ namespace Allabex.ASP
                     {
                         using (json.RawStream)
                         {
-                            return (TResult)(object)Image.FromStream(json.RawStream);
+                            // the image reads its stream for as long as it lives, so it gets a copy of the response
+                            return (TResult)(object)Image.FromStream(new MemoryStream(json.RawStream.ToByteArray()));
                         }
                     }
                     if (ResultType.Equals(typeof(Icon)))
@@ -927,7 +928,7 @@ namespace Allabex.ASP
                     {
                         using (json.RawStream)
                         {
-                            return (TResult)(object)new Bitmap(json.RawStream);
+                            return (TResult)(object)new Bitmap(new MemoryStream(json.RawStream.ToByteArray()));
                         }
                     }
                     DataFormat format = RequestParams.Format;
@@ -1214,9 +1215,17 @@ namespace Allabex.ASP
                     }
                     else
                     {
+                        // the stream may be read after the worker has finished (a Stream result), so the check is made on each report
                         progressStream.ReadProgress += (s, e) =>
                         {
-                            OnReceiveProgress(new ResponseProgressEventArgs(this, e.Percent));
+                            if (bgWorker.IsBusy)
+                            {
+                                bgWorker.ReportProgress(e.Percent, new ResponseProgressEventArgs(this, e.Percent));
+                            }
+                            else
+                            {
+                                OnReceiveProgress(new ResponseProgressEventArgs(this, e.Percent));
+                            }
                         };
                         return new Json(progressStream);
                     }
@@ -1359,9 +1368,17 @@ namespace Allabex.ASP
             try
             {
                 ResponseProgressStream progressStream = new ResponseProgressStream(response);
+                // the stream may be read after the worker has finished (a Stream result), so the check is made on each report
                 progressStream.ReadProgress += (s, e) =>
                 {
-                    OnReceiveProgress(new ResponseProgressEventArgs(this, e.Percent));
+                    if (bgWorker.IsBusy)
+                    {
+                        bgWorker.ReportProgress(e.Percent, new ResponseProgressEventArgs(this, e.Percent));
+                    }
+                    else
+                    {
+                        OnReceiveProgress(new ResponseProgressEventArgs(this, e.Percent));
+                    }
                 };
                 return new Json(progressStream);
             }

@@ -54,12 +54,23 @@ namespace Allabex.Tests
 
 			var request = new Request<string>(new ConnectionParams(site.Url), Params("GET", DataFormat.Binary, "Sum", 1, "y"));
 			var again = new ManualResetEventSlim();
+			var reportedThroughContext = new List<bool>();
+			request.ReceiveProgress += (s, e) => { lock (results) reportedThroughContext.Add(PostingContext.Inside); };
 			request.Completed += (s, e) => { results.Add(e.Result ?? (object)e.Error); again.Set(); };
+			SynchronizationContext.SetSynchronizationContext(new PostingContext()); // a window's context: the worker reports through it
 			request.ExecuteAsync();
+			SynchronizationContext.SetSynchronizationContext(null);
 			Assert.ThrowsAny<Exception>(() => request.ExecuteAsync());
 			Assert.True(again.Wait(30000));
 			Thread.Sleep(300);
 			Assert.Equal(new object[] { "async", "y2" }, results);
+			lock (results) Assert.True(reportedThroughContext.Count > 0 && reportedThroughContext.TrueForAll(b => b));
+		}
+
+		class PostingContext : SynchronizationContext
+		{
+			[ThreadStatic] public static bool Inside;
+			public override void Post(SendOrPostCallback d, object state) => base.Post(s => { Inside = true; try { d(s); } finally { Inside = false; } }, state);
 		}
 
 		[Fact]
