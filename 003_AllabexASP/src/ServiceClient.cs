@@ -606,11 +606,15 @@ namespace Allabex.ASP
                         m_RequestCompleted = null;
                         m_ReceiveProgress = null;
                         // Requests are aborted and disposed but left in the list. This instance
-                        // also stays in the static server table.
-                        foreach (IRequest r in Requests)
+                        // also stays in the static server table. The list is locked as the
+                        // completing requests lock it to remove themselves.
+                        lock (Requests)
                         {
-                            r.AbortRequest();
-                            ((IDisposable)r).Dispose();
+                            foreach (IRequest r in Requests)
+                            {
+                                r.AbortRequest();
+                                ((IDisposable)r).Dispose();
+                            }
                         }
                     }
                     // Indicate that the instance has been disposed.
