@@ -13,6 +13,7 @@ dotnet build Allabex.sln -nologo -v q
 sed -i "s/Data Source=127.0.0.1,[0-9]*;/Data Source=127.0.0.1,$SQL_PORT;/" 004_ASP/web.config
 
 RUN=$(mktemp -d /tmp/allabex-site.XXXXXX)
+chmod 755 "$RUN" # nginx's workers keep large request bodies under it
 pids=()
 stop() {
   trap - INT TERM EXIT

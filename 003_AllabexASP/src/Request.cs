@@ -192,7 +192,8 @@ namespace Allabex.ASP
                     {
                         completedHandler(this, args);
                     }
-                    catch (Exception exception)
+                    // a thread aborted at the program's exit is no error of the handler
+                    catch (Exception exception) when (!(exception is System.Threading.ThreadAbortException))
                     {
                         string message = string.Format(errorEventMessageTemplate, "Completed");
                         throw new Exception(message, exception);
