@@ -77,6 +77,7 @@ namespace Allabex.Tests
 			client.AppName = "Hosted";
 			client.AppVersion = "1";
 			Assert.StartsWith(site.Url + "app.ashx/Hosted_1?", client.RequestUrl(typeof(ClientModule), "Sum", new object[] { 5, "u" }, DataFormat.Json));
+			client.AppName = client.AppVersion = null; // the client is shared with the other tests
 		}
 
 		[Fact]
