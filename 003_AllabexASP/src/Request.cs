@@ -999,6 +999,19 @@ namespace Allabex.ASP
             e.Result = new RequestResult<TResult>(result, error);
         }
 
+        // a Stream result may be read after the worker has finished, so the check is made on each report
+        private void ReportReceiveProgress(int percent)
+        {
+            if (bgWorker.IsBusy)
+            {
+                bgWorker.ReportProgress(percent, new ResponseProgressEventArgs(this, percent));
+            }
+            else
+            {
+                OnReceiveProgress(new ResponseProgressEventArgs(this, percent));
+            }
+        }
+
         private void request_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
             if (e.UserState is RequestProgressEventArgs)
@@ -1216,18 +1229,7 @@ namespace Allabex.ASP
                     }
                     else
                     {
-                        // the stream may be read after the worker has finished (a Stream result), so the check is made on each report
-                        progressStream.ReadProgress += (s, e) =>
-                        {
-                            if (bgWorker.IsBusy)
-                            {
-                                bgWorker.ReportProgress(e.Percent, new ResponseProgressEventArgs(this, e.Percent));
-                            }
-                            else
-                            {
-                                OnReceiveProgress(new ResponseProgressEventArgs(this, e.Percent));
-                            }
-                        };
+                        progressStream.ReadProgress += (s, e) => ReportReceiveProgress(e.Percent);
                         return new Json(progressStream);
                     }
                 }
@@ -1369,18 +1371,7 @@ namespace Allabex.ASP
             try
             {
                 ResponseProgressStream progressStream = new ResponseProgressStream(response);
-                // the stream may be read after the worker has finished (a Stream result), so the check is made on each report
-                progressStream.ReadProgress += (s, e) =>
-                {
-                    if (bgWorker.IsBusy)
-                    {
-                        bgWorker.ReportProgress(e.Percent, new ResponseProgressEventArgs(this, e.Percent));
-                    }
-                    else
-                    {
-                        OnReceiveProgress(new ResponseProgressEventArgs(this, e.Percent));
-                    }
-                };
+                progressStream.ReadProgress += (s, e) => ReportReceiveProgress(e.Percent);
                 return new Json(progressStream);
             }
             catch (Exception exception)
