@@ -10,7 +10,7 @@ SQL_PORT=${SQL_PORT:-14330}
 export MONO_IOMAP=all
 
 dotnet build Allabex.sln -nologo -v q
-sed -i "s/Data Source=127.0.0.1,[0-9]*;/Data Source=127.0.0.1,$SQL_PORT;/" 004_ASP/web.config
+sed -i "s/Data Source=127.0.0.1,[0-9]*;/Data Source=127.0.0.1,$SQL_PORT;/" ASP/web.config
 
 RUN=$(mktemp -d /tmp/allabex-site.XXXXXX)
 chmod 755 "$RUN" # nginx's workers keep large request bodies under it
@@ -20,8 +20,8 @@ stop() {
   [ -f "$RUN/nginx.pid" ] && kill "$(cat "$RUN/nginx.pid")" 2>/dev/null || true
   # the default port goes back into web.config; the changed file makes ASP.NET unload the site,
   # which runs Application_End
-  sed -i "s/Data Source=127.0.0.1,[0-9]*;/Data Source=127.0.0.1,14330;/" 004_ASP/web.config
-  touch 004_ASP/web.config; sleep 2
+  sed -i "s/Data Source=127.0.0.1,[0-9]*;/Data Source=127.0.0.1,14330;/" ASP/web.config
+  touch ASP/web.config; sleep 2
   for p in "${pids[@]}"; do kill "$p" 2>/dev/null || true; done
   wait 2>/dev/null || true
   echo "Остановлено."
@@ -30,7 +30,7 @@ trap stop INT TERM EXIT
 
 mono stubs/SqlServer/bin/Debug/net48/SqlServer.exe "$SQL_PORT" &
 pids+=($!)
-fastcgi-mono-server4 /applications=/:"$ROOT/004_ASP" /socket=tcp:127.0.0.1:"$FASTCGI_PORT" /printlog=false &
+fastcgi-mono-server4 /applications=/:"$ROOT/ASP" /socket=tcp:127.0.0.1:"$FASTCGI_PORT" /printlog=false &
 pids+=($!)
 
 cat > "$RUN/nginx.conf" <<CONF
@@ -44,7 +44,7 @@ http {
   client_max_body_size 100m;
   server {
     listen 127.0.0.1:$SITE_PORT;
-    root $ROOT/004_ASP;
+    root $ROOT/ASP;
     location / {
       fastcgi_split_path_info ^(.+?\.(?:ashx|asmx))(/.*)\$;
       fastcgi_pass 127.0.0.1:$FASTCGI_PORT;

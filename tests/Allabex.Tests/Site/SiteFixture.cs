@@ -27,7 +27,7 @@ namespace Allabex.Tests
 
 		public SiteFixture()
 		{
-			string site = Path.Combine(RepoRoot, "004_ASP");
+			string site = Path.Combine(RepoRoot, "ASP");
 			SiteRoot = Path.Combine(RunDir, "site");
 			Directory.CreateDirectory(SiteRoot);
 			foreach (var name in new[] { "Global.asax", "app.ashx", "Service.asmx" })
