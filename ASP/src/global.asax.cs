@@ -13,7 +13,7 @@ namespace ASP
   {
     protected DefaultProfile Profile
     {
-      get { return (DefaultProfile)((object)Context.Profile); }
+      get { return (DefaultProfile)Context.Profile; }
     }
 
 
