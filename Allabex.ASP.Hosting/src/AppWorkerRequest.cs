@@ -70,48 +70,39 @@ namespace Allabex.ASP.Hosting
     }
     public override string GetAppPoolID()
     {
-      string result = this.wr.GetAppPoolID();
-      return result;
+      return this.wr.GetAppPoolID();
     }
     public override long GetBytesRead()
     {
-      long result = this.wr.GetBytesRead();
-      return result;
+      return this.wr.GetBytesRead();
     }
     public override byte[] GetClientCertificate()
     {
-      byte[] result = this.wr.GetClientCertificate();
-      return result;
+      return this.wr.GetClientCertificate();
     }
     public override byte[] GetClientCertificateBinaryIssuer()
     {
-      byte[] result = this.wr.GetClientCertificateBinaryIssuer();
-      return result;
+      return this.wr.GetClientCertificateBinaryIssuer();
     }
     public override int GetClientCertificateEncoding()
     {
-      int result = this.wr.GetClientCertificateEncoding();
-      return result;
+      return this.wr.GetClientCertificateEncoding();
     }
     public override byte[] GetClientCertificatePublicKey()
     {
-      byte[] result = this.wr.GetClientCertificatePublicKey();
-      return result;
+      return this.wr.GetClientCertificatePublicKey();
     }
     public override DateTime GetClientCertificateValidFrom()
     {
-      DateTime result = this.wr.GetClientCertificateValidFrom();
-      return result;
+      return this.wr.GetClientCertificateValidFrom();
     }
     public override DateTime GetClientCertificateValidUntil()
     {
-      DateTime result = this.wr.GetClientCertificateValidUntil();
-      return result;
+      return this.wr.GetClientCertificateValidUntil();
     }
     public override long GetConnectionID()
     {
-      long result = this.wr.GetConnectionID();
-      return result;
+      return this.wr.GetConnectionID();
     }
 
     /// <summary>
@@ -120,8 +111,7 @@ namespace Allabex.ASP.Hosting
     /// <returns></returns>
     public override string GetFilePath()
     {
-      string result = this.GetAppPath() + AppHostingConstants.ENDPOINT;
-      return result;
+      return this.GetAppPath() + AppHostingConstants.ENDPOINT;
     }
 
     /// <summary>
@@ -130,36 +120,30 @@ namespace Allabex.ASP.Hosting
     /// <returns></returns>
     public override string GetFilePathTranslated()
     {
-      string result = Path.Combine(
+      return Path.Combine(
         this.GetAppPathTranslated(),
         AppHostingConstants.ENDPOINT);
-      return result;
     }
 
     public override string GetHttpVerbName()
     {
-      string result = this.wr.GetHttpVerbName();
-      return result;
+      return this.wr.GetHttpVerbName();
     }
     public override string GetHttpVersion()
     {
-      string result = this.wr.GetHttpVersion();
-      return result;
+      return this.wr.GetHttpVersion();
     }
     public override string GetKnownRequestHeader(int index)
     {
-      string result = this.wr.GetKnownRequestHeader(index);
-      return result;
+      return this.wr.GetKnownRequestHeader(index);
     }
     public override string GetLocalAddress()
     {
-      string result = this.wr.GetLocalAddress();
-      return result;
+      return this.wr.GetLocalAddress();
     }
     public override int GetLocalPort()
     {
-      int result = this.wr.GetLocalPort();
-      return result;
+      return this.wr.GetLocalPort();
     }
     public override string GetPathInfo()
     {
@@ -168,84 +152,68 @@ namespace Allabex.ASP.Hosting
     }
     public override byte[] GetPreloadedEntityBody()
     {
-      byte[] result = this.wr.GetPreloadedEntityBody();
-      return result;
+      return this.wr.GetPreloadedEntityBody();
     }
     public override int GetPreloadedEntityBody(byte[] buffer, int offset)
     {
-      int result = this.wr.GetPreloadedEntityBody(buffer, offset);
-      return result;
+      return this.wr.GetPreloadedEntityBody(buffer, offset);
     }
     public override int GetPreloadedEntityBodyLength()
     {
-      int result = this.wr.GetPreloadedEntityBodyLength();
-      return result;
+      return this.wr.GetPreloadedEntityBodyLength();
     }
     public override string GetProtocol()
     {
-      string result = this.wr.GetProtocol();
-      return result;
+      return this.wr.GetProtocol();
     }
     public override string GetQueryString()
     {
-      string result = this.wr.GetQueryString();
-      return result;
+      return this.wr.GetQueryString();
     }
     public override byte[] GetQueryStringRawBytes()
     {
-      byte[] result = this.wr.GetQueryStringRawBytes();
-      return result;
+      return this.wr.GetQueryStringRawBytes();
     }
     public override string GetRawUrl()
     {
-      string result = this.GetFilePath() + "?" +
+      return this.GetFilePath() + "?" +
         this.GetQueryString();
-      return result;
     }
     public override string GetRemoteAddress()
     {
-      string result = this.wr.GetRemoteAddress();
-      return result;
+      return this.wr.GetRemoteAddress();
     }
     public override string GetRemoteName()
     {
-      string result = this.wr.GetRemoteName();
-      return result;
+      return this.wr.GetRemoteName();
     }
     public override int GetRemotePort()
     {
-      int result = this.wr.GetRemotePort();
-      return result;
+      return this.wr.GetRemotePort();
     }
     public override int GetRequestReason()
     {
-      int result = this.wr.GetRequestReason();
-      return result;
+      return this.wr.GetRequestReason();
     }
     public override string GetServerName()
     {
-      string result = this.wr.GetServerName();
-      return result;
+      return this.wr.GetServerName();
     }
     public override string GetServerVariable(string name)
     {
-      string result = this.wr.GetServerVariable(name);
-      return result;
+      return this.wr.GetServerVariable(name);
     }
     public override int GetTotalEntityBodyLength()
     {
-      int result = this.wr.GetTotalEntityBodyLength();
-      return result;
+      return this.wr.GetTotalEntityBodyLength();
     }
     public override string GetUnknownRequestHeader(string name)
     {
-      string result = this.wr.GetUnknownRequestHeader(name);
-      return result;
+      return this.wr.GetUnknownRequestHeader(name);
     }
     public override string[][] GetUnknownRequestHeaders()
     {
-      string[][] result = this.wr.GetUnknownRequestHeaders();
-      return result;
+      return this.wr.GetUnknownRequestHeaders();
     }
 
     /// <summary>
@@ -263,8 +231,7 @@ namespace Allabex.ASP.Hosting
 
     public override long GetUrlContextID()
     {
-      long result = this.wr.GetUrlContextID();
-      return result;
+      return this.wr.GetUrlContextID();
     }
     public override IntPtr GetUserToken()
     {
@@ -278,23 +245,19 @@ namespace Allabex.ASP.Hosting
     }
     public override bool HeadersSent()
     {
-      bool result = this.wr.HeadersSent();
-      return result;
+      return this.wr.HeadersSent();
     }
     public override bool IsClientConnected()
     {
-      bool result = this.wr.IsClientConnected();
-      return result;
+      return this.wr.IsClientConnected();
     }
     public override bool IsEntireEntityBodyIsPreloaded()
     {
-      bool result = this.wr.IsEntireEntityBodyIsPreloaded();
-      return result;
+      return this.wr.IsEntireEntityBodyIsPreloaded();
     }
     public override bool IsSecure()
     {
-      bool result = this.wr.IsSecure();
-      return result;
+      return this.wr.IsSecure();
     }
 
     /// <summary>
@@ -318,13 +281,11 @@ namespace Allabex.ASP.Hosting
 
     public override int ReadEntityBody(byte[] buffer, int offset, int size)
     {
-      int result = this.wr.ReadEntityBody(buffer, offset, size);
-      return result;
+      return this.wr.ReadEntityBody(buffer, offset, size);
     }
     public override int ReadEntityBody(byte[] buffer, int size)
     {
-      int result = this.wr.ReadEntityBody(buffer, size);
-      return result;
+      return this.wr.ReadEntityBody(buffer, size);
     }
     public override void SendCalculatedContentLength(int contentLength)
     {
