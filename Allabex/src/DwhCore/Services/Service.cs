@@ -77,9 +77,9 @@ namespace Allabex.DwhCore.Services {
 					throw;
 				}
 				
-				Type typeInstance = null;
+				Type commandType = null;
 				try {
-					typeInstance = assembly.GetType(typeName);
+					commandType = assembly.GetType(typeName);
 				}
 				catch (Exception ex) {
 					Loggers.Main.Error("Ошибка при получении типа " + typeName, ex);
@@ -87,14 +87,14 @@ namespace Allabex.DwhCore.Services {
 				}
 
 				// выполняются только методы команд: с единственным параметром CommandArguments
-				if (typeInstance == null || typeInstance.GetMethod(methodName, new [] {typeof(CommandArguments)}) == null) {
+				if (commandType == null || commandType.GetMethod(methodName, new [] {typeof(CommandArguments)}) == null) {
 					Loggers.Main.Error("Не найден метод команды " + typeName + "." + methodName);
 					throw new Exception("Не найден метод команды " + typeName + "." + methodName);
 				}
 
 				object inst = null; 
 				try {
-					inst = Activator.CreateInstance(typeInstance);
+					inst = Activator.CreateInstance(commandType);
 				}
 				catch (Exception ex) {
 					Loggers.Main.Error("Ошибка при конструировании типа " + typeName, ex);
@@ -103,7 +103,7 @@ namespace Allabex.DwhCore.Services {
 
 				MethodInfo method = null;
 				try {
-					method = typeInstance.GetMethod(methodName);
+					method = commandType.GetMethod(methodName);
 				}
 				catch (Exception ex) {
 					Loggers.Main.Error("Ошибка при получении информации о методе " + methodName, ex);
