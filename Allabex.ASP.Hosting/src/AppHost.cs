@@ -97,11 +97,11 @@ namespace Allabex.ASP.Hosting
     {
       try
       {
-        var oWR = new AppWorkerRequest(
+        var workerRequest = new AppWorkerRequest(
           AppVirtualPath,
           AppPhysicalPath,
           requestProcessor);
-        oWR.Process();
+        workerRequest.Process();
       }
       catch (Exception error)
       {
