@@ -25,19 +25,19 @@ namespace Allabex.ASP.Core.IO
     /// Инициализирует новый экземпляр класса <see cref="StreamProgressEventArgs"/>.
     /// </summary>
     /// <param name="length">Размер данных для передачи.</param>
-    /// <param name="сurrent">Размер уже переданных данных.</param>
+    /// <param name="current">Размер уже переданных данных.</param>
     /// <param name="portion">Размер данных при очередной попытки передачи.</param>
-    public StreamProgressEventArgs(Int64 length, Int64 portion, Int64 сurrent)
+    public StreamProgressEventArgs(Int64 length, Int64 portion, Int64 current)
     {
       this.Length = length;
       this.Portion = portion;
-      this.Current = сurrent;
+      this.Current = current;
 
       // Percent is computed only for a positive length and otherwise stays 0. The conversion to
       // int truncates, so 512 of 2048 bytes gives 25, and 2047 of 2048 gives 99.
       if (length > 0)
       {
-        this.Percent = (int)(((float)сurrent / (float)length) * 100);
+        this.Percent = (int)(((float)current / length) * 100);
       }
     }
 
