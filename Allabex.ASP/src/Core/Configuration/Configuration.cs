@@ -4,19 +4,12 @@ using System.Configuration;
 using System.Xml.Schema;
 using System.ComponentModel;
 using System.Collections;
-using System.Globalization;
-using System.Globalization;
-using System.Collections;
-using System.Collections.Generic;
-using System.ComponentModel;
 using System.ComponentModel.Design;							// ExpandableObjectConverter
-using System.Configuration;
 using System.Drawing.Design;								// UITypeEditor
 using System.Globalization;									// CultureInfo
 using System.Reflection;									// MethodInfo
 using System.Collections.Specialized;						// StringCollection
 using System.Xml.Serialization;
-using System.Drawing.Design;
 
 namespace Allabex.ASP.Core.Configuration
 {
