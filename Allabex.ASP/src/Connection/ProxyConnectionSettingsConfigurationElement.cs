@@ -139,7 +139,7 @@ namespace Allabex.ASP.Connection
             var newSettings = settings as ProxyConnectionSettingsConfigurationElement;
 
             if (
-                !base.Equals((object)newSettings) ||
+                !base.Equals(newSettings) ||
                 newSettings.UseDefaultWebProxy != UseDefaultWebProxy ||
                 newSettings.BypassProxyOnLocal != BypassProxyOnLocal
                 )
