@@ -150,10 +150,10 @@ namespace Allabex.ASP.Core.Compression
                             else if (entry.IsFile)
                             {
                                 var file = GetEntryPath(outDir, entry.Name);
-                                var fileNfo = new FileInfo(file);
-                                if (fileNfo.Exists)
+                                var fileInfo = new FileInfo(file);
+                                if (fileInfo.Exists)
                                 {
-                                    fileNfo.Attributes = FileAttributes.Normal;
+                                    fileInfo.Attributes = FileAttributes.Normal;
                                 }
                                 var dir = Path.GetDirectoryName(file);
                                 if (!Directory.Exists(dir))
@@ -172,14 +172,14 @@ namespace Allabex.ASP.Core.Compression
                                         offset += read;
                                     }
                                     File.WriteAllBytes(file, data);
-                                    fileNfo.Refresh();
+                                    fileInfo.Refresh();
                                     if ((entry.ExternalFileAttributes & (int)FileAttributes.ReadOnly) == (int)FileAttributes.ReadOnly)
                                     {
-                                        fileNfo.Attributes = fileNfo.Attributes | FileAttributes.ReadOnly;
+                                        fileInfo.Attributes = fileInfo.Attributes | FileAttributes.ReadOnly;
                                     }
                                     if ((entry.ExternalFileAttributes & (int)FileAttributes.Hidden) == (int)FileAttributes.Hidden)
                                     {
-                                        fileNfo.Attributes = fileNfo.Attributes | FileAttributes.Hidden;
+                                        fileInfo.Attributes = fileInfo.Attributes | FileAttributes.Hidden;
                                     }
                                 }
                             }
