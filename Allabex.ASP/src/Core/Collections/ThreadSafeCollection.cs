@@ -50,11 +50,9 @@ namespace Allabex.ASP.Core.Collections {
 		/// </summary>
 		public int Count {
 			get {
-                int count;
                 lock (SyncRoot) {
-                    count = Items.Count;
+                    return Items.Count;
                 }
-                return count;
             }
 		}
 
@@ -73,11 +71,9 @@ namespace Allabex.ASP.Core.Collections {
 		/// <param name="index">Отсчитываемый от нуля индекс элемента, который требуется получить или задать.</param>
 		public T this[int index] {
             get {
-                T item;
                 lock (SyncRoot) {
-                    item = Items[index];
+                    return Items[index];
                 }
-                return item;
             }
             set {
                 lock (SyncRoot) {
@@ -98,11 +94,9 @@ namespace Allabex.ASP.Core.Collections {
 		/// Возвращает объект, представляющий безопасный для потоков перечислитель запрошенного объекта.
 		/// </summary>
 		public IEnumerator<T> GetEnumerator() {
-            IEnumerator<T> enumerator;
             lock (SyncRoot) {
-                enumerator = new SyncEnumerable<T>(Items, SyncRoot).GetEnumerator();
+                return new SyncEnumerable<T>(Items, SyncRoot).GetEnumerator();
             }
-            return enumerator;
 		}
 
 		/// <summary>
@@ -129,11 +123,9 @@ namespace Allabex.ASP.Core.Collections {
 		/// </summary>
 		/// <param name="item">Объект, который требуется найти в коллекции.</param>
 		public bool Contains(T item) {
-            bool result;
             lock (SyncRoot) {
-                result = Items.Contains(item);
+                return Items.Contains(item);
             }
-            return result;
 		}
 
 		/// <summary>
@@ -152,11 +144,9 @@ namespace Allabex.ASP.Core.Collections {
 		/// </summary>
 		/// <param name="item">Объект, который требуется найти в коллекции.</param>
 		public int IndexOf(T item) {
-			int result;
 			lock (SyncRoot) {
-				result = Items.IndexOf(item);
+				return Items.IndexOf(item);
 			}
-			return result;
 		}
 
 		/// <summary>
@@ -175,11 +165,9 @@ namespace Allabex.ASP.Core.Collections {
 		/// </summary>
 		/// <param name="item">Удаляемый объект.</param>
 		public bool Remove(T item) {
-			bool result;
 			lock (SyncRoot) {
-				result = Items.Remove(item);
+				return Items.Remove(item);
 			}
-			return result;
 		}
 
 		/// <summary>

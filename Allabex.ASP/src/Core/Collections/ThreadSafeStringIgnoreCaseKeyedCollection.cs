@@ -49,11 +49,9 @@ namespace Allabex.ASP.Core.Collections {
 		/// <param name="key">Ключ для проверки на наличие в коллекции.</param>
 		/// <returns>Значение true, если коллекция содержит элемент с указанным ключом; в противном случае значение false.</returns>
 		public bool Contains(string key) {
-			bool result;
 			lock (SyncRoot) {
-				result = ((StringIgnoreCaseKeyedCollection<T>)Items).Contains(key);
+				return ((StringIgnoreCaseKeyedCollection<T>)Items).Contains(key);
 			}
-			return result;
 		}
 
 		/// <summary>
