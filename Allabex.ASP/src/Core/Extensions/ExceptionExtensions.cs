@@ -77,13 +77,11 @@ namespace Allabex.ASP.Core.Extensions
         /// <returns></returns>
         public static Exception LoadExceptionFrom( this FileInfo fileInfo )
         {
-            Exception error = null;
             using (FileStream fs = fileInfo.OpenRead())
             {
                 var formatter = new BinaryFormatter();
-                error = (Exception)formatter.Deserialize( fs );
+                return (Exception)formatter.Deserialize( fs );
             }
-            return error;
         }
 
         /// <summary>
