@@ -12,12 +12,12 @@ namespace Allabex.ASP.Core.Extensions
  /// </summary>
  public static class EnumExtensions
  {
-  public static bool Has<T>(this Enum type, T value)
+  public static bool Has<T>(this Enum enumValue, T value)
   {
    try
    {
     // Gives true only when every bit of value is set. A value of 0 always gives true.
-    return (((int)(object)type & (int)(object)value) == (int)(object)value);
+    return (((int)(object)enumValue & (int)(object)value) == (int)(object)value);
    }
    catch
    {
@@ -27,11 +27,11 @@ namespace Allabex.ASP.Core.Extensions
    }
   }
 
-  public static bool Is<T>(this Enum type, T value)
+  public static bool Is<T>(this Enum enumValue, T value)
   {
    try
    {
-    return (int)(object)type == (int)(object)value;
+    return (int)(object)enumValue == (int)(object)value;
    }
    catch
    {
@@ -39,13 +39,13 @@ namespace Allabex.ASP.Core.Extensions
    }
   }
 
-  public static T Add<T>(this Enum type, T value)
+  public static T Add<T>(this Enum enumValue, T value)
   {
    try
    {
     // Unboxing the int result to T fails when T is an enum type, so this path throws
     // ArgumentException.
-    return (T)(object)(((int)(object)type | (int)(object)value));
+    return (T)(object)(((int)(object)enumValue | (int)(object)value));
    }
    catch (Exception ex)
    {
@@ -53,11 +53,11 @@ namespace Allabex.ASP.Core.Extensions
    }
   }
 
-  public static T Remove<T>(this Enum type, T value)
+  public static T Remove<T>(this Enum enumValue, T value)
   {
    try
    {
-    return (T)(object)(((int)(object)type & ~(int)(object)value));
+    return (T)(object)(((int)(object)enumValue & ~(int)(object)value));
    }
    catch (Exception ex)
    {
