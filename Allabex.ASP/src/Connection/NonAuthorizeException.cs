@@ -1,4 +1,3 @@
-using Allabex.ASP.Connection;
 using System;
 using System.Runtime.Serialization;
 

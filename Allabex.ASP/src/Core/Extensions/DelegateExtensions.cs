@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using Allabex.ASP.Core.Extensions;
 
 namespace Allabex.ASP.Core.Extensions
 {

@@ -4,7 +4,6 @@
  * constructor takes length, portion and current in that order.
  */
 using System;
-using Allabex.ASP;
 
 namespace Allabex.ASP.Core.IO
 {
