@@ -1,8 +1,9 @@
 /*
  * Holds the request-side state of one call: the server method found, its parameter types and
- * values and the ZIP flag; the parsed Range header and the rest stand in RequestContext.2.cs. Each
- * getter first calls CheckStep on the owning ExecutionContext with the processing step tied to that
- * value. Setters store their value without any check. ResponseRange.Create reads Range from here.
+ * values and the ZIP flag. The values read from the HTTP request, namely the data format, the query
+ * parameters and the parsed Range header, stand in RequestContext.HttpRequest.cs. Each getter first
+ * calls CheckStep on the owning ExecutionContext with the processing step tied to that value.
+ * Setters store their value without any check. ResponseRange.Create reads Range.
  */
 using System;
 using System.Threading;
