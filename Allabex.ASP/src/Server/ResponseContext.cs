@@ -45,8 +45,7 @@ namespace Allabex.ASP.Server
     /// </summary>
     public System.Web.HttpResponse HttpResponse
     {
-      // Taken from the owning context, unlike RequestContext.HttpRequest, which reads
-      // HttpContext.Current.
+      // Taken from the owning context, as RequestContext.HttpRequest is.
       get { return context.HttpResponse; }
     }
 
