@@ -61,7 +61,7 @@ namespace Allabex.ASP
             bgWorker.WorkerSupportsCancellation = true;
             ResultType = typeof(TResult);
             RequestParams = (RequestParams)requestParams.Clone();
-            ExctractUploadingFiles(RequestParams);
+            ExtractUploadingFiles(RequestParams);
         }
 
         public Request(string serviceAddress, RequestParams requestParams)
@@ -577,35 +577,35 @@ namespace Allabex.ASP
         {
             string data = null;
             List<string> paramTypes;
-            var fileInfos = Request<TResult>.GetRequestMethodParams(requestParams.Method, out paramTypes);
-            if (fileInfos.Count <= 0)
+            var methodParams = Request<TResult>.GetRequestMethodParams(requestParams.Method, out paramTypes);
+            if (methodParams.Count <= 0)
             {
                 return data;
             }
             switch (requestParams.Method.ZipParams)
             {
                 case Zip.On:
-                    if (fileInfos.Count == 1)
+                    if (methodParams.Count == 1)
                     {
-                        data = Serializer.Json.Zip(fileInfos.Values.ToArray()[0]);
+                        data = Serializer.Json.Zip(methodParams.Values.ToArray()[0]);
                     }
                     else
                     {
-                        data = Serializer.Json.Zip(fileInfos);
+                        data = Serializer.Json.Zip(methodParams);
                     }
                     break;
                 case Zip.Auto:
                     string data1;
                     string data2;
-                    if (fileInfos.Count == 1)
+                    if (methodParams.Count == 1)
                     {
-                        data1 = Json.Serialize(fileInfos.Values.ToArray()[0]);
-                        data2 = Serializer.Json.Zip(fileInfos.Values.ToArray()[0]);
+                        data1 = Json.Serialize(methodParams.Values.ToArray()[0]);
+                        data2 = Serializer.Json.Zip(methodParams.Values.ToArray()[0]);
                     }
                     else
                     {
-                        data1 = Json.Serialize(fileInfos);
-                        data2 = Serializer.Json.Zip(fileInfos);
+                        data1 = Json.Serialize(methodParams);
+                        data2 = Serializer.Json.Zip(methodParams);
                     }
                     if (data2.Length < data1.Length)
                     {
@@ -619,13 +619,13 @@ namespace Allabex.ASP
                     }
                     break;
                 case Zip.Off:
-                    if (fileInfos.Count == 1)
+                    if (methodParams.Count == 1)
                     {
-                        data = Json.Serialize(fileInfos.Values.ToArray()[0]);
+                        data = Json.Serialize(methodParams.Values.ToArray()[0]);
                     }
                     else
                     {
-                        data = Json.Serialize(fileInfos);
+                        data = Json.Serialize(methodParams);
                     }
                     break;
             }
@@ -807,12 +807,12 @@ namespace Allabex.ASP
         {
             string data = null;
             List<string> paramTypes;
-            var fileInfos = Request<TResult>.GetRequestMethodParams(requestParams.Method, out paramTypes);
-            if (fileInfos.Count <= 0)
+            var methodParams = Request<TResult>.GetRequestMethodParams(requestParams.Method, out paramTypes);
+            if (methodParams.Count <= 0)
             {
                 return data;
             }
-            var dataArray = fileInfos.Values.ToArray();
+            var dataArray = methodParams.Values.ToArray();
             switch (requestParams.Method.ZipParams)
             {
                 case Zip.On:
@@ -988,9 +988,9 @@ namespace Allabex.ASP
             {
                 result = Execute();
             }
-            catch (RequestException exception2)
+            catch (RequestException requestException)
             {
-                error = exception2;
+                error = requestException;
             }
             catch (Exception exception)
             {
@@ -1543,14 +1543,14 @@ namespace Allabex.ASP
             }
         }
 
-        private void ExctractUploadingFiles(RequestParams requestParams)
+        private void ExtractUploadingFiles(RequestParams requestParams)
         {
-            Dictionary<string, object> paramsSortede = Request<TResult>.FilterFilesUploadParams(requestParams.Method);
+            Dictionary<string, object> filesUploadParams = Request<TResult>.FilterFilesUploadParams(requestParams.Method);
 
             UploadingFile file;
             DirectoryInfo dirInfo;
             int fileIndex;
-            foreach (KeyValuePair<string, object> pair in paramsSortede)
+            foreach (KeyValuePair<string, object> pair in filesUploadParams)
             {
                 file = null;
                 if (pair.Value.IsTypeOf<UploadingFile>())
