@@ -233,9 +233,9 @@ namespace Allabex.ASP
             {
                 if (Service != null)
                 {
-                    ((RequestParams)fRequestParams).SessionID = Service.SessionID;
-                    ((RequestParams)fRequestParams).AppName = Service.AppName;
-                    ((RequestParams)fRequestParams).AppVersion = Service.AppVersion;
+                    fRequestParams.SessionID = Service.SessionID;
+                    fRequestParams.AppName = Service.AppName;
+                    fRequestParams.AppVersion = Service.AppVersion;
                 }
                 return fRequestParams;
             }
@@ -1439,8 +1439,8 @@ namespace Allabex.ASP
                 {
                     request.Proxy = new WebProxy(connParams.Proxy.ToString(), connParams.Proxy.BypassProxyOnLocal);
 
-                    string userName = ((connParams.Proxy.Address.UserName));
-                    string password = ((connParams.Proxy.Address.Password));
+                    string userName = connParams.Proxy.Address.UserName;
+                    string password = connParams.Proxy.Address.Password;
                     if (!string.IsNullOrEmpty(userName) && !string.IsNullOrEmpty(password))
                     {
                         request.Proxy.Credentials = new NetworkCredential(userName, password);
