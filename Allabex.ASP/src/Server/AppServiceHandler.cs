@@ -517,9 +517,9 @@ namespace Allabex.ASP.Server
 										requestMethod = Serializer.Json.Deserialize<ExecutionMethod>(request.InputStream);
 
 									// отрезаем параметры метода из Name
-									int dotPos = requestMethod.Name.IndexOf('(');
-									if (dotPos > 0)
-										requestMethod.Name = requestMethod.Name.Substring(0, dotPos);
+									int bracketPos = requestMethod.Name.IndexOf('(');
+									if (bracketPos > 0)
+										requestMethod.Name = requestMethod.Name.Substring(0, bracketPos);
 
 									// перестраиваем параметры метода
 									var args = new Dictionary<string, object>(requestMethod.Params);
@@ -583,15 +583,15 @@ namespace Allabex.ASP.Server
 				switch (dataFormat)
 				{
 					case DataFormat.Json:
-						Json param1;
+						Json jsonParam;
 
 						if (methodParamsZip)
-							param1 = Serializer.Json.Unzip<Json>(methodParams);
+							jsonParam = Serializer.Json.Unzip<Json>(methodParams);
 
 						else
-							param1 = Serializer.Json.Deserialize<Json>(methodParams);
+							jsonParam = Serializer.Json.Deserialize<Json>(methodParams);
 
-						args.Add("Json", param1);
+						args.Add("Json", jsonParam);
 						break;
 
 					case DataFormat.Binary:
@@ -764,7 +764,7 @@ namespace Allabex.ASP.Server
 			{
 				// найдём все методы, имена которых совпадают с methodName, для всех этих методов:
 				List<MethodInfo> methodsInfo = methodType
-					.GetMethods().Where(mi1 => mi1.Name == methodName).ToList();
+					.GetMethods().Where(method => method.Name == methodName).ToList();
 
 				// если нашли один - используем его,
 				// если несколько - отфильтруем найденное по параметрам
@@ -775,7 +775,7 @@ namespace Allabex.ASP.Server
 				{
 					if (methodParams != null)
 					{
-						methodsInfo = methodsInfo.Where(mi1 => mi1.GetParameters().Length == methodParams.Length)
+						methodsInfo = methodsInfo.Where(method => method.GetParameters().Length == methodParams.Length)
 							.ToList();
 
 						// если нашли - используем его,
@@ -787,8 +787,8 @@ namespace Allabex.ASP.Server
 							switch (RequestContext.DataFormat)
 							{
 								case DataFormat.Json:
-									mi = methodsInfo.SingleOrDefault(mi1 => mi1.GetParameters().Length == 1 &&
-																		mi1.GetParameters()[0].ParameterType
+									mi = methodsInfo.SingleOrDefault(method => method.GetParameters().Length == 1 &&
+																		method.GetParameters()[0].ParameterType
 																			.IsAssignableFrom(typeof(Json)));
 									break;
 
@@ -797,7 +797,7 @@ namespace Allabex.ASP.Server
 									{
 										if (methodParams.Length == 1)
 										{
-											methodsInfo = methodsInfo.Where(mi1 => mi1.GetParameters().Length == 1).ToList();
+											methodsInfo = methodsInfo.Where(method => method.GetParameters().Length == 1).ToList();
 											if (methodsInfo.Count == 1)
 												mi = methodsInfo.Single();
 										}
@@ -815,7 +815,7 @@ namespace Allabex.ASP.Server
 
 					else
 					{
-						mi = methodsInfo.SingleOrDefault(mi1 => mi1.GetParameters().Length == 0);
+						mi = methodsInfo.SingleOrDefault(method => method.GetParameters().Length == 0);
 					}
 				}
 			}
@@ -1201,7 +1201,7 @@ namespace Allabex.ASP.Server
 
 			HttpResponse.StatusCode = 206;
 			HttpResponse.AppendHeader("Content-Length", ResponseContext.Range.ContentLength.ToString());
-			string contextType = HttpResponse.ContentType;
+			string contentType = HttpResponse.ContentType;
 
 			if (ResponseContext.Range.IsMultipart)
 			{
@@ -1230,7 +1230,7 @@ namespace Allabex.ASP.Server
 				if (ResponseContext.Range.IsMultipart)
 				{
 					HttpResponse.Output.Write($"--{ResponseRange.Boundary}\r\n");
-					HttpResponse.Output.Write($"{"Content-Type"}: {contextType}\r\n");
+					HttpResponse.Output.Write($"{"Content-Type"}: {contentType}\r\n");
 					HttpResponse.Output.Write($"{"Content-Range"}: bytes {ResponseContext.Range.StartRangeBytes[i]}-{ResponseContext.Range.EndRangeBytes[i]}/{ResponseContext.Range.Length}\r\n");
 					HttpResponse.Output.Write("\r\n");
 				}
