@@ -1158,7 +1158,7 @@ namespace Allabex.ASP
                 byte[] header = FileHeader(file, boundary);
                 contentLength += file.Length + header.Length;
             }
-            request.ContentType = string.Format("{0}; {1}={2}", "multipart/form-data", "boundary", boundary);
+            request.ContentType = string.Format("{0}; {1}={2}", "multipart/form-data", HttpHeader.BOUNDARY, boundary);
             request.ContentLength = contentLength;
 
             try
@@ -1342,7 +1342,7 @@ namespace Allabex.ASP
                 byte[] header = FileHeader(file, boundary);
                 contentLength += file.Length + header.Length;
             }
-            request.ContentType = string.Format("{0}; {1}={2}", "multipart/form-data", "boundary", boundary);
+            request.ContentType = string.Format("{0}; {1}={2}", "multipart/form-data", HttpHeader.BOUNDARY, boundary);
             request.ContentLength = contentLength;
 
             try
@@ -1457,9 +1457,9 @@ namespace Allabex.ASP
         {
             // multipart lines end in CRLF on every platform; each part starts with one (before the first it is the preamble)
             string header = "\r\n" + string.Format("--{0}", boundary) + "\r\n" +
-                string.Format("{0}: {1}; name=\"{2}\"; filename=\"{3}\"", "Content-Disposition", "form-data", file.Name, file.FileName) + "\r\n" +
-                string.Format("{0}: {1}", "Content-Type", file.ContentType) + "\r\n" +
-                string.Format("{0}: {1}", "Content-Transfer-Encoding", "binary") + "\r\n" + "\r\n";
+                string.Format("{0}: {1}; name=\"{2}\"; filename=\"{3}\"", HttpHeader.CONTENT_DISPOSITION, HttpHeader.FORM_DATA, file.Name, file.FileName) + "\r\n" +
+                string.Format("{0}: {1}", HttpHeader.CONTENT_TYPE, file.ContentType) + "\r\n" +
+                string.Format("{0}: {1}", HttpHeader.CONTENT_TRANSFER_ENCODING, HttpHeader.BINARY) + "\r\n" + "\r\n";
             return Encoding.UTF8.GetBytes(header);
         }
 

@@ -1230,8 +1230,8 @@ namespace Allabex.ASP.Server
 				if (ResponseContext.Range.IsMultipart)
 				{
 					HttpResponse.Output.Write($"--{ResponseRange.Boundary}\r\n");
-					HttpResponse.Output.Write($"{"Content-Type"}: {contentType}\r\n");
-					HttpResponse.Output.Write($"{"Content-Range"}: bytes {ResponseContext.Range.StartRangeBytes[i]}-{ResponseContext.Range.EndRangeBytes[i]}/{ResponseContext.Range.Length}\r\n");
+					HttpResponse.Output.Write($"{HttpHeader.CONTENT_TYPE}: {contentType}\r\n");
+					HttpResponse.Output.Write($"{HttpHeader.CONTENT_RANGE}: bytes {ResponseContext.Range.StartRangeBytes[i]}-{ResponseContext.Range.EndRangeBytes[i]}/{ResponseContext.Range.Length}\r\n");
 					HttpResponse.Output.Write("\r\n");
 				}
 

@@ -309,7 +309,7 @@ namespace Allabex.ASP.Server
       }
       catch (Exception exception)
       {
-        throw new Exception(string.Format("Значение заголовка запроса '{0}: {1}' имеет некорректный формат.", "If-Modified-Since", value), exception);
+        throw new Exception(string.Format("Значение заголовка запроса '{0}: {1}' имеет некорректный формат.", HttpHeader.IF_MODIFIED_SINCE, value), exception);
       }
 
       if (date > DateTime.MinValue)
@@ -327,7 +327,7 @@ namespace Allabex.ASP.Server
           }
           else
           {
-            throw new Exception(string.Format("Дата модификации '{0}', запрашиваемого ресурса, меньше даты в заголовке запроса '{1}: {2}'.", lastModified, "If-Modified-Since", value));
+            throw new Exception(string.Format("Дата модификации '{0}', запрашиваемого ресурса, меньше даты в заголовке запроса '{1}: {2}'.", lastModified, HttpHeader.IF_MODIFIED_SINCE, value));
           }
         }
         else
@@ -450,7 +450,7 @@ namespace Allabex.ASP.Server
 
       if (value == "*")
       {
-        throw new Exception(string.Format("Заголовок запроса '{0}' равен '{1}'.", "If-None-Match", value));
+        throw new Exception(string.Format("Заголовок запроса '{0}' равен '{1}'.", HttpHeader.IF_NONE_MATCH, value));
       }
 
       var items = value.Replace("bytes=", "").Split(',');
