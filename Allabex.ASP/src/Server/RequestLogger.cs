@@ -90,11 +90,10 @@ namespace Allabex.ASP.Server {
 			}
 			Initialize();
 			try {
-				HttpWorkerRequest wr = (HttpWorkerRequest)((IServiceProvider)httpContext).GetService(typeof(HttpWorkerRequest));
+				HttpWorkerRequest workerRequest = (HttpWorkerRequest)((IServiceProvider)httpContext).GetService(typeof(HttpWorkerRequest));
 				HttpRequest httpRequest = httpContext.Request;
 				string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, logFile);
 				string directoryPath = Path.GetDirectoryName(path);
-				Func<string, string> keySelector = k => k;
 				using (WriteLock wl = new WriteLock(_locker)) {
 					if (!Directory.Exists(directoryPath)) {
 						Directory.CreateDirectory(directoryPath);
@@ -102,8 +101,8 @@ namespace Allabex.ASP.Server {
 					using (StreamWriter stream = new StreamWriter(path, true, Encoding.UTF8)) {
 						StringBuilder strBuffer = new StringBuilder();
 						strBuffer.AppendFormat("[{0:yyyy-MM-dd HH:mm:ss.fff}]", httpContext.Timestamp).AppendLine();
-						strBuffer.AppendFormat("{0} {1} {2}", httpRequest.HttpMethod, httpRequest.Url.GetComponents(UriComponents.PathAndQuery, UriFormat.Unescaped), wr.GetHttpVersion()).AppendLine();
-						foreach (string key in httpRequest.Headers.AllKeys.OrderBy(keySelector)) {
+						strBuffer.AppendFormat("{0} {1} {2}", httpRequest.HttpMethod, httpRequest.Url.GetComponents(UriComponents.PathAndQuery, UriFormat.Unescaped), workerRequest.GetHttpVersion()).AppendLine();
+						foreach (string key in httpRequest.Headers.AllKeys.OrderBy(k => k)) {
 							string value = httpRequest.Headers[key];
 							strBuffer.AppendFormat("{0}: {1}", key, value).AppendLine();
 						}
