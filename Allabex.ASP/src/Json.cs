@@ -498,8 +498,7 @@ namespace Allabex.ASP
         public static Json Wrap(object obj)
         {
             var strobj = Serialize(obj);
-            var jobj = new Json(strobj);
-            return jobj;
+            return new Json(strobj);
         }
         #endregion
 

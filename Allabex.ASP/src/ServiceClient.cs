@@ -491,7 +491,7 @@ namespace Allabex.ASP
                     Requests.Remove(request);
                 }
 
-                RequestCompletedEventArgs args = new RequestCompletedEventArgs((IRequest)request, e.Result, e.Error, e.Cancelled);
+                RequestCompletedEventArgs args = new RequestCompletedEventArgs(request, e.Result, e.Error, e.Cancelled);
 
                 if (onCompleted != null) onCompleted(args);
                 OnRequestCompleted(args);

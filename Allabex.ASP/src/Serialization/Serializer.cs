@@ -367,8 +367,7 @@ namespace Allabex.ASP.Serialization
                         var str = Serialize(obj);
                         data = StringEncoding.GetBytes(str);
                     }
-                    var zipData = Core.Compression.Zip.Pack(data);
-                    return zipData;
+                    return Core.Compression.Zip.Pack(data);
                 }
                 catch (Exception e)
                 {

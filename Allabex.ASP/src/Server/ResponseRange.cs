@@ -290,8 +290,6 @@ namespace Allabex.ASP.Server
     /// </summary>
     static bool CheckIfModifiedSinceHeader(ExecutionContext context)
     {
-      var requestRange = context.RequestContext.Range;
-
       var responseRange = context.ResponseContext.Range;
 
       var value = context.HttpRequest.Headers["If-Modified-Since"];
@@ -349,8 +347,6 @@ namespace Allabex.ASP.Server
     /// </summary>
     static bool CheckIfUnmodifiedSinceHeader(ExecutionContext context)
     {
-      var requestRange = context.RequestContext.Range;
-
       var responseRange = context.ResponseContext.Range;
 
       var headerName = "If-Unmodified-Since";
@@ -410,8 +406,6 @@ namespace Allabex.ASP.Server
     /// </summary>
     static bool CheckIfMatchHeader(ExecutionContext context)
     {
-      var requestRange = context.RequestContext.Range;
-
       var responseRange = context.ResponseContext.Range;
 
       var value = context.HttpRequest.Headers["If-Match"];
@@ -438,8 +432,6 @@ namespace Allabex.ASP.Server
     /// </summary>
     static bool CheckIfNoneMatchHeader(ExecutionContext context)
     {
-      var requestRange = context.RequestContext.Range;
-
       var responseRange = context.ResponseContext.Range;
 
       var value = context.HttpRequest.Headers["If-None-Match"];
@@ -473,8 +465,6 @@ namespace Allabex.ASP.Server
     /// </summary>
     static bool CheckIfRangeHeader(ExecutionContext context)
     {
-      var requestRange = context.RequestContext.Range;
-
       var responseRange = context.ResponseContext.Range;
 
       var value = context.HttpRequest.Headers["If-Range"];
