@@ -280,7 +280,7 @@ namespace Allabex.ASP
         {
             get
             {
-                return Request<TResult>.CreateUrl(ConnectionParams, RequestParams);
+                return CreateUrl(ConnectionParams, RequestParams);
             }
         }
         public bool IsBusy
@@ -329,13 +329,13 @@ namespace Allabex.ASP
         public static string CreateUrl(string serviceAddress, RequestParams requestParams)
         {
             ConnectionParams connParams = new ConnectionParams(serviceAddress);
-            return Request<TResult>.CreateUrl(connParams, requestParams);
+            return CreateUrl(connParams, requestParams);
         }
 
         public static string CreateUrl(Uri serviceAddress, RequestParams requestParams)
         {
             ConnectionParams connParams = new ConnectionParams(serviceAddress);
-            return Request<TResult>.CreateUrl(connParams, requestParams);
+            return CreateUrl(connParams, requestParams);
         }
 
         public static string CreateUrl(ConnectionParams connParams, RequestParams requestParams)
@@ -349,7 +349,7 @@ namespace Allabex.ASP
                 throw new ArgumentNullException("requestParams", "Не заданы параметры запроса.");
             }
             string url = null;
-            if (Request<TResult>.FilterFilesUploadParams(requestParams.Method).Count > 0)
+            if (FilterFilesUploadParams(requestParams.Method).Count > 0)
             {
                 url = JsonUrlSendStream(connParams, requestParams);
                 return url;
@@ -403,7 +403,7 @@ namespace Allabex.ASP
                     queryParams.Add(RequestParamsNames.CLASS, requestParams.Method.AssemblyQualifiedName);
                 }
 
-                string methodName = Request<TResult>.GetMethodName(requestParams);
+                string methodName = GetMethodName(requestParams);
 
                 if (requestParams.Method.Params.Count > 0)
                 {
@@ -416,7 +416,7 @@ namespace Allabex.ASP
                 {
                     queryParams.Add(RequestParamsNames.ZIP, "on");
                 }
-                return Request<TResult>.CreateUrl(connParams, requestParams, queryParams);
+                return CreateUrl(connParams, requestParams, queryParams);
             }
             catch (Exception exception)
             {
@@ -500,7 +500,7 @@ namespace Allabex.ASP
                     queryParams.Add(RequestParamsNames.ZIP, "on");
                 }
 
-                return Request<TResult>.CreateUrl(connParams, requestParams, queryParams);
+                return CreateUrl(connParams, requestParams, queryParams);
             }
             catch (Exception exception)
             {
@@ -554,7 +554,7 @@ namespace Allabex.ASP
                 {
                     queryParams.Add(RequestParamsNames.CLASS, requestParams.Method.AssemblyQualifiedName);
                 }
-                string methodName = Request<TResult>.GetMethodName(requestParams);
+                string methodName = GetMethodName(requestParams);
                 if (requestParams.Method.Params.Count > 0)
                 {
                     var data = JsonDataSendStream(queryParams, requestParams);
@@ -565,7 +565,7 @@ namespace Allabex.ASP
                 {
                     queryParams.Add(RequestParamsNames.ZIP, "on");
                 }
-                return Request<TResult>.CreateUrl(connParams, requestParams, queryParams);
+                return CreateUrl(connParams, requestParams, queryParams);
             }
             catch (Exception exception)
             {
@@ -577,7 +577,7 @@ namespace Allabex.ASP
         {
             string data = null;
             List<string> paramTypes;
-            var methodParams = Request<TResult>.GetRequestMethodParams(requestParams.Method, out paramTypes);
+            var methodParams = GetRequestMethodParams(requestParams.Method, out paramTypes);
             if (methodParams.Count <= 0)
             {
                 return data;
@@ -655,7 +655,7 @@ namespace Allabex.ASP
                     queryParams.Add(RequestParamsNames.CLASS, requestParams.Method.AssemblyQualifiedName);
                 }
 
-                string methodName = Request<TResult>.GetMethodName(requestParams);
+                string methodName = GetMethodName(requestParams);
 
                 if (requestParams.Method.Params.Count > 0)
                 {
@@ -670,7 +670,7 @@ namespace Allabex.ASP
                     queryParams.Add(RequestParamsNames.ZIP, requestParams.Method.ZipParams.ToString().ToLower());
                 }
 
-                return Request<TResult>.CreateUrl(connParams, requestParams, queryParams);
+                return CreateUrl(connParams, requestParams, queryParams);
             }
             catch (Exception exception)
             {
@@ -733,7 +733,7 @@ namespace Allabex.ASP
                     queryParams.Add(RequestParamsNames.ZIP, requestParams.Method.ZipParams.ToString().ToLower());
                 }
 
-                return Request<TResult>.CreateUrl(connParams, requestParams, queryParams);
+                return CreateUrl(connParams, requestParams, queryParams);
             }
             catch (Exception exception)
             {
@@ -784,7 +784,7 @@ namespace Allabex.ASP
                 {
                     queryParams.Add(RequestParamsNames.CLASS, requestParams.Method.AssemblyQualifiedName);
                 }
-                string methodName = Request<TResult>.GetMethodName(requestParams);
+                string methodName = GetMethodName(requestParams);
                 if (requestParams.Method.Params.Count > 0)
                 {
                     var data = BinaryDataSendStream(queryParams, requestParams);
@@ -795,7 +795,7 @@ namespace Allabex.ASP
                 {
                     queryParams.Add(RequestParamsNames.ZIP, requestParams.Method.ZipParams.ToString().ToLower());
                 }
-                return Request<TResult>.CreateUrl(connParams, requestParams, queryParams);
+                return CreateUrl(connParams, requestParams, queryParams);
             }
             catch (Exception exception)
             {
@@ -807,7 +807,7 @@ namespace Allabex.ASP
         {
             string data = null;
             List<string> paramTypes;
-            var methodParams = Request<TResult>.GetRequestMethodParams(requestParams.Method, out paramTypes);
+            var methodParams = GetRequestMethodParams(requestParams.Method, out paramTypes);
             if (methodParams.Count <= 0)
             {
                 return data;
@@ -882,8 +882,8 @@ namespace Allabex.ASP
             IsBusy = true;
             try
             {
-                Request<TResult>.CheckRequestParams(RequestParams);
-                Request<TResult>.IncRequestsCount();
+                CheckRequestParams(RequestParams);
+                IncRequestsCount();
                 Json json = null;
                 switch (RequestParams.Format)
                 {
@@ -1075,7 +1075,7 @@ namespace Allabex.ASP
 
         private HttpWebResponse RequestJsonGET(ConnectionParams connParams, RequestParams requestParams)
         {
-            var url = Request<TResult>.JsonUrlGET(connParams, requestParams);
+            var url = JsonUrlGET(connParams, requestParams);
 
             if (url.Length <= 8192)
             {
@@ -1099,13 +1099,13 @@ namespace Allabex.ASP
             byte[] data = null;
             try
             {
-                data = Request<TResult>.JsonDataPOST(requestParams);
+                data = JsonDataPOST(requestParams);
             }
             catch (Exception exception)
             {
                 throw new Exception("Ошибка при подготовке данных для выполнения запроса.", exception);
             }
-            string url = Request<TResult>.JsonUrlPOST(connParams, requestParams);
+            string url = JsonUrlPOST(connParams, requestParams);
             HttpWebRequest request = CreateRequest(url, connParams, requestParams);
             try
             {
@@ -1145,7 +1145,7 @@ namespace Allabex.ASP
 
         private HttpWebResponse JsonSendStream(ConnectionParams connParams, RequestParams requestParams)
         {
-            string url = Request<TResult>.JsonUrlSendStream(connParams, requestParams);
+            string url = JsonUrlSendStream(connParams, requestParams);
             HttpWebRequest request = CreateRequest(url, connParams, requestParams);
             request.Method = "POST";
             request.AllowWriteStreamBuffering = false;
@@ -1268,7 +1268,7 @@ namespace Allabex.ASP
 
         private HttpWebResponse RequestBinaryGET(ConnectionParams connParams, RequestParams requestParams)
         {
-            var url = Request<TResult>.BinaryUrlGET(connParams, requestParams);
+            var url = BinaryUrlGET(connParams, requestParams);
             HttpWebRequest request = CreateRequest(url, connParams, requestParams);
             try
             {
@@ -1286,13 +1286,13 @@ namespace Allabex.ASP
             string url;
             try
             {
-                data = Request<TResult>.BinaryDataPOST(requestParams);
+                data = BinaryDataPOST(requestParams);
             }
             catch (Exception exception)
             {
                 throw new Exception("Ошибка при подготовке данных для выполнения запроса.", exception);
             }
-            url = Request<TResult>.BinaryUrlPOST(connParams, requestParams);
+            url = BinaryUrlPOST(connParams, requestParams);
             HttpWebRequest request = CreateRequest(url, connParams, requestParams);
             try
             {
@@ -1331,7 +1331,7 @@ namespace Allabex.ASP
 
         private HttpWebResponse BinarySendStream(ConnectionParams connParams, RequestParams requestParams)
         {
-            string url = Request<TResult>.BinaryUrlSendStream(connParams, requestParams);
+            string url = BinaryUrlSendStream(connParams, requestParams);
             HttpWebRequest request = CreateRequest(url, connParams, requestParams);
             request.Method = "POST";
             string boundary = string.Format("---------------------{0}", DateTime.Now.Ticks.ToString("x"));
@@ -1409,7 +1409,7 @@ namespace Allabex.ASP
                         }
                     }
                 }
-                Request<TResult>.SetProxy(request, connParams);
+                SetProxy(request, connParams);
                 fHttpRequest = request;
                 return request;
             }
@@ -1524,7 +1524,7 @@ namespace Allabex.ASP
 
         private static void IncRequestsCount()
         {
-            Interlocked.Increment(ref Request<TResult>.requestCount);
+            Interlocked.Increment(ref requestCount);
         }
 
         private void CheckBusy()
@@ -1545,7 +1545,7 @@ namespace Allabex.ASP
 
         private void ExtractUploadingFiles(RequestParams requestParams)
         {
-            Dictionary<string, object> filesUploadParams = Request<TResult>.FilterFilesUploadParams(requestParams.Method);
+            Dictionary<string, object> filesUploadParams = FilterFilesUploadParams(requestParams.Method);
 
             UploadingFile file;
             DirectoryInfo dirInfo;
