@@ -440,26 +440,26 @@ namespace Allabex.ASP
                     }
                     break;
                 case Zip.Auto:
-                    string data1;
-                    string data2;
+                    string plainData;
+                    string zipData;
                     if (requestParams.Method.Params.Count == 1)
                     {
-                        data1 = Json.Serialize(requestParams.Method.Params.Values.ToArray()[0]);
-                        data2 = Serializer.Json.Zip(requestParams.Method.Params.Values.ToArray()[0]);
+                        plainData = Json.Serialize(requestParams.Method.Params.Values.ToArray()[0]);
+                        zipData = Serializer.Json.Zip(requestParams.Method.Params.Values.ToArray()[0]);
                     }
                     else
                     {
-                        data1 = Json.Serialize(requestParams.Method.Params);
-                        data2 = Serializer.Json.Zip(requestParams.Method.Params);
+                        plainData = Json.Serialize(requestParams.Method.Params);
+                        zipData = Serializer.Json.Zip(requestParams.Method.Params);
                     }
-                    if (data2.Length < data1.Length)
+                    if (zipData.Length < plainData.Length)
                     {
-                        data = data2;
+                        data = zipData;
                         requestParams.Method.ZipParams = Zip.On;
                     }
                     else
                     {
-                        data = data1;
+                        data = plainData;
                         requestParams.Method.ZipParams = Zip.Off;
                     }
                     break;
@@ -517,16 +517,16 @@ namespace Allabex.ASP
                     data = Serializer.Json.ZipToByteArray(requestParams.Method);
                     break;
                 case Zip.Auto:
-                    byte[] data1 = Serializer.Json.SerializeToByteArray(requestParams.Method);
-                    byte[] data2 = Serializer.Json.ZipToByteArray(data1);
-                    if (data2.Length < data1.Length)
+                    byte[] plainData = Serializer.Json.SerializeToByteArray(requestParams.Method);
+                    byte[] zipData = Serializer.Json.ZipToByteArray(plainData);
+                    if (zipData.Length < plainData.Length)
                     {
-                        data = data2;
+                        data = zipData;
                         requestParams.Method.ZipParams = Zip.On;
                     }
                     else
                     {
-                        data = data1;
+                        data = plainData;
                         requestParams.Method.ZipParams = Zip.Off;
                     }
                     break;
@@ -595,26 +595,26 @@ namespace Allabex.ASP
                     }
                     break;
                 case Zip.Auto:
-                    string data1;
-                    string data2;
+                    string plainData;
+                    string zipData;
                     if (methodParams.Count == 1)
                     {
-                        data1 = Json.Serialize(methodParams.Values.ToArray()[0]);
-                        data2 = Serializer.Json.Zip(methodParams.Values.ToArray()[0]);
+                        plainData = Json.Serialize(methodParams.Values.ToArray()[0]);
+                        zipData = Serializer.Json.Zip(methodParams.Values.ToArray()[0]);
                     }
                     else
                     {
-                        data1 = Json.Serialize(methodParams);
-                        data2 = Serializer.Json.Zip(methodParams);
+                        plainData = Json.Serialize(methodParams);
+                        zipData = Serializer.Json.Zip(methodParams);
                     }
-                    if (data2.Length < data1.Length)
+                    if (zipData.Length < plainData.Length)
                     {
-                        data = data2;
+                        data = zipData;
                         requestParams.Method.ZipParams = Zip.On;
                     }
                     else
                     {
-                        data = data1;
+                        data = plainData;
                         requestParams.Method.ZipParams = Zip.Off;
                     }
                     break;
@@ -689,16 +689,16 @@ namespace Allabex.ASP
                         data = Binary.ZipToBase64String(dataArray);
                         break;
                     case Zip.Auto:
-                        var data1 = Binary.SerializeToBase64String(dataArray);
-                        var data2 = Binary.ZipToBase64String(dataArray);
-                        if (data2.Length < data1.Length)
+                        var plainData = Binary.SerializeToBase64String(dataArray);
+                        var zipData = Binary.ZipToBase64String(dataArray);
+                        if (zipData.Length < plainData.Length)
                         {
-                            data = data2;
+                            data = zipData;
                             requestParams.Method.ZipParams = Zip.On;
                         }
                         else
                         {
-                            data = data1;
+                            data = plainData;
                             requestParams.Method.ZipParams = Zip.Off;
                         }
                         break;
@@ -750,16 +750,16 @@ namespace Allabex.ASP
                     data = Binary.Zip(requestParams.Method);
                     break;
                 case Zip.Auto:
-                    byte[] data1 = Binary.Serialize(requestParams.Method);
-                    byte[] data2 = Allabex.ASP.Core.Compression.Zip.Pack(data1);
-                    if (data2.Length < data1.Length)
+                    byte[] plainData = Binary.Serialize(requestParams.Method);
+                    byte[] zipData = Allabex.ASP.Core.Compression.Zip.Pack(plainData);
+                    if (zipData.Length < plainData.Length)
                     {
-                        data = data2;
+                        data = zipData;
                         requestParams.Method.ZipParams = Zip.On;
                     }
                     else
                     {
-                        data = data1;
+                        data = plainData;
                         requestParams.Method.ZipParams = Zip.Off;
                     }
                     break;
@@ -819,18 +819,18 @@ namespace Allabex.ASP
                     data = Binary.ZipToBase64String(dataArray);
                     break;
                 case Zip.Auto:
-                    string data1;
-                    string data2;
-                    data1 = Binary.SerializeToBase64String(dataArray);
-                    data2 = Binary.ZipToBase64String(dataArray);
-                    if (data2.Length < data1.Length)
+                    string plainData;
+                    string zipData;
+                    plainData = Binary.SerializeToBase64String(dataArray);
+                    zipData = Binary.ZipToBase64String(dataArray);
+                    if (zipData.Length < plainData.Length)
                     {
-                        data = data2;
+                        data = zipData;
                         requestParams.Method.ZipParams = Zip.On;
                     }
                     else
                     {
-                        data = data1;
+                        data = plainData;
                         requestParams.Method.ZipParams = Zip.Off;
                     }
                     break;
