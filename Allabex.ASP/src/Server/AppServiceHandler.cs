@@ -557,11 +557,10 @@ namespace Allabex.ASP.Server
 			var requestMethod = new ExecutionMethod();
 
 			requestMethod.AssemblyQualifiedName = request.QueryString[RequestParamsNames.CLASS] ?? "";
-			var methodQuery = request.QueryString[RequestParamsNames.METHOD] ??
+			var methodNameParams = request.QueryString[RequestParamsNames.METHOD] ??
 				RequestContext.NullQueryParams.FirstOrDefault(str => str.Contains('(') && str.Contains(')')) ??
 				RequestContext.NullQueryParams[0];
 
-			string methodNameParams = methodQuery;
 			string methodParams = null;
 
 			int paramStartPos = methodNameParams.IndexOf('(');
