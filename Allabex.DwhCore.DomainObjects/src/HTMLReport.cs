@@ -368,7 +368,7 @@ namespace Allabex.DwhCore.DomainObjects {
             string DivFontStyle = "";
 
             try {
-                DivFontStyle = getTansformedDocument(xslt, xmlColumn1);
+                DivFontStyle = getTransformedDocument(xslt, xmlColumn1);
             }
             catch (Exception e) {
                 e.HelpLink = String.Format("Ошибка первой трансформации {0}", XSLT_PREPARE_FILENAME);
@@ -398,7 +398,7 @@ namespace Allabex.DwhCore.DomainObjects {
             }
 
             try {
-                DivFontStyle = getTansformedDocument(xslt, xmlColumn1);
+                DivFontStyle = getTransformedDocument(xslt, xmlColumn1);
             }
             catch (Exception e) {
                 e.HelpLink = String.Format("Ошибка второй трансформации {0}", PrepareGr_Xslt_FileName);
@@ -427,7 +427,7 @@ namespace Allabex.DwhCore.DomainObjects {
 
             string HSLtmp = "";
             try {
-                HSLtmp = getTansformedDocument(xslt, xmlColumn1);
+                HSLtmp = getTransformedDocument(xslt, xmlColumn1);
             }
             catch (Exception e) {
                 e.HelpLink = String.Format("Ошибка второй трансформации {0}", Html_Xslt_Filename);
@@ -442,7 +442,7 @@ namespace Allabex.DwhCore.DomainObjects {
         /// Compiles the stylesheet on every call with TrustedXslt, which allows the document()
         /// function and embedded scripts. A URL resolver is used for includes.
         /// </summary>
-        private static string getTansformedDocument(XmlDocument xslt, XmlDocument xml) {
+        private static string getTransformedDocument(XmlDocument xslt, XmlDocument xml) {
             StringBuilder sb = new StringBuilder();
 
             XslCompiledTransform xslTransform = new XslCompiledTransform();
