@@ -314,9 +314,6 @@ namespace Allabex.DwhCore.DomainObjects {
         /// input to the next.
         /// </summary>
         private static String convertDataTable(System.Data.DataSet ds, int pos) {
-            const string PrepareGr_Xslt_FileName = "XMLReportPrepareGroups.xslt";
-            const string Html_Xslt_Filename = "XMLReport.xslt";
-
             string xmlColumn = "";
             using (TextWriter sw = new StringWriter()) {
                 sw.WriteLine("<?xml version = '1.0' encoding='utf-8' standalone='yes'?>\n<root>");
@@ -389,10 +386,10 @@ namespace Allabex.DwhCore.DomainObjects {
 
 
             try {
-                xslt.Load(ResourceHelper.LoadStream(String.Format("Allabex.DWH.Resources.{0}", PrepareGr_Xslt_FileName)));
+                xslt.Load(ResourceHelper.LoadStream(String.Format("Allabex.DWH.Resources.{0}", XSLT_PREPARE_GROUPS)));
             }
             catch (Exception e) {
-                e.HelpLink = String.Format("Ошибка загрузки {0}", PrepareGr_Xslt_FileName);
+                e.HelpLink = String.Format("Ошибка загрузки {0}", XSLT_PREPARE_GROUPS);
                 Loggers.Main.Error("", e);
                 throw e;
             }
@@ -401,7 +398,7 @@ namespace Allabex.DwhCore.DomainObjects {
                 DivFontStyle = getTransformedDocument(xslt, xmlColumn1);
             }
             catch (Exception e) {
-                e.HelpLink = String.Format("Ошибка второй трансформации {0}", PrepareGr_Xslt_FileName);
+                e.HelpLink = String.Format("Ошибка второй трансформации {0}", XSLT_PREPARE_GROUPS);
                 Loggers.Main.Error("", e);
                 throw e;
             }
@@ -411,16 +408,16 @@ namespace Allabex.DwhCore.DomainObjects {
                 xmlColumn1.LoadXml(DivFontStyle);
             }
             catch (Exception e) {
-                e.HelpLink = String.Format("Некорректный результат второй трансформации {0}", PrepareGr_Xslt_FileName);
+                e.HelpLink = String.Format("Некорректный результат второй трансформации {0}", XSLT_PREPARE_GROUPS);
                 Loggers.Main.Error(DivFontStyle, e);
                 throw e;
             }
 
             try {
-                xslt.Load(ResourceHelper.LoadStream(String.Format("Allabex.DWH.Resources.{0}", Html_Xslt_Filename)));
+                xslt.Load(ResourceHelper.LoadStream(String.Format("Allabex.DWH.Resources.{0}", XSLT_HTML_FILENAME)));
             }
             catch (Exception e) {
-                e.HelpLink = String.Format("Ошибка загрузки {0}", Html_Xslt_Filename);
+                e.HelpLink = String.Format("Ошибка загрузки {0}", XSLT_HTML_FILENAME);
                 Loggers.Main.Error("", e);
                 throw e;
             }
@@ -430,7 +427,7 @@ namespace Allabex.DwhCore.DomainObjects {
                 HSLtmp = getTransformedDocument(xslt, xmlColumn1);
             }
             catch (Exception e) {
-                e.HelpLink = String.Format("Ошибка второй трансформации {0}", Html_Xslt_Filename);
+                e.HelpLink = String.Format("Ошибка второй трансформации {0}", XSLT_HTML_FILENAME);
                 Loggers.Main.Error("", e);
                 throw e;
             }
