@@ -109,14 +109,14 @@ namespace Allabex.DwhCore.DomainObjects {
         /// a result below 2 are left out.
         /// </summary>
         private static HTMLReportData GetNewReportDataFromDataSet(System.Data.DataSet ds) {
-            System.Data.DataSet ChDivFontStyle = new System.Data.DataSet();
-            ChDivFontStyle.Tables.Add("Table0");
-            ChDivFontStyle.Tables[0].Columns.Add("HTMLHeader", typeof(string));
-            ChDivFontStyle.Tables[0].Columns.Add("HTMLFooter", typeof(string));
+            System.Data.DataSet headerAndFooter = new System.Data.DataSet();
+            headerAndFooter.Tables.Add("Table0");
+            headerAndFooter.Tables[0].Columns.Add("HTMLHeader", typeof(string));
+            headerAndFooter.Tables[0].Columns.Add("HTMLFooter", typeof(string));
 
             // The header shows the program version, and the footer shows the date and time the
             // protocol was built.
-            ChDivFontStyle.Tables[0].Rows.Add(new Object[] {
+            headerAndFooter.Tables[0].Rows.Add(new Object[] {
 "<HTML>  " +
 "<HEAD><META HTTP-EQUIV=CONTENT-TYPE CONTENT=\"TEXT/HTML; CHARSET=WINDOWS-1251\">  " +
 "<STYLE>  " +
@@ -234,33 +234,32 @@ namespace Allabex.DwhCore.DomainObjects {
             if (list.Count == 1 && list[0].descdata.Count == 0 && list[0].Result == 0)
                 return new HTMLReportData(sb.ToString(), Result);
 
-            if (ChDivFontStyle != null) if (ChDivFontStyle.Tables[0].Columns.Contains("HTMLHeader")) sb.Append(ChDivFontStyle.Tables[0].Rows[0]["HTMLHeader"].ToString());
-            foreach (Report Report in list) {
-                if (Report.descdata.Count == 0 && Report.Result < 2)
+            if (headerAndFooter != null) if (headerAndFooter.Tables[0].Columns.Contains("HTMLHeader")) sb.Append(headerAndFooter.Tables[0].Rows[0]["HTMLHeader"].ToString());
+            foreach (Report report in list) {
+                if (report.descdata.Count == 0 && report.Result < 2)
                     continue;
 
                 System.Data.DataTable dt;
                 // A group without a header gets an empty table, so no header or footer text is
                 // added around its data.
-                if (Report.header == -1) {
-                    System.Data.DataTable dtTemp = new System.Data.DataTable();
-                    dt = dtTemp;
+                if (report.header == -1) {
+                    dt = new System.Data.DataTable();
                 }
                 else {
-                    dt = ds.Tables[Report.header];
+                    dt = ds.Tables[report.header];
                 }
 
                 StringBuilder sbtemp = new StringBuilder();
 
-                foreach (int pos in Report.descdata) {
+                foreach (int pos in report.descdata) {
                     // Each data position is passed to convertDataTable, which also reads the table
                     // at pos+1.
                     sbtemp.Append(convertDataTable(ds, pos));
                 }
                 sb.Append(GetPartOfHtmlProtocol(dt, sbtemp.ToString()));
-                Result = Math.Max(Result, Report.Result);
+                Result = Math.Max(Result, report.Result);
             }
-            if (ChDivFontStyle != null) if (ChDivFontStyle.Tables[0].Columns.Contains("HTMLFooter")) sb.Append(ChDivFontStyle.Tables[0].Rows[0]["HTMLFooter"].ToString());
+            if (headerAndFooter != null) if (headerAndFooter.Tables[0].Columns.Contains("HTMLFooter")) sb.Append(headerAndFooter.Tables[0].Rows[0]["HTMLFooter"].ToString());
 
             return new HTMLReportData(sb.ToString(), Result);
         }
@@ -340,9 +339,9 @@ namespace Allabex.DwhCore.DomainObjects {
             }
 
 
-            XmlDocument xmlColumn1 = new XmlDocument();
+            XmlDocument xmlDocument = new XmlDocument();
             try {
-                xmlColumn1.LoadXml(xmlColumn);
+                xmlDocument.LoadXml(xmlColumn);
             }
             catch (Exception e) {
                 // The step description is put in HelpLink before the exception is rethrown.
@@ -362,10 +361,10 @@ namespace Allabex.DwhCore.DomainObjects {
                 throw e;
             }
 
-            string DivFontStyle = "";
+            string transformed = "";
 
             try {
-                DivFontStyle = getTransformedDocument(xslt, xmlColumn1);
+                transformed = getTransformedDocument(xslt, xmlDocument);
             }
             catch (Exception e) {
                 e.HelpLink = String.Format("Ошибка первой трансформации {0}", XSLT_PREPARE_FILENAME);
@@ -375,11 +374,11 @@ namespace Allabex.DwhCore.DomainObjects {
 
             // The first pass must yield a well-formed document, since the second pass parses it.
             try {
-                xmlColumn1.LoadXml(DivFontStyle);
+                xmlDocument.LoadXml(transformed);
             }
             catch (Exception e) {
                 e.HelpLink = String.Format("Некорректный результат первой трансформации {0}", XSLT_PREPARE_FILENAME);
-                Loggers.Main.Error(DivFontStyle, e);
+                Loggers.Main.Error(transformed, e);
                 throw e;
             }
 
@@ -395,7 +394,7 @@ namespace Allabex.DwhCore.DomainObjects {
             }
 
             try {
-                DivFontStyle = getTransformedDocument(xslt, xmlColumn1);
+                transformed = getTransformedDocument(xslt, xmlDocument);
             }
             catch (Exception e) {
                 e.HelpLink = String.Format("Ошибка второй трансформации {0}", XSLT_PREPARE_GROUPS);
@@ -405,11 +404,11 @@ namespace Allabex.DwhCore.DomainObjects {
 
 
             try {
-                xmlColumn1.LoadXml(DivFontStyle);
+                xmlDocument.LoadXml(transformed);
             }
             catch (Exception e) {
                 e.HelpLink = String.Format("Некорректный результат второй трансформации {0}", XSLT_PREPARE_GROUPS);
-                Loggers.Main.Error(DivFontStyle, e);
+                Loggers.Main.Error(transformed, e);
                 throw e;
             }
 
@@ -422,9 +421,9 @@ namespace Allabex.DwhCore.DomainObjects {
                 throw e;
             }
 
-            string HSLtmp = "";
+            string html = "";
             try {
-                HSLtmp = getTransformedDocument(xslt, xmlColumn1);
+                html = getTransformedDocument(xslt, xmlDocument);
             }
             catch (Exception e) {
                 e.HelpLink = String.Format("Ошибка второй трансформации {0}", XSLT_HTML_FILENAME);
@@ -432,7 +431,7 @@ namespace Allabex.DwhCore.DomainObjects {
                 throw e;
             }
 
-            return HSLtmp;
+            return html;
         }
 
         /// <summary>
