@@ -39,11 +39,9 @@ namespace Allabex.DwhCore.DomainObjects
                 throw new IncorrectSqlResultException("Датасет со списком документов не содержит таблиц");
             }
 
-            DictionaryEntries result = new DictionaryEntries() {
+            return new DictionaryEntries() {
                 Entries = dataSet.Tables[0]
             };
-
-            return result;
         }
     }
 }

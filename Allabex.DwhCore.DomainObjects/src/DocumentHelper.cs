@@ -39,9 +39,7 @@ namespace Allabex.DwhCore.DomainObjects
                 throw new IncorrectSqlResultException("Датасет с данными документа не содержит ни одной таблицы");
             }
 
-            Document result = BuildFlatDocumentObject(dataSet, link);
-
-            return result;
+            return BuildFlatDocumentObject(dataSet, link);
         }
 
         /// <summary>
@@ -90,12 +88,10 @@ namespace Allabex.DwhCore.DomainObjects
                 throw new IncorrectSqlResultException("Датасет с результатами контроля не содержит необходимого количества таблиц.");
             }
 
-            Document.SaveResult saveResult = new Document.SaveResult() {
+            return new Document.SaveResult() {
                 Link = (int)queryResults.Tables[0].Rows[0]["link"],
                 HtmlCode = (string)queryResults.Tables[1].Rows[0]["htmlcode"]
             };
-
-            return saveResult;
         }
 
         public Document.ControlResult ControlDocument(CommandArguments arguments)
@@ -120,14 +116,12 @@ namespace Allabex.DwhCore.DomainObjects
                 throw new IncorrectSqlResultException("Датасет с результатами сохранения не содержит необходимого количества таблиц.");
             }
 
-            Document.ControlResult controlResult = new Document.ControlResult()
+            return new Document.ControlResult()
             {
                 State = (Document.ControlState)queryResults.Tables[1].Rows[0]["chk"],
                 Link = (int)queryResults.Tables[1].Rows[0]["link"],
                 HtmlCode = (string)queryResults.Tables[0].Rows[0]["htmlCode"]
             };
-
-            return controlResult;
         }
         #endregion
     }

@@ -68,9 +68,7 @@ namespace Allabex.DwhCore.DomainObjects
             }
             result.Close();
 
-            TableSchemaCollection tableSchemaCollection = new TableSchemaCollection(schemaDataSet);
-
-            return tableSchemaCollection;
+            return new TableSchemaCollection(schemaDataSet);
         }
 
         private static DocumentSchema BuildFlatDocumentSchemaObject(DataSet dataSet, string objectCode)

@@ -86,9 +86,7 @@ namespace Allabex.DwhCore.DomainObjects
 
             string query = "exec ELM_SELECTCATEGORIES";
             
-            DataSet tableCatalogs = QueryHelper.ExecuteDataSet(arguments.ConnectionString, arguments.CommandTimeout, query);
-
-            return tableCatalogs;
+            return QueryHelper.ExecuteDataSet(arguments.ConnectionString, arguments.CommandTimeout, query);
         }
         
         public Object Clear(CommandArguments arguments)

@@ -58,16 +58,13 @@ namespace Allabex.DwhCore.DomainObjects
                     throw new Exception("Полученный датасет с информацией о версии ClickOnce пуст или не совместим с текущщей версией программы");
 
                 string clientVersion = args.Arguments[0].ToString();
-                var dataBaseVersionPart = dataBaseClickOnceVersion.Split(new[] { '.' });
-                var clientVersionPart = clientVersion.Split(new[] { '.' });
 
                 Loggers.Main.Info(String.Format("Сравнение версий клиента и БД. Текущая версия клиента {0}. Требуется версия: {1}.", clientVersion, dataBaseClickOnceVersion));
 
                 if (!dataBaseClickOnceVersion.Equals(clientVersion))
                 {
-                    string message = string.Format("Необходимо обновление клиента по адресу: {0}. Текущая версия клиента: {1}. Требуется версия: {2}."
+                    return string.Format("Необходимо обновление клиента по адресу: {0}. Текущая версия клиента: {1}. Требуется версия: {2}."
                         , args.ClickOnceUpdateLocation, clientVersion, dataBaseClickOnceVersion);
-                    return message;
                 }
             }
             catch (Exception ex)

@@ -100,8 +100,7 @@ namespace Allabex.DwhCore.DomainObjects
                 
                 // Removes the comma after the last column. With no columns the result is "CREATE
                 // TABLE #t ()", which SQL Server rejects.
-                String result = String.Format("{0})", sqlBuilder.ToString().TrimEnd(new char[] { ',' }));
-                return result;
+                return String.Format("{0})", sqlBuilder.ToString().TrimEnd(new char[] { ',' }));
             }
         }
 

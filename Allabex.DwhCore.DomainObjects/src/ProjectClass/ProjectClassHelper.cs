@@ -29,7 +29,7 @@ namespace Allabex.DwhCore.DomainObjects.ProjectClass
         /// </summary>
         public static ProjectClass LoadProjectClass(string connectionString, int commandTimeout)
         {
-            ProjectClass projectClas = new ProjectClass
+            return new ProjectClass
                 {
                     Name = QueryHelper.GetUserObjectPropertyValue(connectionString, commandTimeout, "PROJECT", "TITLE"),
                     Version = QueryHelper.GetUserObjectPropertyValue(connectionString, commandTimeout, "PROJECT", "VERSION"),
@@ -38,7 +38,6 @@ namespace Allabex.DwhCore.DomainObjects.ProjectClass
                     StartUpMethod = QueryHelper.GetUserObjectPropertyValue(connectionString, commandTimeout, "PROJECT", "OBJECT_INIT_METHOD"),
                     StartUpMethodWeb = QueryHelper.GetUserObjectPropertyValue(connectionString, commandTimeout, "PROJECT", "OBJECT_INIT_METHOD_WEB")
                 };
-            return projectClas;
         }
     }
 }
