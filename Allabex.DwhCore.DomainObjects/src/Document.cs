@@ -77,16 +77,16 @@ namespace Allabex.DwhCore.DomainObjects
                         wherecondition =  "calias = '{0}'";
                     }
                 }
-                foreach (DataTable tReset in m_data.Tables)
+                foreach (DataTable table in m_data.Tables)
                 {
-                    if (tReset.TableName == "alias")
+                    if (table.TableName == "alias")
                     {
                         continue;
                     }
                     bool bNoSync = false;
                     if (!String.IsNullOrEmpty(wherecondition))
                     {
-                        var selectRow = tableSetting.Select(String.Format(wherecondition, tReset.TableName));
+                        var selectRow = tableSetting.Select(String.Format(wherecondition, table.TableName));
                         if (selectRow.Length > 0 && selectRow[0]["nosync"] != DBNull.Value)
                         {
                             Boolean.TryParse(selectRow[0]["nosync"].ToString(), out bNoSync);
@@ -94,14 +94,14 @@ namespace Allabex.DwhCore.DomainObjects
                     }
                     if (!bNoSync)
                     {
-                        foreach (DataRow row in tReset.Rows)
+                        foreach (DataRow row in table.Rows)
                         {
                             var columns = new System.Text.StringBuilder("");
                             if (row.RowState != DataRowState.Deleted
                                 && row.RowState != DataRowState.Detached)
                             {
                                 System.Text.StringBuilder values = new System.Text.StringBuilder("");
-                                foreach (DataColumn column in tReset.Columns)
+                                foreach (DataColumn column in table.Columns)
                                 {
                                     columns.AppendFormat("[{0}],", column.ColumnName);
                                     Type ltype = column.DataType;
@@ -154,7 +154,7 @@ namespace Allabex.DwhCore.DomainObjects
                                     values.AppendFormat("{0},", lValue);
                                 }
                                 string sqlScript = String.Format("INSERT INTO #{0} ({1}) values ({2})",
-                                                                tReset.TableName,
+                                                                table.TableName,
                                                                 columns.ToString().TrimEnd(','),
                                                                 values.ToString().TrimEnd(','));
 

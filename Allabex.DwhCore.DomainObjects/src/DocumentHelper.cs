@@ -55,9 +55,9 @@ namespace Allabex.DwhCore.DomainObjects
             result.Link = link;
 
             int i = 1;
-            foreach (DataRow drT in dataSet.Tables[0].Rows)
+            foreach (DataRow aliasRow in dataSet.Tables[0].Rows)
             {
-                dataSet.Tables[i].TableName = drT["calias"].ToString();
+                dataSet.Tables[i].TableName = aliasRow["calias"].ToString();
                 i++;
             }
 

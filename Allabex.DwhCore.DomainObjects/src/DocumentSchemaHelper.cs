@@ -55,18 +55,18 @@ namespace Allabex.DwhCore.DomainObjects
 
             int i = 0;
 
-            IDataReader result = QueryHelper.ExecuteDataReader(commandArguments.ConnectionString, queryString);
+            IDataReader reader = QueryHelper.ExecuteDataReader(commandArguments.ConnectionString, queryString);
             
             while (true)
             {
-                DataTable table = result.GetSchemaTable();
+                DataTable table = reader.GetSchemaTable();
                 table.TableName = i++.ToString();
 
                 schemaDataSet.Tables.Add(table);
 
-                if (!result.NextResult()) break;
+                if (!reader.NextResult()) break;
             }
-            result.Close();
+            reader.Close();
 
             return new TableSchemaCollection(schemaDataSet);
         }

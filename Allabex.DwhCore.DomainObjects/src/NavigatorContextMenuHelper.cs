@@ -14,10 +14,10 @@ namespace Allabex.DwhCore.DomainObjects {
                 throw new Exception("Некорректные параметры получения контекстного меню.");
             }
             string code = arguments.Arguments[0].ToString();
-            string category = arguments.Arguments[1].ToString();
+            string nodeType = arguments.Arguments[1].ToString();
 
             // Single quotes are doubled so each value stays inside its SQL string literal.
-            string query = String.Format(@"exec get_doc_menu @cObjCode = '{0}', @nVisible = 1, @nBVisible = 1 , @cObjNodeType = '{1}'", code.Replace("'", "''"), category.Replace("'", "''"));
+            string query = String.Format(@"exec get_doc_menu @cObjCode = '{0}', @nVisible = 1, @nBVisible = 1 , @cObjNodeType = '{1}'", code.Replace("'", "''"), nodeType.Replace("'", "''"));
 
             Loggers.Main.InfoFormat("Получаем контекстное меню: [{0}]", query);
 
