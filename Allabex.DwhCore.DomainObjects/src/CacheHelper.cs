@@ -41,7 +41,7 @@ namespace Allabex.DwhCore.DomainObjects
             using (SqlConnection connection = new SqlConnection(arguments.ConnectionString))
             using (SqlCommand command = new SqlCommand(query, connection))
             {
-                command.CommandTimeout = Convert.ToInt32(arguments.CommandTimeout);
+                command.CommandTimeout = arguments.CommandTimeout;
                 command.Parameters.AddWithValue("@link", (object)link ?? DBNull.Value);
                 DataSet dataSet = new DataSet();
                 using (SqlDataAdapter adapter = new SqlDataAdapter(command))

@@ -29,7 +29,7 @@ namespace Allabex.DwhCore.DomainObjects
                 using (SqlConnection connection = new SqlConnection(arguments.ConnectionString))
                 using (SqlCommand command = new SqlCommand(queryString, connection))
                 {
-                    command.CommandTimeout = Convert.ToInt32(arguments.CommandTimeout);
+                    command.CommandTimeout = arguments.CommandTimeout;
                     command.Parameters.AddWithValue("@cObjCode", Convert.ToString(arguments.Arguments[0]));
                     command.Parameters.AddWithValue("@nLink", arguments.Arguments[1] ?? DBNull.Value);
                     dataSet = new DataSet();
