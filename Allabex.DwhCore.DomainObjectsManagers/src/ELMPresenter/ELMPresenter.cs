@@ -12,7 +12,7 @@ namespace Allabex.DwhCore.DomainObjectsManagers.ELMPresenter
 	{
 		private CommandArguments args;
 
-		private int recСount;
+		private int recCount;
 
 		public DataTable Categories;
 
@@ -42,7 +42,7 @@ namespace Allabex.DwhCore.DomainObjectsManagers.ELMPresenter
 
 				// Example: 101 records at 20 per page gives ceil(5.05) = 6 pages; zero records
 				// still reports 1 page.
-				var pages = (int)Math.Ceiling((double)recСount / RecInPage);
+				var pages = (int)Math.Ceiling((double)recCount / RecInPage);
 			    if (pages <= 0) return 1;
                 return pages;
 			}
@@ -55,9 +55,9 @@ namespace Allabex.DwhCore.DomainObjectsManagers.ELMPresenter
 		public void RefreshCategories()
 		{
 			CommandArguments commandArguments = CommandArgumentsBuilder.Create(false);
-			DataSet temp = proxy.ExecuteCommand(helper.SelectCatalogs, commandArguments);
-			if (temp != null && temp.Tables.Count > 0)
-				Categories = temp.Tables[0];
+			DataSet catalogs = proxy.ExecuteCommand(helper.SelectCatalogs, commandArguments);
+			if (catalogs != null && catalogs.Tables.Count > 0)
+				Categories = catalogs.Tables[0];
 		}
 
 		/// <summary>
@@ -108,9 +108,9 @@ namespace Allabex.DwhCore.DomainObjectsManagers.ELMPresenter
 					
 				if (result.Tables.Count > 1)
 				{
-					Int32.TryParse(result.Tables[1].Rows[0][0].ToString(), out recСount);
+					Int32.TryParse(result.Tables[1].Rows[0][0].ToString(), out recCount);
 				}
-				if (recСount == 0)
+				if (recCount == 0)
 				{
 					return;
 				}
