@@ -15,11 +15,11 @@ namespace Allabex.DwhCore.DomainObjectsManagers
         /// </summary>
         public static void GetUserType()
         {
-            CommandArguments toolbarArguments = CommandArgumentsBuilder.Create(CoreSettings.App.IsSchemaCaching);
+            CommandArguments commandArguments = CommandArgumentsBuilder.Create(CoreSettings.App.IsSchemaCaching);
             var domainCommand = new DomainCommand<QueryResult>(new RegHelper().GetUserType);
             var domainProxy = new DomainProxy<QueryResult>();
-            Loggers.Main.Info("Определение типа пользователя " + toolbarArguments);
-            var queryResult = domainProxy.ExecuteCommand(domainCommand, toolbarArguments);
+            Loggers.Main.Info("Определение типа пользователя " + commandArguments);
+            var queryResult = domainProxy.ExecuteCommand(domainCommand, commandArguments);
             // The raw query result is cast straight to the enum, so the server must return a value
             // convertible to UserTypeEnum.
             var userType = (UserTypeEnum) queryResult.Result;
@@ -42,13 +42,13 @@ namespace Allabex.DwhCore.DomainObjectsManagers
         /// </summary>
         public static string VerifyDataBaseClickOnceVersion()
         {
-            CommandArguments schemaCommandArguments = CommandArgumentsBuilder.Create(CoreSettings.App.IsSchemaCaching);
+            CommandArguments commandArguments = CommandArgumentsBuilder.Create(CoreSettings.App.IsSchemaCaching);
             // The builder's default arguments are replaced, so the version is the only value the
             // server receives.
-            schemaCommandArguments.Arguments = new object[] {schemaCommandArguments.ClickOnceVersion};
-            var schemaHelperCommand = new DomainCommand<string>(new RegHelper().VerifyDataBaseClickOnceVersion);
+            commandArguments.Arguments = new object[] {commandArguments.ClickOnceVersion};
+            var domainCommand = new DomainCommand<string>(new RegHelper().VerifyDataBaseClickOnceVersion);
             var domainProxy = new DomainProxy<string>(); 
-            return domainProxy.ExecuteCommand(schemaHelperCommand, schemaCommandArguments);
+            return domainProxy.ExecuteCommand(domainCommand, commandArguments);
         }
     }
 }

@@ -17,9 +17,9 @@ namespace Allabex.DwhCore.DomainObjectsManagers
         /// <summary>
         /// Either value may be null here; BuildDataModel checks both before running.
         /// </summary>
-        public SchemaController(DomainCommand<DocumentSchema> schemaHelperCommand, CommandArguments toolbarArguments)
+        public SchemaController(DomainCommand<DocumentSchema> schemaHelperCommand, CommandArguments schemaCommandArguments)
         {
-            m_schemaCommandArguments = toolbarArguments;
+            m_schemaCommandArguments = schemaCommandArguments;
             m_schemaHelperCommand = schemaHelperCommand;
         }
 
