@@ -90,13 +90,13 @@ namespace Allabex.DwhCore.DomainObjectsManagers.ObjectMethodsManager
 
             // "METHOD#DOC.Save" splits into ["DOC","Save"]. A name with extra dots yields more
             // parts, and only the first two are used.
-            string[] n = fullObjName.Split(new string[] { "METHOD#", "." }, StringSplitOptions.RemoveEmptyEntries);
-            if (n.Length < 2)
+            string[] nameParts = fullObjName.Split(new string[] { "METHOD#", "." }, StringSplitOptions.RemoveEmptyEntries);
+            if (nameParts.Length < 2)
                 throw new Exception(string.Format("Не удалось распознать имя метода {0}", fullObjName));
 
             // An empty name returns -1 above without touching the table. Any other name goes on to
             // the initialization check.
-            return GetMethodPermission(n[0].Trim(), n[1].Trim());
+            return GetMethodPermission(nameParts[0].Trim(), nameParts[1].Trim());
         }
 
         /// <summary>
@@ -135,11 +135,11 @@ namespace Allabex.DwhCore.DomainObjectsManagers.ObjectMethodsManager
             if (rows.Length > 1)
                 throw new Exception(string.Format("Зарегистрировано несколько методов <{0}.{1}>.", objName, methName));
 
-            int _res = -1;
-            // If access cannot be parsed, TryParse sets _res to 0, not -1. A non-numeric access
+            int access = -1;
+            // If access cannot be parsed, TryParse sets access to 0, not -1. A non-numeric access
             // value therefore reads as 0.
-            int.TryParse(rows[0]["access"].ToString(), out _res);
-            return _res;
+            int.TryParse(rows[0]["access"].ToString(), out access);
+            return access;
         }
 
         /// <summary>
@@ -151,11 +151,11 @@ namespace Allabex.DwhCore.DomainObjectsManagers.ObjectMethodsManager
         {
             // Unlike GetMethodPermission, there is no empty-name short cut; a null fullObjName
             // fails at Split.
-            string[] n = fullObjName.Split(new string[] { "METHOD#", "." }, StringSplitOptions.RemoveEmptyEntries);
-            if (n.Length < 2)
+            string[] nameParts = fullObjName.Split(new string[] { "METHOD#", "." }, StringSplitOptions.RemoveEmptyEntries);
+            if (nameParts.Length < 2)
                 throw new Exception(string.Format("Не удалось распознать имя метода {0}", fullObjName));
 
-            return GetMethodDescription(n[0].Trim(), n[1].Trim());
+            return GetMethodDescription(nameParts[0].Trim(), nameParts[1].Trim());
         }
 
         /// <summary>
@@ -238,13 +238,13 @@ namespace Allabex.DwhCore.DomainObjectsManagers.ObjectMethodsManager
 
             List<object> result = new List<object>();
 
-            string[] text;
+            string[] parts;
             foreach (string par in pars)
             {
                 // Spaces and parentheses are all separators, so "name varchar(50)" yields
                 // ["name","varchar","50"].
-                text = par.Split(new char[] { ' ', '(', ')' }, StringSplitOptions.RemoveEmptyEntries);
-                String name = text[0];
+                parts = par.Split(new char[] { ' ', '(', ')' }, StringSplitOptions.RemoveEmptyEntries);
+                String name = parts[0];
                 result.Add(provider.GetParamVal(name));
 
             }
@@ -301,14 +301,14 @@ namespace Allabex.DwhCore.DomainObjectsManagers.ObjectMethodsManager
                         pars.Length, pdef.Length));
                 }
                 
-                StringBuilder ar = new StringBuilder();
+                StringBuilder values = new StringBuilder();
                 string[] desc, type;
                 string val;
                 int i;
                 for (i=0; i < pdef.Length; i++)
                 {
                     if (i > 0)
-                        ar.Append(", ");
+                        values.Append(", ");
 
                     desc = pdef[i].Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                     if (desc.Length < 2)
@@ -323,8 +323,8 @@ namespace Allabex.DwhCore.DomainObjectsManagers.ObjectMethodsManager
                             {
                                 // int.Parse throws on text that is not an integer, so only a valid
                                 // number reaches the SQL text.
-                                int x = int.Parse(pars[i].ToString());
-                                val = x.ToString();
+                                int number = int.Parse(pars[i].ToString());
+                                val = number.ToString();
                                 break;
                             }
                         case "char":
@@ -349,12 +349,12 @@ namespace Allabex.DwhCore.DomainObjectsManagers.ObjectMethodsManager
                             throw new Exception(string.Format("Тип параметра <{0}> не распознан", type[0]));
                     }
 
-                    ar.Append(val);
+                    values.Append(val);
                 }
 
                 // The parameters travel as one comma-joined SQL fragment, for example 5, 'abc',
                 // N'x'.
-                arg.Arguments = new object[] { objName, methName, ar.ToString() };
+                arg.Arguments = new object[] { objName, methName, values.ToString() };
             }
             return proxy.ExecuteCommand(new DomainCommand<object>(helper.ExecuteObjectMethod), arg);
         }
