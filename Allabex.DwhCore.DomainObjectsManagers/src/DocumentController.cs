@@ -16,7 +16,7 @@ namespace Allabex.DwhCore.DomainObjectsManagers
         private DomainCommand<Document.ControlResult> m_documentControlCommand;
         private CommandArguments m_documentControlCommandArguments;
         private CommandArguments m_documentLoadCommandArguments;
-		private DomainCommand<Document> m_DocumentLoadHelperCommand;
+		private DomainCommand<Document> m_documentLoadHelperCommand;
         private DomainCommand<Document.SaveResult> m_documentSaveCommand;
         private CommandArguments m_documentSaveCommandArguments;
         private Document.ControlResult m_lastControlResult;
@@ -104,7 +104,7 @@ namespace Allabex.DwhCore.DomainObjectsManagers
 			{
 				throw new Exception("Невозможно сконфигурировать контроллер документа, команда получения документа не инициализирована.");
 			}
-			m_DocumentLoadHelperCommand = domainCommand;
+			m_documentLoadHelperCommand = domainCommand;
 			if (commandArguments == null)
 			{
 				throw new Exception("Невозможно сконфигурировать контроллер документа, аргументы команды получения документа не инициализированы.");
@@ -124,7 +124,7 @@ namespace Allabex.DwhCore.DomainObjectsManagers
             }
             this.SchemaController.BuildDataModel();
 
-            if (m_DocumentLoadHelperCommand == null)
+            if (m_documentLoadHelperCommand == null)
             {
 				throw new Exception("Невозможно получить документ, не инициализирована команда получения документа.");
             }
@@ -134,11 +134,11 @@ namespace Allabex.DwhCore.DomainObjectsManagers
 				throw new Exception("Невозможно получить документ, не инициализированы аргументы команды получения документа.");
             }
 
-            var procedures = new DomainProxy<Document>();
+            var proxy = new DomainProxy<Document>();
 
             Loggers.Main.Info("Получение документа" + m_documentLoadCommandArguments);
 
-            m_document = procedures.ExecuteCommand(m_DocumentLoadHelperCommand, m_documentLoadCommandArguments);
+            m_document = proxy.ExecuteCommand(m_documentLoadHelperCommand, m_documentLoadCommandArguments);
 
             if (m_toolbarController == null)
             {
@@ -178,7 +178,7 @@ namespace Allabex.DwhCore.DomainObjectsManagers
         /// </summary>
         public void SaveDocument()
         {
-            var procedures = new DomainProxy<Document.SaveResult>();
+            var proxy = new DomainProxy<Document.SaveResult>();
             String sqlScript = this.PrepareSqlScripts();
             CommandArguments commandArguments = CommandArgumentsBuilder.Create(false);
 
@@ -194,7 +194,7 @@ namespace Allabex.DwhCore.DomainObjectsManagers
 
             Loggers.Main.Info("Сохранение документа" + commandArguments);
 
-            this.m_lastSaveResult = procedures.ExecuteCommand(m_documentSaveCommand, commandArguments);
+            this.m_lastSaveResult = proxy.ExecuteCommand(m_documentSaveCommand, commandArguments);
         }
 
         /// <summary>
@@ -226,7 +226,7 @@ namespace Allabex.DwhCore.DomainObjectsManagers
         /// </summary>
         public void ControlDocument()
         {
-            var procedures = new DomainProxy<Document.ControlResult>();
+            var proxy = new DomainProxy<Document.ControlResult>();
             String sqlScript = this.PrepareSqlScripts();
 
             this.m_documentControlCommandArguments = CommandArgumentsBuilder.Create(false);
@@ -235,7 +235,7 @@ namespace Allabex.DwhCore.DomainObjectsManagers
 
             Loggers.Main.Info("Контроль документа " + this.m_documentControlCommandArguments);
 
-            this.m_lastControlResult = procedures.ExecuteCommand(m_documentControlCommand, this.m_documentControlCommandArguments);
+            this.m_lastControlResult = proxy.ExecuteCommand(m_documentControlCommand, this.m_documentControlCommandArguments);
         }
 	}
 }

@@ -67,7 +67,7 @@ namespace Allabex.DwhCore.DomainObjectsManagers
 				var cachableList = DomainProxy<DomainObject>.GetFromCache(arguments) as DocumentList;
 				if (arguments.Code.StartsWith("DICTIONARY_CLASSIFICATOR_ITEM", StringComparison.InvariantCultureIgnoreCase))
 				{
-					var prox = new DomainProxy<string>();
+					var proxy = new DomainProxy<string>();
 
 					var cacheHelper = new CacheHelper();
 
@@ -78,7 +78,7 @@ namespace Allabex.DwhCore.DomainObjectsManagers
 					};
 
 					// This check is itself a server call, sent with caching off.
-					var cachedDictionaryGuid = prox.ExecuteCommand(cacheHelper.GetClassificatorGuid, cmdArg);
+					var cachedDictionaryGuid = proxy.ExecuteCommand(cacheHelper.GetClassificatorGuid, cmdArg);
 					
 					if (cachableList.Guid.Equals(cachedDictionaryGuid) == false)
 					{

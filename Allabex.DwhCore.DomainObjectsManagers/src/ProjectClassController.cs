@@ -13,8 +13,8 @@ namespace Allabex.DwhCore.DomainObjectsManagers
         public static ProjectClass GetProjectClass()
         {
             var CommandArgs = CommandArgumentsBuilder.Create(new object[0], "PROJECT_CLASS", false);
-            var ProjectClassHelperCommand = new ProjectClassHelper();
-            var Command = new DomainCommand<ProjectClass>(ProjectClassHelperCommand.GetProjectClass);
+            var projectClassHelper = new ProjectClassHelper();
+            var Command = new DomainCommand<ProjectClass>(projectClassHelper.GetProjectClass);
             var proxy = new DomainProxy<ProjectClass>();
             Loggers.Main.Info("Получение объекта инициализации комплекса " + CommandArgs);
             return proxy.ExecuteCommand(Command, CommandArgs);

@@ -129,10 +129,10 @@ namespace Allabex.DwhCore.DomainObjectsManagers
         {
             // Each buffered node is only announced in a message box; no server command is sent
             // from here.
-            foreach (var i in buffer)
+            foreach (var copiedLeaf in buffer)
             {
                 System.Windows.Forms.MessageBox.Show(
-                    string.Format("Вставка узла [{0}] в подкаталог [{1}]", i.Text, leaf.Text),
+                    string.Format("Вставка узла [{0}] в подкаталог [{1}]", copiedLeaf.Text, leaf.Text),
                     "Сообщение", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
             }
             buffer.Clear();
