@@ -16,10 +16,9 @@ namespace Allabex.Core.Caching.Local
             // Each call creates a new service object, but the storage it reads is static per T, so
             // nothing is lost between calls.
             ProfileStorageService<T> storage = new ProfileStorageService<T>();
-            T result = storage.Get(key);
             // Returns null when nothing is stored under the key. Unlike Cache<T>.Get, it does not
             // throw.
-            return result;
+            return storage.Get(key);
         }
 
         /// <summary>
