@@ -60,7 +60,7 @@ namespace Allabex.DwhCore.Configuration.KSLocalSettingsProvider
 
       set
       {
-        // SMART-319: Добавлена папка "Профили" в свойство LocalSettingsFolder
+        // Добавлена папка "Профили" в свойство LocalSettingsFolder
         CustomizableFileSettingsProvider.BksUserName = "Profiles\\" + value;
       }
     }
