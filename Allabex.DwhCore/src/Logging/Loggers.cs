@@ -131,9 +131,8 @@ namespace Allabex.DwhCore.Logging
             }
             m_configuration.AddTarget(target.Name, target);
 
-            LogLevel level = minLevel;
             NLog.LogLevel logLevel;
-            switch (level)
+            switch (minLevel)
             {
                 case LogLevel.Debug:
                     logLevel = NLog.LogLevel.Debug;

@@ -83,7 +83,7 @@ namespace Allabex.DwhCore.Utils
 
         public static void LogError(String message, Exception ex)
         {
-            if (ex == null) ((ITextLogger)Loggers.Main).Error(message);
+            if (ex == null) Loggers.Main.Error(message);
             else Loggers.Main.Error(message, ex);
         }
 

@@ -388,13 +388,11 @@ namespace Allabex.DwhCore.Utils
             Stream compressedStream = new InflaterInputStream(new MemoryStream(bytes));
             MemoryStream unCompressedStream = new MemoryStream();
 
-            int ulen = 0;
             byte[] batch = new byte[4096];
             while (true)
             {
                 var len = compressedStream.Read(batch, 0, batch.Length);
                 if (len <= 0) break;
-                ulen += len;
                 unCompressedStream.Write(batch, 0, len);
             }
             compressedStream.Close();

@@ -151,11 +151,11 @@ namespace Allabex.DwhCore.Utils
       // формируем обссчание в соответствии 
       // с количеством
 
-      num = (int)(num - (num/100) * 100);
+      num = num - (num/100) * 100;
       if (num > 4 && num <= 20)
         return word + "ов";
 
-      num = (int)(num - (num/10) * 10);
+      num = num - (num/10) * 10;
       if (num == 0 || num > 4)
         return word + "ов";
 
