@@ -15,8 +15,8 @@ namespace Allabex.DwhCore.MessageBox
     public abstract class ObjAsyncLoaderTemplate : IObjAsyncLoader
     {
         private object[] args;
-        private object res;
-        private EventHandler h;
+        private object data;
+        private EventHandler queryComplete;
 
         protected abstract object LoadDataProc(params object[] args);
 
@@ -31,13 +31,13 @@ namespace Allabex.DwhCore.MessageBox
 
         void bgw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            if (h != null)                
-                h(this,e);
+            if (queryComplete != null)                
+                queryComplete(this,e);
         }
 
         void bgw_DoWork(object sender, DoWorkEventArgs e)
         {
-            this.res=LoadDataProc(args);
+            this.data=LoadDataProc(args);
         }
 
         public void StartQuery(params object [] args)
@@ -51,15 +51,15 @@ namespace Allabex.DwhCore.MessageBox
         /// </summary>
         public object Data
         {
-            get { return this.res; }
+            get { return this.data; }
         }
 
         public event EventHandler QueryComplete
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
-            add { h += value; }
+            add { queryComplete += value; }
             [MethodImpl(MethodImplOptions.Synchronized)]
-            remove { h -= value; }
+            remove { queryComplete -= value; }
         }
     }
 }
