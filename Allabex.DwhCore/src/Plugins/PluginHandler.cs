@@ -47,7 +47,7 @@ namespace Allabex.DwhCore.Plugins
             plugin.PluginCallBack = pluginCallBack;
             // Inherited attributes are not included; only the PluginArgumentsAttribute is read.
             object[] attrs = plugin.GetType().GetCustomAttributes(typeof(PluginArgumentsAttribute), false);
-            var al = new ArrayList();
+            var arguments = new ArrayList();
             if (attrs.Length > 0)
             {
                 if (argumentValueGetter == null)
@@ -57,13 +57,13 @@ namespace Allabex.DwhCore.Plugins
                 // and then "to", and the values reach the plugin in that order. An empty string
                 // asks for one empty name.
                 string[] parameterNames = pluginArgAttr.Arguments.Replace(" ", "").Split(',');
-                foreach (string str in parameterNames)
-                    al.Add(argumentValueGetter(str));
+                foreach (string parameterName in parameterNames)
+                    arguments.Add(argumentValueGetter(parameterName));
             }
 
 
             // A plugin without a PluginArgumentsAttribute gets an empty list.
-            return plugin.Execute(al);
+            return plugin.Execute(arguments);
         }
 
         public static IPlugin GetPluginInterface(string pluginName)
@@ -73,8 +73,8 @@ namespace Allabex.DwhCore.Plugins
                 Loggers.Main.Error("Не задано имя плагина.");
                 throw new Exception("Не определено имя плагина.");
             }
-            var namAll = pluginName.Split('@');
-            if (namAll.Length != 2)
+            var nameParts = pluginName.Split('@');
+            if (nameParts.Length != 2)
             {
                 Loggers.Main.Error(string.Format("Некорректное имя плагина [{0}]", pluginName));
                 throw new ArgumentException(string.Format("Некорректное имя плагина [{0}]", pluginName), "pluginName");
@@ -82,7 +82,7 @@ namespace Allabex.DwhCore.Plugins
 
             // The file is looked up only under the application base directory; the file part may
             // include a relative subfolder.
-            string fileName = AppDomain.CurrentDomain.BaseDirectory + "\\" + namAll[1];
+            string fileName = AppDomain.CurrentDomain.BaseDirectory + "\\" + nameParts[1];
             if (!File.Exists(fileName))
             {
                 Loggers.Main.Error(string.Format("Не найден файл плагинов  [{0}]", fileName));
@@ -102,8 +102,8 @@ namespace Allabex.DwhCore.Plugins
 
             if (pluginAssembly == null)
             {
-                Loggers.Main.Error(string.Format("Не удалось загрузить сборку [{0}]", namAll[1]));
-                throw new NullReferenceException(string.Format("Не удалось загрузить сборку [{0}]", namAll[1]));
+                Loggers.Main.Error(string.Format("Не удалось загрузить сборку [{0}]", nameParts[1]));
+                throw new NullReferenceException(string.Format("Не удалось загрузить сборку [{0}]", nameParts[1]));
             }
 
             Type type;
@@ -111,17 +111,17 @@ namespace Allabex.DwhCore.Plugins
             {
                 // GetType needs the full namespace-qualified name and returns null rather than
                 // throwing when the type is absent.
-                type = pluginAssembly.GetType(namAll[0]);
+                type = pluginAssembly.GetType(nameParts[0]);
             }
             catch (Exception ex)
             {
-                Loggers.Main.Error(string.Format("Ошибка при получении типа [{0}]", namAll[0]));
-                throw new Exception(string.Format("Ошибка при получении типа [{0}]", namAll[0]), ex);
+                Loggers.Main.Error(string.Format("Ошибка при получении типа [{0}]", nameParts[0]));
+                throw new Exception(string.Format("Ошибка при получении типа [{0}]", nameParts[0]), ex);
             }
 
             if (type == null)
             {
-                throw new ArgumentNullException(String.Format("{0}",type), string.Format("Не удалось получить тип [{0}] в сборке [{1}]", namAll[0], namAll[1]));
+                throw new ArgumentNullException(String.Format("{0}",type), string.Format("Не удалось получить тип [{0}] в сборке [{1}]", nameParts[0], nameParts[1]));
             }
             IPlugin res;
             try
@@ -138,7 +138,7 @@ namespace Allabex.DwhCore.Plugins
             if (res == null)
             {
                 throw new NullReferenceException(string.Format("Не удалось создать объект типа [{0}] сборки [{1}]",
-                                            namAll[0], namAll[1]));
+                                            nameParts[0], nameParts[1]));
             }
             return res;
         }
