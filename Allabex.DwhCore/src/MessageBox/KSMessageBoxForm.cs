@@ -188,28 +188,28 @@ namespace Allabex.DwhCore.MessageBox {
 
             //Глобальные переносы строк
             if (message.Length > MaxStringWidth) {
-                var tstr = new StringBuilder();
+                var wrappedText = new StringBuilder();
                 // A CRLF pair splits as one line break, as do a lone '\r' and a lone '\n'.
-                string[] strs = message.Split(new[] {"\r\n", "\n", "\r"}, StringSplitOptions.None);
-                foreach (string strsst in strs) {
-                    if (strsst.Length > MaxStringWidth) {
+                string[] lines = message.Split(new[] {"\r\n", "\n", "\r"}, StringSplitOptions.None);
+                foreach (string line in lines) {
+                    if (line.Length > MaxStringWidth) {
                         var count = 0;
                         // A 400-character line gives pieces at 0 (180 chars), 180 (180 chars) and
                         // 360; for the last one 360+180 > 400, so only the remaining 40 characters
                         // are taken, and count becomes 540, which ends the loop.
                         do {
-                            if ((count + MaxStringWidth) > strsst.Length) {
-                                tstr.AppendLine(strsst.Substring(count, (strsst.Length - count)));
+                            if ((count + MaxStringWidth) > line.Length) {
+                                wrappedText.AppendLine(line.Substring(count, (line.Length - count)));
                             } else {
-                                tstr.AppendLine(strsst.Substring(count, MaxStringWidth));
+                                wrappedText.AppendLine(line.Substring(count, MaxStringWidth));
                             }
                             count += MaxStringWidth;
-                        } while (count < strsst.Length);
+                        } while (count < line.Length);
                     } else {
-                        tstr.AppendLine(strsst);
+                        wrappedText.AppendLine(line);
                     }
                 }
-                messlabel.Text = tstr.ToString();
+                messlabel.Text = wrappedText.ToString();
             } else {
                 messlabel.Text = message;
             }
