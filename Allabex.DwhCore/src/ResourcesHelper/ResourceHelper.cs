@@ -399,7 +399,7 @@ namespace Allabex.DwhCore.ResourcesHelper
             String fileExecutable = Win32.FindExecutable(fileName);
             Boolean result = !String.IsNullOrEmpty(fileExecutable);
 
-            Boolean pif = false;
+            Boolean knownExtension = false;
             if (result)
             {
                 switch (ext)
@@ -407,16 +407,16 @@ namespace Allabex.DwhCore.ResourcesHelper
                     case "doc":
                     case "dot":
                         result = fileExecutable.ToLower() == "winword.exe";
-                        pif = true;
+                        knownExtension = true;
                         break;
                     case "xls":
                     case "xlt":
                         result = fileExecutable.ToLower() == "excel.exe";
-                        pif = true;
+                        knownExtension = true;
                         break;
                 }
             }
-            return (result || !pif);
+            return (result || !knownExtension);
         }
 
 
