@@ -5,10 +5,10 @@ namespace Allabex.ASP
     /// </summary>
     public enum Zip
     {
+        Off = 0,  // Выключено.
         /// <summary>
         /// Auto leaves the choice to the sender.
         /// </summary>
-        Off = 0,  // Выключено.
         Auto,     // Автоматическое определение.
         On,       // Включено.
     }
